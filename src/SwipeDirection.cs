@@ -1,0 +1,8 @@
+public enum SwipeDirection
+{
+    Left,
+    Right,
+    Up,
+    Down,
+    None
+}
