@@ -1,4 +1,3 @@
-using Assets.Scripts.Game.LogicElements;
 using UnityEngine;
 
 namespace Assets.Scripts.Game

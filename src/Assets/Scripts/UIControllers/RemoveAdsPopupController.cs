@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace Assets.Scripts.UIControllers
+{
+    /// <summary>
+    /// Offers the remove-ads purchase (RemoveAds) or closes.
+    /// </summary>
+    public class RemoveAdsPopupController : MonoBehaviour
+    {
+        public delegate void RemoveAdsAction();
+
+        public delegate void CloseAction();
+
+        public event RemoveAdsAction RemoveAdsListener;
+
+        public event CloseAction CloseListener;
+
+        public void RemoveAdsButtonListener()
+        {
+            if (RemoveAdsListener != null)
+            {
+                RemoveAdsListener();
+            }
+        }
+
+        public void CloseButtonListener()
+        {
+            if (CloseListener != null)
+            {
+                CloseListener();
+            }
+        }
+    }
+}

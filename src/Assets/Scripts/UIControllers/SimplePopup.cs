@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace Assets.Scripts.UIControllers
+{
+    /// <summary>
+    /// An information popup (e.g. new mechanics) with one button that raises SubmitListener.
+    /// </summary>
+    public class SimplePopup : MonoBehaviour
+    {
+        public delegate void SubmitAction();
+
+        public event SubmitAction SubmitListener;
+
+        public void SubmitButtonListener()
+        {
+            if (SubmitListener != null)
+            {
+                SubmitListener();
+            }
+        }
+    }
+}
