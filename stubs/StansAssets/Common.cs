@@ -1,0 +1,65 @@
+// Stand-in for Stan's Assets' common classes: SA.Common.Pattern.Singleton<T>,
+// SA.Common.Models.Result and SA_StatusBar, written from their callers.
+using UnityEngine;
+
+namespace SA.Common.Pattern
+{
+    /// <summary>
+    /// One instance per run, made on first use on its own kept GameObject. Engine.Reset destroys
+    /// it, so the fake-null check makes a new one in the next run.
+    /// </summary>
+    public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
+    {
+        private static T _instance;
+
+        public static T Instance
+        {
+            get
+            {
+                if (_instance == null)
+                {
+                    GameObject holder = new GameObject(typeof(T).Name);
+                    DontDestroyOnLoad(holder);
+                    _instance = holder.AddComponent<T>();
+                }
+                return _instance;
+            }
+        }
+    }
+}
+
+namespace SA.Common.Models
+{
+    public class Result
+    {
+        public Result(bool isSucceeded)
+        {
+            IsSucceeded = isSucceeded;
+        }
+
+        public bool IsSucceeded { get; private set; }
+    }
+}
+
+/// <summary>
+/// Prints each text it is given.
+/// </summary>
+public static class SA_StatusBar
+{
+    private static string _text;
+
+    static SA_StatusBar()
+    {
+        Engine.OnReset(() => _text = null);
+    }
+
+    public static string text
+    {
+        get { return _text; }
+        set
+        {
+            _text = value;
+            Debug.Log("Status bar: " + value);
+        }
+    }
+}
