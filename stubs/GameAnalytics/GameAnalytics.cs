@@ -14,10 +14,8 @@ namespace GameAnalyticsSDK
 
     public static class GameAnalytics
     {
-        /// <summary>
-        /// Every event of this run, e.g. "progression Start Level3pack0",
-        /// "design hintUsed:normal:level3pack0", "business USD 199 general removeads intro".
-        /// </summary>
+        // Every event of this run, e.g. "progression Start Level3pack0",
+        // "design hintUsed:normal:level3pack0", "business USD 199 general removeads intro".
         public static readonly List<string> Events = new List<string>();
 
         static GameAnalytics()

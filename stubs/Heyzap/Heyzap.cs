@@ -1,6 +1,6 @@
 // Stand-in for the Heyzap ads SDK (HeyzapAds, HZIncentivizedAd, HZInterstitialAd, HZBannerAd,
 // HZBannerShowOptions), written from its callers. Fetch loads an ad at once; Show plays the
-// loaded one through the display listener's states.
+// loaded one through the display listener's states and uses it up.
 using UnityEngine;
 
 namespace Heyzap
@@ -16,7 +16,7 @@ namespace Heyzap
             Engine.OnReset(() => PublisherId = null);
         }
 
-        /// <summary>The publisher id given to Start in this run, null before.</summary>
+        // The publisher id given to Start in this run, null before.
         public static string PublisherId { get; private set; }
 
         public static void Start(string publisherId, int flags)
@@ -29,95 +29,65 @@ namespace Heyzap
         {
             Debug.Log("Heyzap: mediation test suite");
         }
+    }
 
-        /// <summary>
-        /// Plays an ad: "show", "audio_starting", "audio_finished", "incentivized_result_complete"
-        /// (rewarded only), "hide".
-        /// </summary>
-        internal static void Play(AdDisplayListener listener, string kind, bool rewarded)
+    // The state of one ad kind (its loaded ad and listener), shared by the stand-in's two kinds.
+    public abstract class HZAd<T>
+    {
+        private static AdDisplayListener _listener;
+        private static bool _loaded;
+
+        static HZAd()
         {
-            Debug.Log("Heyzap: " + kind + " ad shown");
-            string[] states = rewarded
-                ? new[] { "show", "audio_starting", "audio_finished", "incentivized_result_complete", "hide" }
-                : new[] { "show", "audio_starting", "audio_finished", "hide" };
-            foreach (string state in states)
+            Engine.OnReset(() =>
             {
-                if (listener != null)
+                _loaded = false;
+                _listener = null;
+            });
+        }
+
+        public static void Fetch()
+        {
+            _loaded = true;
+        }
+
+        public static bool IsAvailable()
+        {
+            return _loaded;
+        }
+
+        public static void SetDisplayListener(AdDisplayListener listener)
+        {
+            _listener = listener;
+        }
+
+        // "show", "audio_starting", "audio_finished", "incentivized_result_complete" (rewarded
+        // only), "hide".
+        public static void Show()
+        {
+            if (!_loaded)
+            {
+                return;
+            }
+            _loaded = false;
+            bool rewarded = typeof(T) == typeof(HZIncentivizedAd);
+            Debug.Log("Heyzap: " + typeof(T).Name + " shown");
+            foreach (string state in new[] { "show", "audio_starting", "audio_finished", rewarded ? "incentivized_result_complete" : null, "hide" })
+            {
+                if (state != null)
                 {
-                    listener(state, "default");
+                    _listener?.Invoke(state, "default");
                 }
             }
         }
     }
 
-    public static class HZIncentivizedAd
+    public sealed class HZIncentivizedAd : HZAd<HZIncentivizedAd>
     {
-        private static AdDisplayListener _listener;
-        private static bool _loaded;
-
-        static HZIncentivizedAd()
-        {
-            Engine.OnReset(() => _loaded = false);
-        }
-
-        public static void Fetch()
-        {
-            _loaded = true;
-        }
-
-        public static bool IsAvailable()
-        {
-            return _loaded;
-        }
-
-        public static void SetDisplayListener(AdDisplayListener listener)
-        {
-            _listener = listener;
-        }
-
-        public static void Show()
-        {
-            if (_loaded)
-            {
-                _loaded = false;
-                HeyzapAds.Play(_listener, "rewarded", true);
-            }
-        }
     }
 
-    public static class HZInterstitialAd
+    public sealed class HZInterstitialAd : HZAd<HZInterstitialAd>
     {
-        private static AdDisplayListener _listener;
-        private static bool _loaded;
-
-        static HZInterstitialAd()
-        {
-            Engine.OnReset(() => _loaded = false);
-        }
-
-        public static void Fetch()
-        {
-            _loaded = true;
-        }
-
-        public static bool IsAvailable()
-        {
-            return _loaded;
-        }
-
-        public static void SetDisplayListener(AdDisplayListener listener)
-        {
-            _listener = listener;
-        }
-
-        public static void Show()
-        {
-            if (_loaded)
-            {
-                _loaded = false;
-                HeyzapAds.Play(_listener, "interstitial", false);
-            }
-        }
     }
 
     public class HZBannerShowOptions

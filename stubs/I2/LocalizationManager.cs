@@ -1,9 +1,7 @@
 // Stand-in for I2 Localization's LocalizationManager (I2.Loc), written from its callers. It reads
 // the project's data file Resources/I2Languages.json: {"Languages": [...], "Terms": {term:
 // [translation per language]}}. The chosen language is kept in PlayerPrefs.
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text.Json;
 using UnityEngine;
 
@@ -21,7 +19,7 @@ namespace I2.Loc
             Engine.OnReset(() => _currentLanguage = null);
         }
 
-        /// <summary>Defaults to the first language of the data file.</summary>
+        // Defaults to the first language of the data file.
         public static string CurrentLanguage
         {
             get
@@ -44,7 +42,7 @@ namespace I2.Loc
             return new List<string>(Data.Languages);
         }
 
-        /// <summary>The term in the current language; the term itself when it has none.</summary>
+        // The term in the current language; the term itself when it has none.
         public static string GetTermTranslation(string term)
         {
             int index = Data.Languages.IndexOf(CurrentLanguage);
@@ -62,8 +60,7 @@ namespace I2.Loc
             {
                 if (_data == null)
                 {
-                    string path = Path.Combine(AppContext.BaseDirectory, "Resources", "I2Languages.json");
-                    _data = JsonSerializer.Deserialize<LanguageData>(File.ReadAllText(path));
+                    _data = JsonSerializer.Deserialize<LanguageData>(Resources.Load<TextAsset>("I2Languages").text);
                 }
                 return _data;
             }

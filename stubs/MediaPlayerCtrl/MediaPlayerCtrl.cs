@@ -9,7 +9,7 @@ public class MediaPlayerCtrl : MonoBehaviour
     public string m_strFileName;
     public VideoEnd OnEnd;
 
-    /// <summary>Simulated length of every video, in seconds.</summary>
+    // Simulated length of every video, in seconds.
     public float PlayTime = 3f;
 
     private string _playing;

@@ -1,10 +1,9 @@
 // Stand-in for the PlayFab client SDK (PlayFabSettings, PlayFabClientAPI, PlayFabError and the
 // PlayFab.ClientModels request/result types), written from its callers. Accounts by custom id are
-// kept in playfab.json; title data is read from titledata.json (a flat object), both in the data
-// folder.
+// kept in playfab.json; title data is read from titledata.json (a flat object of strings), both in
+// the data folder.
 using System;
 using System.Collections.Generic;
-using System.Text.Json;
 using PlayFab.ClientModels;
 using UnityEngine;
 
@@ -47,78 +46,37 @@ namespace PlayFab
 
     public static class PlayFabClientAPI
     {
-        private static string _playFabId;
-
-        static PlayFabClientAPI()
-        {
-            Engine.OnReset(() => _playFabId = null);
-        }
-
-        /// <summary>
-        /// Logs into the account of the custom id; a new id gets a new account when CreateAccount
-        /// is set.
-        /// </summary>
+        // Logs into the account of the custom id, made on its first login (the caller always asks
+        // CreateAccount).
         public static void LoginWithCustomID(LoginWithCustomIDRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null)
         {
-            if (string.IsNullOrEmpty(request.CustomId))
-            {
-                Fail(errorCallback, "CustomId is missing");
-                return;
-            }
             Dictionary<string, string> accounts = ServiceDataFile.Read<Dictionary<string, string>>("playfab.json");
             string playFabId;
-            bool created = false;
-            if (!accounts.TryGetValue(request.CustomId, out playFabId))
+            bool created = !accounts.TryGetValue(request.CustomId, out playFabId);
+            if (created)
             {
-                if (request.CreateAccount != true)
-                {
-                    Fail(errorCallback, "User not found");
-                    return;
-                }
-                playFabId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant();
-                accounts[request.CustomId] = playFabId;
+                playFabId = accounts[request.CustomId] = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant();
                 ServiceDataFile.Write("playfab.json", accounts);
-                created = true;
             }
-            _playFabId = playFabId;
             Debug.Log("PlayFab: logged in as " + playFabId + (created ? " (new account)" : ""));
             resultCallback(new LoginResult { PlayFabId = playFabId, NewlyCreated = created });
         }
 
-        /// <summary>
-        /// Answers titledata.json (values that are not strings are given as their JSON text), an
-        /// empty dictionary when the file is missing.
-        /// </summary>
+        // Answers titledata.json, an empty dictionary when the file is missing.
         public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null)
         {
-            if (_playFabId == null)
-            {
-                Fail(errorCallback, "Must be logged in to call this method");
-                return;
-            }
-            Dictionary<string, string> data = new Dictionary<string, string>();
+            Dictionary<string, string> data;
             try
             {
-                foreach (KeyValuePair<string, JsonElement> pair in ServiceDataFile.Read<Dictionary<string, JsonElement>>("titledata.json"))
-                {
-                    data[pair.Key] = pair.Value.ValueKind == JsonValueKind.String ? pair.Value.GetString() : pair.Value.GetRawText();
-                }
+                data = ServiceDataFile.Read<Dictionary<string, string>>("titledata.json");
             }
             catch (Exception e)
             {
-                Fail(errorCallback, "titledata.json: " + e.Message);
+                Debug.Log("PlayFab error: " + e.Message);
+                errorCallback(new PlayFabError { ErrorMessage = "titledata.json: " + e.Message });
                 return;
             }
             resultCallback(new GetTitleDataResult { Data = data });
-        }
-
-        private static void Fail(Action<PlayFabError> errorCallback, string message)
-        {
-            Debug.Log("PlayFab error: " + message);
-            if (errorCallback != null)
-            {
-                errorCallback(new PlayFabError { ErrorMessage = message });
-            }
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Stan's Assets' Google Play billing (AndroidInAppPurchaseManager, its client and
 // inventory, BillingResult, GooglePurchaseTemplate, GoogleProductTemplate, AndroidIAPSecurity),
 // written from its callers. It answers unpaid: no purchase goes through. Product details come
-// from products.json in the data folder.
+// from products.json in the data folder: {sku: {"Price", "PriceCurrencyCode", "PriceAmountMicros"}}.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -30,16 +30,16 @@ public class BillingResult
     public const int UserCancelled = 1;
     public const int ItemNotOwned = 8;
 
-    public BillingResult(int response, string message, GooglePurchaseTemplate purchase)
+    public BillingResult(int response, string message, string sku, GooglePurchaseTemplate purchase = null)
     {
         Response = response;
         Message = message;
-        Purchase = purchase;
+        Purchase = purchase ?? new GooglePurchaseTemplate { SKU = sku };
     }
 
-    public int Response { get; private set; }
-    public string Message { get; private set; }
-    public GooglePurchaseTemplate Purchase { get; private set; }
+    public int Response;
+    public string Message;
+    public GooglePurchaseTemplate Purchase;
 
     public bool IsSuccess
     {
@@ -49,90 +49,66 @@ public class BillingResult
 
 public class AndroidInventory
 {
-    private readonly Dictionary<string, GooglePurchaseTemplate> _purchases = new Dictionary<string, GooglePurchaseTemplate>();
-    private Dictionary<string, GoogleProductTemplate> _products = new Dictionary<string, GoogleProductTemplate>();
+    internal readonly Dictionary<string, GooglePurchaseTemplate> Purchases = new Dictionary<string, GooglePurchaseTemplate>();
+    internal Dictionary<string, GoogleProductTemplate> Products = new Dictionary<string, GoogleProductTemplate>();
 
-    /// <summary>
-    /// For tests only (nothing in the game calls it): records a purchase as owned.
-    /// </summary>
+    // For tests only (nothing in the game calls it): records a purchase as owned in this run.
     public void AddPurchase(GooglePurchaseTemplate purchase)
     {
-        _purchases[purchase.SKU] = purchase;
+        Purchases[purchase.SKU] = purchase;
     }
 
     public bool IsProductPurchased(string sku)
     {
-        return _purchases.ContainsKey(sku);
+        return Purchases.ContainsKey(sku);
     }
 
-    /// <summary>Null when the product is not owned.</summary>
+    // Null when the product is not owned.
     public GooglePurchaseTemplate GetPurchaseDetails(string sku)
     {
         GooglePurchaseTemplate purchase;
-        return _purchases.TryGetValue(sku, out purchase) ? purchase : null;
+        return Purchases.TryGetValue(sku, out purchase) ? purchase : null;
     }
 
-    /// <summary>An unknown product answers a template with empty values.</summary>
+    // A product without details answers a template with empty values.
     public GoogleProductTemplate GetProductDetails(string sku)
     {
         GoogleProductTemplate product;
-        return _products.TryGetValue(sku, out product) ? product : new GoogleProductTemplate { SKU = sku, PriceCurrencyCode = string.Empty };
-    }
-
-    internal void LoadProducts()
-    {
-        _products = new Dictionary<string, GoogleProductTemplate>();
-        foreach (KeyValuePair<string, ProductSetting> pair in ServiceDataFile.Read<Dictionary<string, ProductSetting>>("products.json"))
-        {
-            _products[pair.Key] = new GoogleProductTemplate { SKU = pair.Key, Price = pair.Value.Price, PriceCurrencyCode = pair.Value.Currency, PriceAmountMicros = pair.Value.Micros };
-        }
-    }
-
-    internal bool Remove(string sku)
-    {
-        return _purchases.Remove(sku);
-    }
-
-    private class ProductSetting
-    {
-        public float Price { get; set; }
-        public string Currency { get; set; }
-        public long Micros { get; set; }
+        return Products.TryGetValue(sku, out product) ? product : new GoogleProductTemplate { SKU = sku, PriceCurrencyCode = string.Empty };
     }
 }
 
 public class AndroidInAppBillingClient
 {
-    public AndroidInAppBillingClient()
-    {
-        Inventory = new AndroidInventory();
-    }
-
-    public AndroidInventory Inventory { get; private set; }
+    public AndroidInventory Inventory { get; } = new AndroidInventory();
 
     public void Connect()
     {
-        AndroidInAppPurchaseManager.Raise(AndroidInAppPurchaseManager.ActionBillingSetupFinished, BillingResult.OK, "Setup successful", null);
+        AndroidInAppPurchaseManager.ActionBillingSetupFinished?.Invoke(new BillingResult(BillingResult.OK, "Setup successful", null));
     }
 
     public void RetrieveProducDetails()
     {
-        Inventory.LoadProducts();
-        AndroidInAppPurchaseManager.Raise(AndroidInAppPurchaseManager.ActionRetrieveProducsFinished, BillingResult.OK, "Products retrieved", null);
+        Inventory.Products = ServiceDataFile.Read<Dictionary<string, GoogleProductTemplate>>("products.json");
+        foreach (KeyValuePair<string, GoogleProductTemplate> pair in Inventory.Products)
+        {
+            pair.Value.SKU = pair.Key;
+        }
+        AndroidInAppPurchaseManager.ActionRetrieveProducsFinished?.Invoke(new BillingResult(BillingResult.OK, "Products retrieved", null));
     }
 
     public void Purchase(string sku)
     {
         Debug.Log("Billing: purchase of " + sku + " not made (the stand-in answers unpaid)");
-        AndroidInAppPurchaseManager.Raise(AndroidInAppPurchaseManager.ActionProductPurchased, BillingResult.UserCancelled, "User cancelled", new GooglePurchaseTemplate { SKU = sku });
+        AndroidInAppPurchaseManager.ActionProductPurchased?.Invoke(new BillingResult(BillingResult.UserCancelled, "User cancelled", sku));
     }
 
     public void Consume(string sku)
     {
-        GooglePurchaseTemplate purchase = Inventory.GetPurchaseDetails(sku) ?? new GooglePurchaseTemplate { SKU = sku };
-        bool owned = Inventory.Remove(sku);
+        GooglePurchaseTemplate purchase = Inventory.GetPurchaseDetails(sku);
+        bool owned = Inventory.Purchases.Remove(sku);
         Debug.Log("Billing: consume " + sku + (owned ? "" : " (not owned)"));
-        AndroidInAppPurchaseManager.Raise(AndroidInAppPurchaseManager.ActionProductConsumed, owned ? BillingResult.OK : BillingResult.ItemNotOwned, owned ? "Consumed" : "Item not owned", purchase);
+        AndroidInAppPurchaseManager.ActionProductConsumed?.Invoke(new BillingResult(owned ? BillingResult.OK : BillingResult.ItemNotOwned, owned ? "Consumed" : "Item not owned", sku, purchase));
     }
 }
 
@@ -150,34 +126,17 @@ public static class AndroidInAppPurchaseManager
         Engine.OnReset(() => _client = null);
     }
 
-    /// <summary>One client (and inventory) per run.</summary>
+    // One client (and inventory) per run.
     public static AndroidInAppBillingClient Client
     {
-        get
-        {
-            if (_client == null)
-            {
-                _client = new AndroidInAppBillingClient();
-            }
-            return _client;
-        }
-    }
-
-    internal static void Raise(Action<BillingResult> action, int response, string message, GooglePurchaseTemplate purchase)
-    {
-        if (action != null)
-        {
-            action(new BillingResult(response, message, purchase));
-        }
+        get { return _client ?? (_client = new AndroidInAppBillingClient()); }
     }
 }
 
 public static class AndroidIAPSecurity
 {
-    /// <summary>
-    /// True when the base64 signature is a valid RSA PKCS#1 v1.5 SHA-1 signature of the UTF-8 json
-    /// under the base64 X.509 public key. Anything unreadable (such as a placeholder key) is false.
-    /// </summary>
+    // True when the base64 signature is an RSA PKCS#1 v1.5 SHA-1 signature of the UTF-8 json under
+    // the base64 X.509 public key. Anything unreadable (such as a placeholder key) is false.
     public static bool Verify(string json, string signature, string base64Key)
     {
         try

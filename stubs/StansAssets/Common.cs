@@ -4,10 +4,8 @@ using UnityEngine;
 
 namespace SA.Common.Pattern
 {
-    /// <summary>
-    /// One instance per run, made on first use on its own kept GameObject. Engine.Reset destroys
-    /// it, so the fake-null check makes a new one in the next run.
-    /// </summary>
+    // One instance per run, made on first use on its own kept GameObject. Engine.Reset destroys it,
+    // so the fake-null check makes a new one in the next run.
     public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         private static T _instance;
@@ -32,18 +30,11 @@ namespace SA.Common.Models
 {
     public class Result
     {
-        public Result(bool isSucceeded)
-        {
-            IsSucceeded = isSucceeded;
-        }
-
-        public bool IsSucceeded { get; private set; }
+        public bool IsSucceeded;
     }
 }
 
-/// <summary>
-/// Prints each text it is given.
-/// </summary>
+// Prints each text it is given.
 public static class SA_StatusBar
 {
     private static string _text;

@@ -12,11 +12,6 @@ public enum GP_GamesStatusCodes
     OK
 }
 
-public enum GP_ConnectionResultCode
-{
-    SUCCESS
-}
-
 public enum GPAchievementType
 {
     STANDARD,
@@ -32,14 +27,8 @@ public enum GPAchievementState
 
 public class GooglePlayResult
 {
-    public GooglePlayResult(GP_GamesStatusCodes response, string message)
-    {
-        Response = response;
-        Message = message;
-    }
-
-    public GP_GamesStatusCodes Response { get; private set; }
-    public string Message { get; private set; }
+    public GP_GamesStatusCodes Response = GP_GamesStatusCodes.OK;
+    public string Message = string.Empty;
 
     public bool IsSucceeded
     {
@@ -47,19 +36,18 @@ public class GooglePlayResult
     }
 }
 
-public class GooglePlayConnectionResult
+public class GP_AchievementResult : GooglePlayResult
 {
-    public GP_ConnectionResultCode code;
-
-    public bool IsSuccess
-    {
-        get { return code == GP_ConnectionResultCode.SUCCESS; }
-    }
+    public string achievementId;
 }
 
-/// <summary>
-/// Sign-in always succeeds; IsConnected stays true for the rest of the run.
-/// </summary>
+public class GooglePlayConnectionResult
+{
+    public bool IsSuccess;
+    public string code;
+}
+
+// Sign-in always succeeds; IsConnected stays true for the rest of the run.
 public class GooglePlayConnection : Singleton<GooglePlayConnection>
 {
     public static event Action<GooglePlayConnectionResult> ActionConnectionResultReceived;
@@ -70,17 +58,11 @@ public class GooglePlayConnection : Singleton<GooglePlayConnection>
     {
         IsConnected = true;
         Debug.Log("Google Play: connected");
-        if (ActionConnectionResultReceived != null)
-        {
-            ActionConnectionResultReceived(new GooglePlayConnectionResult { code = GP_ConnectionResultCode.SUCCESS });
-        }
+        ActionConnectionResultReceived?.Invoke(new GooglePlayConnectionResult { IsSuccess = true, code = "SUCCESS" });
     }
 }
 
-/// <summary>
-/// The stand-in has no achievement catalogue: an achievement is known once touched, its name is
-/// its id and TotalSteps is 0 (unknown).
-/// </summary>
+// No catalogue: an achievement is known once touched, its name is its id, TotalSteps is 0.
 public class GPAchievement
 {
     public string Id { get; set; }
@@ -90,16 +72,6 @@ public class GPAchievement
     public GPAchievementState State { get; set; }
     public int CurrentSteps { get; set; }
     public int TotalSteps { get; set; }
-}
-
-public class GP_AchievementResult : GooglePlayResult
-{
-    public GP_AchievementResult(string id) : base(GP_GamesStatusCodes.OK, string.Empty)
-    {
-        achievementId = id;
-    }
-
-    public string achievementId { get; private set; }
 }
 
 public class GooglePlayManager : Singleton<GooglePlayManager>
@@ -113,11 +85,8 @@ public class GooglePlayManager : Singleton<GooglePlayManager>
 
     public void LoadAchievements()
     {
-        Achievements = ServiceDataFile.Read<Dictionary<string, GPAchievement>>(FileName).Values.ToList();
-        if (ActionAchievementsLoaded != null)
-        {
-            ActionAchievementsLoaded(new GooglePlayResult(GP_GamesStatusCodes.OK, string.Empty));
-        }
+        Achievements = Read().Values.ToList();
+        ActionAchievementsLoaded?.Invoke(new GooglePlayResult());
     }
 
     public void UnlockAchievementById(string id)
@@ -127,7 +96,7 @@ public class GooglePlayManager : Singleton<GooglePlayManager>
 
     public void RevealAchievementById(string id)
     {
-        Change(id, a => a.State = a.State == GPAchievementState.UNLOCKED ? a.State : GPAchievementState.REVEALED);
+        Change(id, a => a.State = (GPAchievementState)Math.Max((int)a.State, (int)GPAchievementState.REVEALED));
     }
 
     public void IncrementAchievementById(string id, int steps)
@@ -136,14 +105,14 @@ public class GooglePlayManager : Singleton<GooglePlayManager>
         {
             a.Type = GPAchievementType.INCREMENTAL;
             a.CurrentSteps += steps;
-            a.State = a.State == GPAchievementState.UNLOCKED ? a.State : GPAchievementState.REVEALED;
+            a.State = (GPAchievementState)Math.Max((int)a.State, (int)GPAchievementState.REVEALED);
         });
     }
 
     public void ShowAchievementsUI()
     {
         Debug.Log("Google Play achievements:");
-        foreach (GPAchievement a in ServiceDataFile.Read<Dictionary<string, GPAchievement>>(FileName).Values)
+        foreach (GPAchievement a in Read().Values)
         {
             Debug.Log("  " + a.Id + " " + a.State + " " + a.CurrentSteps);
         }
@@ -151,19 +120,20 @@ public class GooglePlayManager : Singleton<GooglePlayManager>
 
     private void Change(string id, Action<GPAchievement> change)
     {
-        Dictionary<string, GPAchievement> all = ServiceDataFile.Read<Dictionary<string, GPAchievement>>(FileName);
+        Dictionary<string, GPAchievement> all = Read();
         GPAchievement achievement;
         if (!all.TryGetValue(id, out achievement))
         {
-            achievement = new GPAchievement { Id = id, Name = id, Description = string.Empty };
-            all[id] = achievement;
+            achievement = all[id] = new GPAchievement { Id = id, Name = id, Description = string.Empty };
         }
         change(achievement);
         ServiceDataFile.Write(FileName, all);
         Debug.Log("Google Play achievement " + id + ": " + achievement.State + " " + achievement.CurrentSteps);
-        if (ActionAchievementUpdated != null)
-        {
-            ActionAchievementUpdated(new GP_AchievementResult(id));
-        }
+        ActionAchievementUpdated?.Invoke(new GP_AchievementResult { achievementId = id });
+    }
+
+    private static Dictionary<string, GPAchievement> Read()
+    {
+        return ServiceDataFile.Read<Dictionary<string, GPAchievement>>(FileName);
     }
 }

@@ -11,65 +11,41 @@ public class GP_SnapshotMeta
 {
     public string Title { get; set; }
     public string Description { get; set; }
-    /// <summary>Milliseconds since 1970 (UTC).</summary>
+    // Milliseconds since 1970 (UTC).
     public long LastModifiedTimestamp { get; set; }
 }
 
 public class GP_Snapshot
 {
-    public GP_Snapshot(GP_SnapshotMeta meta)
-    {
-        this.meta = meta;
-    }
-
-    public GP_SnapshotMeta meta { get; private set; }
+    public GP_SnapshotMeta meta;
 }
 
 public class GP_SnapshotConflict
 {
-    private readonly Action<GP_Snapshot> _resolve;
+    internal Action<GP_Snapshot> Resolver;
 
-    public GP_SnapshotConflict(GP_Snapshot snapshot, GP_Snapshot conflictingSnapshot, Action<GP_Snapshot> resolve)
-    {
-        Snapshot = snapshot;
-        ConflictingSnapshot = conflictingSnapshot;
-        _resolve = resolve;
-    }
-
-    /// <summary>The stored (server) snapshot.</summary>
-    public GP_Snapshot Snapshot { get; private set; }
-
-    /// <summary>The snapshot this run was writing.</summary>
-    public GP_Snapshot ConflictingSnapshot { get; private set; }
+    // The stored (server) snapshot and the one this run was writing.
+    public GP_Snapshot Snapshot;
+    public GP_Snapshot ConflictingSnapshot;
 
     public void Resolve(GP_Snapshot snapshot)
     {
-        _resolve(snapshot);
+        Resolver(snapshot);
     }
 }
 
 public class GP_SpanshotLoadResult : GooglePlayResult
 {
-    public GP_SpanshotLoadResult(GP_Snapshot snapshot, string message) : base(GP_GamesStatusCodes.OK, message)
-    {
-        Snapshot = snapshot;
-    }
-
-    public GP_Snapshot Snapshot { get; private set; }
+    public GP_Snapshot Snapshot;
 }
 
 public class GP_DeleteSnapshotResult : GooglePlayResult
 {
-    public GP_DeleteSnapshotResult(string message) : base(GP_GamesStatusCodes.OK, message)
-    {
-    }
 }
 
-/// <summary>
-/// Each run remembers the last-modified stamp of every snapshot it last listed or wrote. Writing a
-/// snapshot that another run stored after that (or that this run never saw) raises ActionConflict
-/// instead of writing.
-/// </summary>
+// Each run remembers the last-modified stamp of every snapshot it last listed or wrote. Writing a
+// snapshot that another run stored after that (or that this run never saw) raises ActionConflict
+// instead of writing.
 public class GooglePlaySavedGamesManager : Singleton<GooglePlaySavedGamesManager>
 {
     private const string FileName = "savedgames.json";
@@ -81,7 +57,7 @@ public class GooglePlaySavedGamesManager : Singleton<GooglePlaySavedGamesManager
     public static event Action<GP_SnapshotConflict> ActionConflict;
     public static event Action<GP_DeleteSnapshotResult> ActionGameSaveRemoved;
 
-    /// <summary>The snapshots as of the last LoadAvailableSavedGames.</summary>
+    // The snapshots as of the last LoadAvailableSavedGames.
     public List<GP_SnapshotMeta> AvailableGameSaves { get; private set; } = new List<GP_SnapshotMeta>();
 
     public void LoadAvailableSavedGames()
@@ -91,10 +67,7 @@ public class GooglePlaySavedGamesManager : Singleton<GooglePlaySavedGamesManager
         {
             _seen[meta.Title] = meta.LastModifiedTimestamp;
         }
-        if (ActionAvailableGameSavesLoaded != null)
-        {
-            ActionAvailableGameSavesLoaded(new GooglePlayResult(GP_GamesStatusCodes.OK, string.Empty));
-        }
+        ActionAvailableGameSavesLoaded?.Invoke(new GooglePlayResult());
     }
 
     public void CreateNewSnapshot(string name, string description, Texture2D screenshot, string data, long playedTime)
@@ -111,13 +84,10 @@ public class GooglePlaySavedGamesManager : Singleton<GooglePlaySavedGamesManager
         if (Read().TryGetValue(name, out stored) && (!_seen.TryGetValue(name, out seen) || stored.LastModifiedTimestamp > seen))
         {
             Debug.Log("Saved games: conflict on " + name);
-            if (ActionConflict != null)
-            {
-                ActionConflict(new GP_SnapshotConflict(new GP_Snapshot(stored), new GP_Snapshot(written), Write));
-            }
+            ActionConflict?.Invoke(new GP_SnapshotConflict { Snapshot = new GP_Snapshot { meta = stored }, ConflictingSnapshot = new GP_Snapshot { meta = written }, Resolver = Write });
             return;
         }
-        Write(new GP_Snapshot(written));
+        Write(new GP_Snapshot { meta = written });
     }
 
     public void DeleteSpanshotByName(string name)
@@ -127,10 +97,7 @@ public class GooglePlaySavedGamesManager : Singleton<GooglePlaySavedGamesManager
         ServiceDataFile.Write(FileName, all);
         _seen.Remove(name);
         Debug.Log("Saved games: deleted " + name);
-        if (ActionGameSaveRemoved != null)
-        {
-            ActionGameSaveRemoved(new GP_DeleteSnapshotResult(name));
-        }
+        ActionGameSaveRemoved?.Invoke(new GP_DeleteSnapshotResult());
     }
 
     private void Write(GP_Snapshot snapshot)
@@ -139,10 +106,7 @@ public class GooglePlaySavedGamesManager : Singleton<GooglePlaySavedGamesManager
         all[snapshot.meta.Title] = snapshot.meta;
         ServiceDataFile.Write(FileName, all);
         _seen[snapshot.meta.Title] = snapshot.meta.LastModifiedTimestamp;
-        if (ActionGameSaveResult != null)
-        {
-            ActionGameSaveResult(new GP_SpanshotLoadResult(snapshot, "Saved " + snapshot.meta.Title));
-        }
+        ActionGameSaveResult?.Invoke(new GP_SpanshotLoadResult { Snapshot = snapshot, Message = "Saved " + snapshot.meta.Title });
     }
 
     private static Dictionary<string, GP_SnapshotMeta> Read()

@@ -3,21 +3,14 @@
 // in icloud.json in the data folder.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using SA.Common.Models;
 using SA.Common.Pattern;
 using UnityEngine;
 
 public class iCloudData
 {
-    public iCloudData(string key, string stringValue)
-    {
-        this.key = key;
-        this.stringValue = stringValue;
-    }
-
-    public string key { get; private set; }
-    public string stringValue { get; private set; }
+    public string key;
+    public string stringValue;
 
     public bool IsEmpty
     {
@@ -25,12 +18,9 @@ public class iCloudData
     }
 }
 
-/// <summary>
-/// Each run is a device (another device is another run on the same data folder). A run remembers
-/// in memory the stamp of each key it last read or wrote; init tells, through
-/// OnStoreDidChangeExternally, of the keys stored with a later stamp. A fresh run has read nothing,
-/// so its init tells of every key that holds a value, written by earlier runs.
-/// </summary>
+// Each run counts as a device (the data folder's device id is the same for all runs). A run keeps in
+// memory the stamp of each key it last read or wrote; init tells of the keys stored with a later
+// stamp, so a fresh run's init tells of every key that holds a value.
 public class iCloudManager : Singleton<iCloudManager>
 {
     private const string FileName = "icloud.json";
@@ -50,14 +40,11 @@ public class iCloudManager : Singleton<iCloudManager>
             if (!_seen.TryGetValue(pair.Key, out seen) || pair.Value.Stamp > seen)
             {
                 _seen[pair.Key] = pair.Value.Stamp;
-                changed.Add(new iCloudData(pair.Key, pair.Value.Value));
+                changed.Add(new iCloudData { key = pair.Key, stringValue = pair.Value.Value });
             }
         }
         Debug.Log("iCloud: init, " + changed.Count + " keys changed externally");
-        if (OnCloudInitAction != null)
-        {
-            OnCloudInitAction(new Result(true));
-        }
+        OnCloudInitAction?.Invoke(new Result { IsSucceeded = true });
         if (changed.Count > 0 && OnStoreDidChangeExternally != null)
         {
             OnStoreDidChangeExternally(changed);
@@ -73,10 +60,7 @@ public class iCloudManager : Singleton<iCloudManager>
             _seen[key] = stored.Stamp;
             value = stored.Value;
         }
-        if (OnCloudDataReceivedAction != null)
-        {
-            OnCloudDataReceivedAction(new iCloudData(key, value));
-        }
+        OnCloudDataReceivedAction?.Invoke(new iCloudData { key = key, stringValue = value });
     }
 
     public void setString(string key, string value)
@@ -97,14 +81,14 @@ public class iCloudManager : Singleton<iCloudManager>
     private class StoredValue
     {
         public string Value { get; set; }
-        /// <summary>Milliseconds since 1970 (UTC) of the write.</summary>
+        // Milliseconds since 1970 (UTC) of the write.
         public long Stamp { get; set; }
     }
 }
 
 public static class GameCenterManager
 {
-    /// <summary>Every submission of this run, e.g. "com.example.id 25".</summary>
+    // Every submission of this run, e.g. "com.example.id 25".
     public static readonly List<string> SubmittedAchievements = new List<string>();
 
     static GameCenterManager()

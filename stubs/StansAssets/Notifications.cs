@@ -23,7 +23,7 @@ public class AndroidNotificationBuilder
     public int Id { get; private set; }
     public string Title { get; private set; }
     public string Message { get; private set; }
-    /// <summary>Delay in seconds.</summary>
+    // Delay in seconds.
     public int Time { get; private set; }
 
     public void SetIconName(string iconName)
@@ -46,10 +46,8 @@ public class AndroidNotificationManager : Singleton<AndroidNotificationManager>
 {
     private const string FileName = "notifications.json";
 
-    /// <summary>
-    /// The id of the notification that launched the app, -1 for none. Set it after Engine.Reset,
-    /// before the first scene loads; each Engine.Reset sets it back to -1.
-    /// </summary>
+    // The id of the notification that launched the app, -1 for none. Set it after Engine.Reset,
+    // before the first scene loads; each Engine.Reset sets it back to -1.
     public static int LaunchNotificationId = -1;
 
     static AndroidNotificationManager()
@@ -59,13 +57,13 @@ public class AndroidNotificationManager : Singleton<AndroidNotificationManager>
 
     public event Action<int> OnNotificationIdLoaded;
 
-    /// <summary>The scheduled (not cancelled) local notifications, as kept in the data folder.</summary>
+    // The scheduled (not cancelled) local notifications, as kept in the data folder.
     public static List<AndroidNotificationBuilder> Scheduled
     {
         get { return ServiceDataFile.Read<NotificationData>(FileName).Scheduled; }
     }
 
-    /// <summary>Counts up from 1, across runs.</summary>
+    // Counts up from 1, across runs.
     public int GetNextId
     {
         get
@@ -96,15 +94,11 @@ public class AndroidNotificationManager : Singleton<AndroidNotificationManager>
 
     public void LocadAppLaunchNotificationId()
     {
-        if (OnNotificationIdLoaded != null)
-        {
-            OnNotificationIdLoaded(LaunchNotificationId);
-        }
+        OnNotificationIdLoaded?.Invoke(LaunchNotificationId);
     }
 
     private class NotificationData
     {
-        /// <summary>The last id given out.</summary>
         public int LastId { get; set; }
         public List<AndroidNotificationBuilder> Scheduled { get; set; } = new List<AndroidNotificationBuilder>();
     }
@@ -122,7 +116,7 @@ public class GoogleCloudMessageService : Singleton<GoogleCloudMessageService>
 
 public static class AndroidDialog
 {
-    /// <summary>Every dialog of this run, as "title: message".</summary>
+    // Every dialog of this run, as "title: message".
     public static readonly List<string> Shown = new List<string>();
 
     static AndroidDialog()

@@ -19,10 +19,8 @@ public static class Wizzo
         ITEM_BUNDLES
     }
 
-    /// <summary>
-    /// Every event of this run, e.g. "action LEVELCOMPLETE",
-    /// "purchase 1.99 USD GPA.1 REMOVE_ADS com.example.removeads".
-    /// </summary>
+    // Every event of this run, e.g. "action LEVELCOMPLETE",
+    // "purchase 1.99 USD GPA.1 REMOVE_ADS com.example.removeads".
     public static List<string> Events = new List<string>();
 
     static Wizzo()
