@@ -13,7 +13,7 @@ namespace Assets.Scripts.Utils
         {
             if (_instance != null && _instance != this)
             {
-                DestroyImmediate(gameObject);
+                Destroy(gameObject);
                 return;
             }
 

@@ -1,0 +1,256 @@
+// Builds the game's screen objects (popups, loading screen, level-complete card, tutorial, intro
+// player and the kept service objects) as the scenes hold them: every field set, buttons wired as
+// persistent listeners, blank art.
+using Assets.Scripts.UIControllers;
+using Assets.Scripts.Utils;
+using Assets.Scripts.Utils.Store;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace GamePlayer
+{
+    public static class ScreenParts
+    {
+        private static GameObject MakeUi(string name, Transform parent)
+        {
+            GameObject gameObject = new GameObject(name);
+            gameObject.AddComponent<RectTransform>();
+            if (parent != null)
+            {
+                gameObject.transform.SetParent(parent, false);
+            }
+            return gameObject;
+        }
+
+        private static Text MakeText(string name, Transform parent)
+        {
+            return MakeUi(name, parent).AddComponent<Text>();
+        }
+
+        private static Button MakeButton(string name, Transform parent, UnityAction action)
+        {
+            GameObject gameObject = MakeUi(name, parent);
+            gameObject.AddComponent<Image>().sprite = new Sprite();
+            Button button = gameObject.AddComponent<Button>();
+            button.onClick.AddPersistentListener(action);
+            return button;
+        }
+
+        private static GameObject MakePopup(string name, Transform parent)
+        {
+            GameObject popup = MakeUi(name, parent);
+            popup.AddComponent<Image>().sprite = new Sprite();
+            return popup;
+        }
+
+        /// <summary>
+        /// Kept canvas "PopupManager" with the inactive "LoadingScreen" ("LoadingTitle" text) and
+        /// popups "ChristmasPopup" (ChristmasAcceptButton, ChristmasCloseButton), "PremiumPopup"
+        /// (PremiumBuyButton, PremiumCloseButton), "CrossPromoPopup" (PromoTakeButton,
+        /// PromoCloseButton).
+        /// </summary>
+        public static PopupManager BuildPopupManager()
+        {
+            GameObject root = MakeUi("PopupManager", null);
+            root.AddComponent<Canvas>();
+            PopupManager manager = root.AddComponent<PopupManager>();
+
+            manager.LoadingScreen = MakePopup("LoadingScreen", root.transform);
+            manager.LoadingTitle = MakeText("LoadingTitle", manager.LoadingScreen.transform);
+
+            manager.ChristmasPopup = MakePopup("ChristmasPopup", root.transform);
+            MakeButton("ChristmasAcceptButton", manager.ChristmasPopup.transform, manager.AcceptChristmasPackButtonListener);
+            MakeButton("ChristmasCloseButton", manager.ChristmasPopup.transform, manager.CloseChristmasPopupButtonListener);
+
+            manager.PremiumPopup = MakePopup("PremiumPopup", root.transform);
+            MakeButton("PremiumBuyButton", manager.PremiumPopup.transform, manager.BuyPremiumButtonListener);
+            MakeButton("PremiumCloseButton", manager.PremiumPopup.transform, manager.ClosePremiumPopupButtonListener);
+
+            manager.CrossPromoPopup = MakePopup("CrossPromoPopup", root.transform);
+            MakeButton("PromoTakeButton", manager.CrossPromoPopup.transform, manager.TakePromoButtonListener);
+            MakeButton("PromoCloseButton", manager.CrossPromoPopup.transform, manager.ClosePromoButtonListener);
+
+            manager.LoadingScreen.SetActive(false);
+            manager.ChristmasPopup.SetActive(false);
+            manager.PremiumPopup.SetActive(false);
+            manager.CrossPromoPopup.SetActive(false);
+            return manager;
+        }
+
+        /// <summary>
+        /// Kept "MenuMusic" with a looping AudioSource holding the menu track.
+        /// </summary>
+        public static AudioSourceController BuildAudioSourceController()
+        {
+            GameObject gameObject = new GameObject("MenuMusic");
+            AudioSource source = gameObject.AddComponent<AudioSource>();
+            source.clip = new AudioClip("menu");
+            source.loop = true;
+            return gameObject.AddComponent<AudioSourceController>();
+        }
+
+        public static WizzoController BuildWizzoController()
+        {
+            return new GameObject("WizzoController").AddComponent<WizzoController>();
+        }
+
+        /// <summary>
+        /// Active, so that StoreController's FindObjectOfType finds it.
+        /// </summary>
+        public static ProcessingScreenController BuildProcessingScreen()
+        {
+            return MakeUi("ProcessingScreen", null).AddComponent<ProcessingScreenController>();
+        }
+
+        /// <summary>
+        /// Inactive "SettingsPopup": SettingsMusicToggle, SettingsSoundToggle, SettingsLanguageText,
+        /// SettingsLanguageButton (next language), SettingsApplyButton, SettingsCloseButton.
+        /// </summary>
+        public static SettingsPopupController BuildSettingsPopup()
+        {
+            GameObject popup = MakePopup("SettingsPopup", null);
+            SettingsPopupController settings = popup.AddComponent<SettingsPopupController>();
+            settings.MusicToggle = MakeUi("SettingsMusicToggle", popup.transform).AddComponent<Toggle>();
+            settings.SoundToggle = MakeUi("SettingsSoundToggle", popup.transform).AddComponent<Toggle>();
+            settings.LanguageText = MakeText("SettingsLanguageText", popup.transform);
+            MakeButton("SettingsLanguageButton", popup.transform, settings.NextLanguageButtonListener);
+            MakeButton("SettingsApplyButton", popup.transform, settings.ApplyButtonListener);
+            MakeButton("SettingsCloseButton", popup.transform, settings.CloseButtonListener);
+            popup.SetActive(false);
+            return settings;
+        }
+
+        /// <summary>
+        /// "IntroPlayer", lying on its back until GetUp.
+        /// </summary>
+        public static IntroPlayerController BuildIntroPlayer()
+        {
+            GameObject player = new GameObject("IntroPlayer");
+            player.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+            return player.AddComponent<IntroPlayerController>();
+        }
+
+        /// <summary>
+        /// "Tutorial" with its hidden "TutorialPrompt" text.
+        /// </summary>
+        public static TutorialController BuildTutorial()
+        {
+            GameObject tutorial = MakeUi("Tutorial", null);
+            TutorialController controller = tutorial.AddComponent<TutorialController>();
+            controller.PromptText = MakeText("TutorialPrompt", tutorial.transform);
+            controller.PromptText.gameObject.SetActive(false);
+            return controller;
+        }
+
+        /// <summary>
+        /// Inactive "LevelCompleteScene" holding the "Palaroid" card with its "Screenshot",
+        /// "ShareButton" and "NextButton".
+        /// </summary>
+        public static LevelCompleteSceneController BuildLevelCompleteScene()
+        {
+            GameObject scene = MakePopup("LevelCompleteScene", null);
+            LevelCompleteSceneController controller = scene.AddComponent<LevelCompleteSceneController>();
+            GameObject card = MakeUi("Palaroid", scene.transform);
+            controller.Palaroid = card.AddComponent<PalaroidController>();
+            controller.Screenshot = MakeUi("Screenshot", card.transform).AddComponent<RawImage>();
+            controller.Palaroid.ShareButton = MakeButton("ShareButton", card.transform, controller.ShareButtonListener);
+            controller.Palaroid.NextButton = MakeButton("NextButton", card.transform, controller.NextButtonListener);
+            scene.SetActive(false);
+            return controller;
+        }
+
+        /// <summary>
+        /// Inactive "HintPopup": HintWatchButton, HintCloseButton.
+        /// </summary>
+        public static HintPopupController BuildHintPopup()
+        {
+            GameObject popup = MakePopup("HintPopup", null);
+            HintPopupController controller = popup.AddComponent<HintPopupController>();
+            MakeButton("HintWatchButton", popup.transform, controller.WatchButtonListener);
+            MakeButton("HintCloseButton", popup.transform, controller.CloseButtonListener);
+            popup.SetActive(false);
+            return controller;
+        }
+
+        /// <summary>
+        /// Inactive "NotifyPopup": NotifyButton, NotifyCloseButton.
+        /// </summary>
+        public static NotifyPopupController BuildNotifyPopup()
+        {
+            GameObject popup = MakePopup("NotifyPopup", null);
+            NotifyPopupController controller = popup.AddComponent<NotifyPopupController>();
+            MakeButton("NotifyButton", popup.transform, controller.NotifyButtonListener);
+            MakeButton("NotifyCloseButton", popup.transform, controller.CloseButtonListener);
+            popup.SetActive(false);
+            return controller;
+        }
+
+        /// <summary>
+        /// Inactive "StuckPopup": UseHintsButton, StuckCloseButton.
+        /// </summary>
+        public static UseHintsPopupController BuildUseHintsPopup()
+        {
+            GameObject popup = MakePopup("StuckPopup", null);
+            UseHintsPopupController controller = popup.AddComponent<UseHintsPopupController>();
+            MakeButton("UseHintsButton", popup.transform, controller.UseButtonListener);
+            MakeButton("StuckCloseButton", popup.transform, controller.CloseButtonListener);
+            popup.SetActive(false);
+            return controller;
+        }
+
+        /// <summary>
+        /// Inactive "RemoveAdsPopup": PopupRemoveAdsButton, RemoveAdsCloseButton.
+        /// </summary>
+        public static RemoveAdsPopupController BuildRemoveAdsPopup()
+        {
+            GameObject popup = MakePopup("RemoveAdsPopup", null);
+            RemoveAdsPopupController controller = popup.AddComponent<RemoveAdsPopupController>();
+            MakeButton("PopupRemoveAdsButton", popup.transform, controller.RemoveAdsButtonListener);
+            MakeButton("RemoveAdsCloseButton", popup.transform, controller.CloseButtonListener);
+            popup.SetActive(false);
+            return controller;
+        }
+
+        /// <summary>
+        /// Inactive "FreeHintsPopup": FreeHintsAmountText, FreeHintsBulb, FreeHintsUseButton.
+        /// </summary>
+        public static FreeHintsPopupController BuildFreeHintsPopup()
+        {
+            GameObject popup = MakePopup("FreeHintsPopup", null);
+            FreeHintsPopupController controller = popup.AddComponent<FreeHintsPopupController>();
+            controller.AmountText = MakeText("FreeHintsAmountText", popup.transform);
+            controller.BulbImage = MakeUi("FreeHintsBulb", popup.transform).AddComponent<Image>();
+            controller.BulbImage.sprite = new Sprite();
+            MakeButton("FreeHintsUseButton", popup.transform, controller.UseButtonListener);
+            popup.SetActive(false);
+            return controller;
+        }
+
+        /// <summary>
+        /// Inactive "RatePopup": PopupRateButton, RateLaterButton ("RateButton" is the intro's).
+        /// </summary>
+        public static RatePopupController BuildRatePopup()
+        {
+            GameObject popup = MakePopup("RatePopup", null);
+            RatePopupController controller = popup.AddComponent<RatePopupController>();
+            MakeButton("PopupRateButton", popup.transform, controller.RateButtonListener);
+            MakeButton("RateLaterButton", popup.transform, controller.LaterButtonListener);
+            popup.SetActive(false);
+            return controller;
+        }
+
+        /// <summary>
+        /// Inactive popup named name; its button is name without "Popup" plus "OkButton"
+        /// ("NewMechanics1Popup" -> "NewMechanics1OkButton").
+        /// </summary>
+        public static SimplePopup BuildSimplePopup(string name)
+        {
+            GameObject popup = MakePopup(name, null);
+            SimplePopup controller = popup.AddComponent<SimplePopup>();
+            MakeButton(name.Replace("Popup", string.Empty) + "OkButton", popup.transform, controller.SubmitButtonListener);
+            popup.SetActive(false);
+            return controller;
+        }
+    }
+}
