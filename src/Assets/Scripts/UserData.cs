@@ -631,6 +631,10 @@ namespace Assets.Scripts
 
 			_nativesController.GooglePlaySaveController.GameSaveLoadedAction         += GameSaveLoadedListener;
 			_nativesController.GooglePlaySaveController.GameSaveConflictLoadedAction += GameSaveConflictLoadedListener;
+			_nativesController.ICloudSaveController.GameSaveLoadedAction -= ICloudGameSaveLoadedListener;
+			_nativesController.ICloudSaveController.GameSaveConflictLoadedAction -= ICloudGameSaveConflictLoadedListener;
+			_nativesController.ICloudSaveController.GameSaveLoadedAction += ICloudGameSaveLoadedListener;
+			_nativesController.ICloudSaveController.GameSaveConflictLoadedAction += ICloudGameSaveConflictLoadedListener;
 		}
 
 		void SteamStatsReceivedListener()
@@ -748,6 +752,7 @@ namespace Assets.Scripts
 			}
 
 			_nativesController.GooglePlaySaveController.CreateNewSnapshot(_gameData);
+			_nativesController.ICloudSaveController.Save(_gameData);
 		}
 
 		public delegate void HintsUpdatedAction(int amount);

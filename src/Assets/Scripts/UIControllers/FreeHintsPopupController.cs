@@ -14,6 +14,14 @@ namespace Assets.Scripts.UIControllers
 
         public event UseAction UseListener;
 
+        /// <summary>
+        /// GameController adds its handlers each time it shows the popup, so they last one showing.
+        /// </summary>
+        private void OnDisable()
+        {
+            UseListener = null;
+        }
+
         public Text AmountText;
 
         public Image BulbImage;

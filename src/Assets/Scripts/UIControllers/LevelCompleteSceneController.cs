@@ -17,6 +17,15 @@ namespace Assets.Scripts.UIControllers
 
         public event ShareAction ShareListener;
 
+        /// <summary>
+        /// GameController adds its handlers each time it shows the popup, so they last one showing.
+        /// </summary>
+        private void OnDisable()
+        {
+            NextListener = null;
+            ShareListener = null;
+        }
+
         public PalaroidController Palaroid;
 
         public RawImage Screenshot;

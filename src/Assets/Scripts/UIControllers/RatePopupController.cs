@@ -15,6 +15,15 @@ namespace Assets.Scripts.UIControllers
 
         public event LaterAction LaterListener;
 
+        /// <summary>
+        /// GameController adds its handlers each time it shows the popup, so they last one showing.
+        /// </summary>
+        private void OnDisable()
+        {
+            RateListener = null;
+            LaterListener = null;
+        }
+
         public void RateButtonListener()
         {
             if (RateListener != null)

@@ -15,6 +15,15 @@ namespace Assets.Scripts.UIControllers
 
         public event CloseAction CloseListener;
 
+        /// <summary>
+        /// GameController adds its handlers each time it shows the popup, so they last one showing.
+        /// </summary>
+        private void OnDisable()
+        {
+            RemoveAdsListener = null;
+            CloseListener = null;
+        }
+
         public void RemoveAdsButtonListener()
         {
             if (RemoveAdsListener != null)

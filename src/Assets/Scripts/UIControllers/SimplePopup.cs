@@ -11,6 +11,14 @@ namespace Assets.Scripts.UIControllers
 
         public event SubmitAction SubmitListener;
 
+        /// <summary>
+        /// GameController adds its handlers each time it shows the popup, so they last one showing.
+        /// </summary>
+        private void OnDisable()
+        {
+            SubmitListener = null;
+        }
+
         public void SubmitButtonListener()
         {
             if (SubmitListener != null)

@@ -157,6 +157,7 @@ namespace Assets.Scripts.Utils
         {
             _userData.InitCloud();
             GooglePlaySaveController.Load();
+            ICloudSaveController.Load();
         }
 
         private interface INatives

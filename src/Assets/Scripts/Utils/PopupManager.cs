@@ -115,10 +115,11 @@ namespace Assets.Scripts.Utils
 
         public void AcceptChristmasPackButtonListener()
         {
+            ChristmasPackAction listener = ChristmasPackListener;
             HidePopup(ChristmasPopup);
-            if (ChristmasPackListener != null)
+            if (listener != null)
             {
-                ChristmasPackListener();
+                listener();
             }
         }
 
@@ -163,6 +164,15 @@ namespace Assets.Scripts.Utils
         {
             _popups.Remove(popup);
             popup.SetActive(false);
+            // Their callers add a handler each time they show these two, so it lasts one showing.
+            if (popup == ChristmasPopup)
+            {
+                ChristmasPackListener = null;
+            }
+            else if (popup == PremiumPopup)
+            {
+                BuyPremiumListener = null;
+            }
         }
     }
 }
