@@ -5,6 +5,14 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
+        public AudioClip()
+        {
+        }
+
+        public AudioClip(string name)
+        {
+            this.name = name;
+        }
     }
 
     public class AudioSource : Behaviour
@@ -51,8 +59,7 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        RGB24 = 3,
-        RGBA32 = 4
+        RGB24 = 3
     }
 
     public class Texture2D : Texture

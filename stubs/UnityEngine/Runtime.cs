@@ -10,7 +10,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime => deltaTime;
         public static float time => (float)Engine._time;
         public static float realtimeSinceStartup => (float)Engine._time;
-        public static int frameCount => (int)Engine._frame;
     }
 
     public static class Application
