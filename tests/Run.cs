@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Scripts;
+using GamePlayer;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// One run of the game through the player, in a fresh data folder, with PlayerPrefs set
+    /// beforehand as an earlier run would have left them.
+    /// </summary>
+    public class Run
+    {
+        public readonly string DataFolder;
+        public readonly Game Game;
+
+        public Run(Dictionary<string, int> prefs = null, Options options = null, Action<string> files = null)
+        {
+            options = options ?? new Options();
+            DataFolder = options.DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Engine.Reset(DataFolder);
+            foreach (KeyValuePair<string, int> pref in prefs ?? new Dictionary<string, int>())
+            {
+                PlayerPrefs.SetInt(pref.Key, pref.Value);
+            }
+            PlayerPrefs.Save();
+            files?.Invoke(DataFolder);
+            Game = new Game(options);
+        }
+
+        /// <summary>
+        /// A run that has played the intro video and stands in IntroScene.
+        /// </summary>
+        public static Run Intro(Dictionary<string, int> prefs = null, Options options = null)
+        {
+            Run run = new Run(prefs, options);
+            run.Do("wait 4");
+            Assert.Equal("IntroScene", Engine.ActiveScene);
+            return run;
+        }
+
+        /// <summary>
+        /// A run that has pressed play and stands in GameScene, at the given level of the main map
+        /// with the tutorial passed (or the tutorial itself for level -1).
+        /// </summary>
+        public static Run Level(int level, Dictionary<string, int> prefs = null, Options options = null)
+        {
+            prefs = prefs ?? new Dictionary<string, int>();
+            if (level >= 0)
+            {
+                prefs["isIntroLevelPassed"] = 1;
+                prefs["currentLevel"] = level;
+                prefs["lastLevel"] = Math.Max(level, prefs.GetValueOrDefault("lastLevel"));
+            }
+            Run run = Intro(prefs, options);
+            run.Do("click PlayButton", "wait 5");
+            Assert.Equal("GameScene", Engine.ActiveScene);
+            return run;
+        }
+
+        public Run Do(params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                Game.Do(command);
+            }
+            return this;
+        }
+
+        /// <summary>
+        /// Swipes each direction in turn, letting each move finish.
+        /// </summary>
+        public Run Swipe(params string[] directions)
+        {
+            foreach (string direction in directions)
+            {
+                Do("swipe " + direction, "wait 1");
+            }
+            return this;
+        }
+
+        public static T Find<T>() where T : UnityEngine.Object
+        {
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
+        public static UserData User
+        {
+            get { return Find<UserData>(); }
+        }
+
+        public static bool Shown(string name)
+        {
+            return Engine.Objects.Any(o => o.name == name && o.activeInHierarchy);
+        }
+    }
+}
