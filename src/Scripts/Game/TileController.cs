@@ -98,7 +98,7 @@ namespace Scripts.Game
 
         private ColorBallVO CreateColorBall()
         {
-            GameObject ball = (GameObject)Instantiate(ColorBallObject, transform.position, Quaternion.identity);
+            GameObject ball = Instantiate(ColorBallObject, transform.position, Quaternion.identity);
             ball.transform.SetParent(transform.parent, true);
             ball.name = "ColorBall" + _model.Id;
             ColorBallVO colorBall = ball.GetComponent<ColorBallVO>();
@@ -162,6 +162,7 @@ namespace Scripts.Game
             ColorPicker.transform.localPosition = Vector3.zero;
             ColorPicker.transform.localRotation = Quaternion.identity;
             ColorPicker.SetActive(_model.IsColorPicker || _model.Type == TileType.HintCollect);
+            ColorPickerPlaceholder.SetActive(ColorPicker.activeSelf);
 
             Hole.transform.DOKill(false);
             Hole.transform.localScale = Vector3.one;
