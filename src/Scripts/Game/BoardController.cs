@@ -191,9 +191,8 @@ namespace Scripts.Game
                 ((TileController)tile.Controller).SetColorBall(null);
                 colorBallVO.gameObject.transform.DOMove(finalTile.Obj.transform.position, delay + 0.15f * count).SetEase(Ease.OutCirc).SetDelay(startDelay);
                 ((TileController)finalTile.Controller).SetColorBall(colorBallVO);
-                // The origin is kept on the ball so that Undo can find and clear the tile it
-                // stopped on.
-                colorBallVO.tile = tile;
+                // The tile it stopped on is kept on the ball so that Undo can find and clear it.
+                colorBallVO.tile = finalTile;
                 colorBallVO.gameObject.GetComponent<RotateController>().Stop();
                 // A rolled ball changes the layout, so the running hint animation no longer
                 // applies and is stopped.

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Assets.Scripts.Game.VO
 {
     /// <summary>
-    /// Sits on a colour ball: its colour, and the tile it last rolled from, which undo needs.
+    /// Sits on a colour ball: its colour, and the tile it last rolled to, which undo clears.
     /// </summary>
     public class ColorBallVO : MonoBehaviour
     {
