@@ -3,371 +3,346 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
-namespace DG.Tweening
+namespace DG.Tweening;
+
+public delegate void TweenCallback();
+
+public enum Ease
 {
-    public delegate void TweenCallback();
+    Unset,
+    Linear,
+    OutQuad,
+    InOutQuad,
+    OutCubic,
+    OutCirc,
+    OutExpo,
+    InBack,
+    OutBack
+}
 
-    public enum Ease
+public enum RotateMode
+{
+    Fast,
+    FastBeyond360
+}
+
+public enum PathType
+{
+    Linear
+}
+
+public enum PathMode
+{
+    Full3D,
+    TopDown2D
+}
+
+public class Tween
+{
+    internal Object _target;
+    internal float _duration;
+    internal float _delay;
+    internal Ease _ease = Ease.OutQuad;
+    internal TweenCallback _onStart;
+    internal TweenCallback _onComplete;
+    internal bool _killed;
+    private readonly Func<Action<float>> _begin;
+    private Action<float> _apply;
+    private float _elapsed;
+
+    // begin reads the start value when the tween starts and gives the setter for an eased progress.
+    internal Tween(Object target, float duration, Func<Action<float>> begin)
     {
-        Unset,
-        Linear,
-        OutQuad,
-        InOutQuad,
-        OutCubic,
-        OutCirc,
-        OutExpo,
-        InBack,
-        OutBack
+        _target = target;
+        _duration = duration;
+        _begin = begin;
     }
 
-    public enum RotateMode
+    internal void Update(float deltaTime)
     {
-        Fast,
-        FastBeyond360,
-        WorldAxisAdd,
-        LocalAxisAdd
-    }
-
-    public enum PathType
-    {
-        Linear,
-        CatmullRom
-    }
-
-    public enum PathMode
-    {
-        Ignore,
-        Full3D,
-        TopDown2D,
-        Sidescroller2D
-    }
-
-    public abstract class Tween
-    {
-        internal UnityEngine.Object _target;
-        internal float _duration;
-        internal float _delay;
-        internal Ease _ease = Ease.OutQuad;
-        internal TweenCallback _onStart;
-        internal TweenCallback _onComplete;
-        internal bool _started;
-        internal bool _killed;
-        private float _elapsed;
-
-        // Reads the start value; Apply sets the value at eased progress t (0..1).
-        internal abstract void Begin();
-        internal abstract void Apply(float t);
-
-        public void Kill(bool complete = false)
+        if (Object.IsNull(_target))
         {
-            if (_killed)
-            {
-                return;
-            }
-            if (complete)
-            {
-                Finish();
-            }
             _killed = true;
+            return;
         }
-
-        internal void Update(float deltaTime)
+        _elapsed += deltaTime;
+        if (_apply == null && _elapsed >= _delay - 1e-6f)
         {
-            if (UnityEngine.Object.IsNull(_target))
-            {
-                _killed = true;
-                return;
-            }
-            _elapsed += deltaTime;
-            if (!_started)
-            {
-                if (_elapsed < _delay - 1e-6f)
-                {
-                    return;
-                }
-                _started = true;
-                Begin();
-                _onStart?.Invoke();
-            }
+            Start();
+        }
+        if (_apply != null)
+        {
             float progress = _duration <= 0 ? 1f : (_elapsed - _delay) / _duration;
             if (progress >= 1f - 1e-6f)
             {
-                Finish();
+                Complete();
             }
-            else if (!_killed)
+            else
             {
-                Apply(Evaluate(_ease, progress));
-            }
-        }
-
-        private void Finish()
-        {
-            if (!_started)
-            {
-                _started = true;
-                Begin();
-                _onStart?.Invoke();
-            }
-            _killed = true;
-            Apply(1f);
-            _onComplete?.Invoke();
-        }
-
-        internal static float Evaluate(Ease ease, float t)
-        {
-            const float s = 1.70158f;
-            switch (ease)
-            {
-                case Ease.Linear:
-                    return t;
-                case Ease.InOutQuad:
-                    return t < 0.5f ? 2f * t * t : 1f - (2f - 2f * t) * (2f - 2f * t) / 2f;
-                case Ease.OutCubic:
-                    return 1f - (1f - t) * (1f - t) * (1f - t);
-                case Ease.OutCirc:
-                    return (float)Math.Sqrt(1f - (t - 1f) * (t - 1f));
-                case Ease.OutExpo:
-                    return 1f - (float)Math.Pow(2, -10 * t);
-                case Ease.InBack:
-                    return t * t * ((s + 1f) * t - s);
-                case Ease.OutBack:
-                    t -= 1f;
-                    return t * t * ((s + 1f) * t + s) + 1f;
-                default:
-                    return t * (2f - t);
+                _apply(Evaluate(progress));
             }
         }
     }
 
-    public class Tweener : Tween
+    private void Start()
     {
-        private readonly Func<object> _getter;
-        private readonly Action<object, float> _apply;
-        private object _start;
-
-        internal Tweener(UnityEngine.Object target, float duration, Func<object> getter, Action<object, float> apply)
-        {
-            _target = target;
-            _duration = duration;
-            _getter = getter;
-            _apply = apply;
-        }
-
-        internal override void Begin() => _start = _getter();
-        internal override void Apply(float t) => _apply(_start, t);
+        _apply = _begin();
+        _onStart?.Invoke();
     }
 
-    public static class DOTween
+    internal void Complete()
     {
-        private static readonly List<Tween> _tweens = new List<Tween>();
-        private static bool _registered;
-
-        static DOTween()
+        if (_apply == null)
         {
-            Engine.OnReset(() =>
-            {
-                _tweens.Clear();
-                _registered = false;
-            });
+            Start();
         }
-
-        internal static T Add<T>(T tween) where T : Tween
-        {
-            if (!_registered)
-            {
-                _registered = true;
-                Engine.AddUpdater(Update);
-            }
-            _tweens.Add(tween);
-            return tween;
-        }
-
-        private static void Update()
-        {
-            float deltaTime = Time.deltaTime;
-            foreach (Tween tween in _tweens.ToArray())
-            {
-                if (!tween._killed)
-                {
-                    try
-                    {
-                        tween.Update(deltaTime);
-                    }
-                    catch (Exception e)
-                    {
-                        tween._killed = true;
-                        Engine.Exceptions.Add(e);
-                        Debug.LogException(e);
-                    }
-                }
-            }
-            _tweens.RemoveAll(t => t._killed);
-        }
-
-        internal static int Kill(object target, bool complete)
-        {
-            int count = 0;
-            foreach (Tween tween in _tweens.ToArray())
-            {
-                if (!tween._killed && ReferenceEquals(tween._target, target))
-                {
-                    tween.Kill(complete);
-                    count++;
-                }
-            }
-            return count;
-        }
+        _killed = true;
+        _apply(1f);
+        _onComplete?.Invoke();
     }
 
-    public static class TweenSettingsExtensions
+    private float Evaluate(float t)
     {
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween
+        const float s = 1.70158f;
+        switch (_ease)
         {
-            t._ease = ease == Ease.Unset ? Ease.OutQuad : ease;
-            return t;
-        }
-
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
-        {
-            t._delay = delay;
-            return t;
-        }
-
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t._onStart = action;
-            return t;
-        }
-
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t._onComplete = action;
-            return t;
+            case Ease.Linear:
+                return t;
+            case Ease.InOutQuad:
+                return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
+            case Ease.OutCubic:
+                return 1f - (1f - t) * (1f - t) * (1f - t);
+            case Ease.OutCirc:
+                return (float)Math.Sqrt(1f - (t - 1f) * (t - 1f));
+            case Ease.OutExpo:
+                return 1f - (float)Math.Pow(2, -10 * t);
+            case Ease.InBack:
+                return t * t * ((s + 1f) * t - s);
+            case Ease.OutBack:
+                t -= 1f;
+                return t * t * ((s + 1f) * t + s) + 1f;
+            default:
+                return t * (2f - t);
         }
     }
+}
 
-    public static class ShortcutExtensions
+public class Tweener : Tween
+{
+    internal Tweener(Object target, float duration, Func<Action<float>> begin) : base(target, duration, begin)
     {
-        private static Vector3 Lerp(object start, Vector3 end, float t) => Vector3.LerpUnclamped((Vector3)start, end, t);
+    }
+}
 
-        private static Tweener Make(UnityEngine.Object target, float duration, Func<object> getter, Action<object, float> apply)
+public static class DOTween
+{
+    private static readonly List<Tween> _tweens = new List<Tween>();
+    private static bool _registered;
+
+    static DOTween()
+    {
+        Engine.OnReset(() =>
         {
-            return DOTween.Add(new Tweener(target, duration, getter, apply));
+            _tweens.Clear();
+            _registered = false;
+        });
+    }
+
+    internal static Tweener Add(Object target, float duration, Func<Action<float>> begin)
+    {
+        if (!_registered)
+        {
+            _registered = true;
+            Engine.AddUpdater(Update);
         }
+        Tweener tween = new Tweener(target, duration, begin);
+        _tweens.Add(tween);
+        return tween;
+    }
 
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+    private static void Update()
+    {
+        foreach (Tween tween in _tweens.ToArray())
         {
-            return Make(target, duration, () => target.position, (s, t) => target.position = Lerp(s, endValue, t));
-        }
-
-        public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
-        {
-            return Make(target, duration, () => target.position.y, (s, t) =>
+            if (!tween._killed && !Engine.Guard(() => tween.Update(Time.deltaTime)))
             {
-                Vector3 p = target.position;
-                p.y = Mathf.LerpUnclamped((float)s, endValue, t);
-                target.position = p;
-            });
-        }
-
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
-        {
-            return Make(target, duration, () => target.localPosition.x, (s, t) => target.localPosition.x = Mathf.LerpUnclamped((float)s, endValue, t));
-        }
-
-        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
-        {
-            return Make(target, duration, () => target.localPosition.y, (s, t) => target.localPosition.y = Mathf.LerpUnclamped((float)s, endValue, t));
-        }
-
-        public static Tweener DOScale(this Transform target, float endValue, float duration)
-        {
-            return target.DOScale(new Vector3(endValue, endValue, endValue), duration);
-        }
-
-        public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
-        {
-            return Make(target, duration, () => target.localScale, (s, t) => target.localScale = Lerp(s, endValue, t));
-        }
-
-        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
-        {
-            return Make(target, duration, () => target.eulerAngles, (s, t) => target.rotation = Rotation((Vector3)s, endValue, t, mode));
-        }
-
-        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
-        {
-            return Make(target, duration, () => target.localEulerAngles, (s, t) => target.localRotation = Rotation((Vector3)s, endValue, t, mode));
-        }
-
-        // Fast takes the short way round each axis; FastBeyond360 turns the full amount.
-        private static Quaternion Rotation(Vector3 start, Vector3 end, float t, RotateMode mode)
-        {
-            if (t == 1f)
-            {
-                return Quaternion.Euler(end);
+                tween._killed = true;
             }
-            Vector3 delta = end - start;
-            if (mode == RotateMode.Fast)
+        }
+        _tweens.RemoveAll(t => t._killed);
+    }
+
+    internal static int Kill(object target, bool complete)
+    {
+        List<Tween> killed = _tweens.FindAll(t => !t._killed && ReferenceEquals(t._target, target));
+        foreach (Tween tween in killed)
+        {
+            if (complete)
             {
-                delta = new Vector3(Shortest(delta.x), Shortest(delta.y), Shortest(delta.z));
+                tween.Complete();
             }
-            return Quaternion.Euler(start + delta * t);
+            tween._killed = true;
         }
+        return killed.Count;
+    }
+}
 
-        private static float Shortest(float angle)
+public static class TweenSettingsExtensions
+{
+    public static T SetEase<T>(this T t, Ease ease) where T : Tween
+    {
+        t._ease = ease == Ease.Unset ? Ease.OutQuad : ease;
+        return t;
+    }
+
+    public static T SetDelay<T>(this T t, float delay) where T : Tween
+    {
+        t._delay = delay;
+        return t;
+    }
+
+    public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
+    {
+        t._onStart = action;
+        return t;
+    }
+
+    public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
+    {
+        t._onComplete = action;
+        return t;
+    }
+}
+
+public static class ShortcutExtensions
+{
+    // A tween of one float or one Vector3 read from get at the start and written through set.
+    private static Tweener Float(Object target, float duration, Func<float> get, Action<float> set, float end)
+    {
+        return DOTween.Add(target, duration, () =>
         {
-            angle %= 360f;
-            return angle > 180f ? angle - 360f : angle < -180f ? angle + 360f : angle;
+            float start = get();
+            return t => set(Mathf.LerpUnclamped(start, end, t));
+        });
+    }
+
+    private static Tweener Vector(Object target, float duration, Func<Vector3> get, Action<Vector3> set, Vector3 end)
+    {
+        return DOTween.Add(target, duration, () =>
+        {
+            Vector3 start = get();
+            return t => set(Vector3.LerpUnclamped(start, end, t));
+        });
+    }
+
+    public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+    {
+        return Vector(target, duration, () => target.position, v => target.position = v, endValue);
+    }
+
+    public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
+    {
+        return Float(target, duration, () => target.position.y, v => target.position = new Vector3(target.position.x, v, target.position.z), endValue);
+    }
+
+    public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
+    {
+        return Float(target, duration, () => target.localPosition.x, v => target.localPosition.x = v, endValue);
+    }
+
+    public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false)
+    {
+        return Float(target, duration, () => target.localPosition.y, v => target.localPosition.y = v, endValue);
+    }
+
+    public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
+    {
+        return Vector(target, duration, () => target.anchoredPosition, v => target.anchoredPosition = v, endValue);
+    }
+
+    public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
+    {
+        return Float(target, duration, () => target.localPosition.y, v => target.localPosition.y = v, endValue);
+    }
+
+    public static Tweener DOScale(this Transform target, float endValue, float duration)
+    {
+        return target.DOScale(new Vector3(endValue, endValue, endValue), duration);
+    }
+
+    public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
+    {
+        return Vector(target, duration, () => target.localScale, v => target.localScale = v, endValue);
+    }
+
+    public static Tweener DOFade(this Graphic target, float endValue, float duration)
+    {
+        return Float(target, duration, () => target.color.a, v => target.color.a = v, endValue);
+    }
+
+    public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+    {
+        return DOTween.Add(target, duration, () =>
+        {
+            Func<float, Quaternion> rotation = Rotation(target.eulerAngles, endValue, mode);
+            return t => target.rotation = rotation(t);
+        });
+    }
+
+    public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+    {
+        return DOTween.Add(target, duration, () =>
+        {
+            Func<float, Quaternion> rotation = Rotation(target.localEulerAngles, endValue, mode);
+            return t => target.localRotation = rotation(t);
+        });
+    }
+
+    // Fast takes the short way round each axis; FastBeyond360 turns the full amount.
+    private static Func<float, Quaternion> Rotation(Vector3 start, Vector3 end, RotateMode mode)
+    {
+        Vector3 delta = end - start;
+        if (mode == RotateMode.Fast)
+        {
+            delta = new Vector3(Shortest(delta.x), Shortest(delta.y), Shortest(delta.z));
         }
+        return t => Quaternion.Euler(t == 1f ? end : start + delta * t);
+    }
 
-        public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
+    private static float Shortest(float angle)
+    {
+        angle %= 360f;
+        return angle > 180f ? angle - 360f : angle < -180f ? angle + 360f : angle;
+    }
+
+    // A linear path from the current local position through each point, at constant speed.
+    public static Tweener DOLocalPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D)
+    {
+        return DOTween.Add(target, duration, () =>
         {
-            return Make(target, duration, () => target.anchoredPosition.y, (s, t) =>
+            List<Vector3> points = new List<Vector3> { target.localPosition };
+            points.AddRange(path);
+            float total = 0f;
+            for (int i = 1; i < points.Count; i++)
             {
-                Vector2 p = target.anchoredPosition;
-                p.y = Mathf.LerpUnclamped((float)s, endValue, t);
-                target.anchoredPosition = p;
-            });
-        }
-
-        public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
-        {
-            return Make(target, duration, () => target.anchoredPosition, (s, t) => target.anchoredPosition = Vector2.LerpUnclamped((Vector2)s, endValue, t));
-        }
-
-        public static Tweener DOFade(this Graphic target, float endValue, float duration)
-        {
-            return Make(target, duration, () => target.color.a, (s, t) => target.color.a = Mathf.LerpUnclamped((float)s, endValue, t));
-        }
-
-        // A linear path from the current local position through each point, at constant speed.
-        public static Tweener DOLocalPath(this Transform target, Vector3[] path, float duration, PathType pathType = PathType.Linear, PathMode pathMode = PathMode.Full3D)
-        {
-            return Make(target, duration, () => target.localPosition, (s, t) =>
+                total += Vector3.Distance(points[i - 1], points[i]);
+            }
+            return t =>
             {
-                List<Vector3> points = new List<Vector3> { (Vector3)s };
-                points.AddRange(path);
-                float total = 0f;
-                for (int i = 1; i < points.Count; i++)
-                {
-                    total += Vector3.Distance(points[i - 1], points[i]);
-                }
                 float left = total * t;
-                for (int i = 1; i < points.Count; i++)
+                int i = 1;
+                while (i < points.Count - 1 && left > Vector3.Distance(points[i - 1], points[i]))
                 {
-                    float length = Vector3.Distance(points[i - 1], points[i]);
-                    if (i == points.Count - 1 || left <= length)
-                    {
-                        target.localPosition = t >= 1f ? points[points.Count - 1] : Vector3.LerpUnclamped(points[i - 1], points[i], length > 0 ? left / length : 1f);
-                        return;
-                    }
-                    left -= length;
+                    left -= Vector3.Distance(points[i - 1], points[i]);
+                    i++;
                 }
-            });
-        }
-
-        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
+                float length = Vector3.Distance(points[i - 1], points[i]);
+                target.localPosition = t >= 1f ? points[points.Count - 1] : Vector3.LerpUnclamped(points[i - 1], points[i], length > 0 ? left / length : 1f);
+            };
+        });
     }
+
+    public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
 }

@@ -1,172 +1,180 @@
-// Stand-in for Unity's audio, camera and rendering types (UnityEngine): each records what it was told so it can be read back.
+// Stand-in for Unity's audio, camera, rendering, Sprite and Canvas types (UnityEngine): each records what it was told so it can be read back.
 using System.Collections.Generic;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public class AudioClip : Object
 {
-    public class AudioClip : Object
+    public AudioClip()
     {
-        public AudioClip()
-        {
-        }
-
-        public AudioClip(string name)
-        {
-            this.name = name;
-        }
     }
 
-    public class AudioSource : Behaviour
+    public AudioClip(string name)
     {
-        public AudioClip clip;
-        public bool mute;
-        public bool loop;
-        public float volume = 1f;
-        public List<AudioClip> Played = new List<AudioClip>();
+        this.name = name;
+    }
+}
 
-        public bool isPlaying { get; private set; }
-        public AudioClip LastOneShot { get; private set; }
+public class AudioSource : Behaviour
+{
+    public AudioClip clip;
+    public bool mute;
+    public bool loop;
+    public float volume = 1f;
+    public List<AudioClip> Played = new List<AudioClip>();
 
-        public void Play()
-        {
-            isPlaying = clip != null;
-            Played.Add(clip);
-        }
+    public bool isPlaying { get; private set; }
+    public AudioClip LastOneShot { get; private set; }
 
-        public void Stop() => isPlaying = false;
-
-        public void PlayOneShot(AudioClip oneShot)
-        {
-            LastOneShot = oneShot;
-            Played.Add(oneShot);
-        }
+    public void Play()
+    {
+        isPlaying = clip != null;
+        Played.Add(clip);
     }
 
-    public static class AudioListener
-    {
-        static AudioListener()
-        {
-            Engine.OnReset(() => pause = false);
-        }
+    public void Stop() => isPlaying = false;
 
-        public static bool pause { get; set; }
+    public void PlayOneShot(AudioClip oneShot)
+    {
+        LastOneShot = oneShot;
+        Played.Add(oneShot);
+    }
+}
+
+public static class AudioListener
+{
+    static AudioListener()
+    {
+        Engine.OnReset(() => pause = false);
     }
 
-    public class Texture : Object
+    public static bool pause { get; set; }
+}
+
+public class Texture : Object
+{
+    public int width { get; protected set; }
+    public int height { get; protected set; }
+}
+
+public enum TextureFormat
+{
+    RGB24 = 3
+}
+
+public class Texture2D : Texture
+{
+    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
     {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
+        this.width = width;
+        this.height = height;
     }
 
-    public enum TextureFormat
+    public RenderTexture ReadFrom { get; private set; }
+    public bool Applied { get; private set; }
+
+    public void ReadPixels(Rect source, int destX, int destY) => ReadFrom = RenderTexture.active;
+    public void Apply() => Applied = true;
+}
+
+public class RenderTexture : Texture
+{
+    static RenderTexture()
     {
-        RGB24 = 3
+        Engine.OnReset(() => active = null);
     }
 
-    public class Texture2D : Texture
+    public RenderTexture(int width, int height, int depth)
     {
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
-        public RenderTexture ReadFrom { get; private set; }
-        public bool Applied { get; private set; }
-
-        public void ReadPixels(Rect source, int destX, int destY) => ReadFrom = RenderTexture.active;
-        public void Apply() => Applied = true;
+        this.width = width;
+        this.height = height;
     }
 
-    public class RenderTexture : Texture
+    public static RenderTexture active { get; set; }
+    public int RenderCount { get; internal set; }
+}
+
+public class Camera : Behaviour
+{
+    public RenderTexture targetTexture;
+    public float orthographicSize = 5f;
+    public float fieldOfView = 60f;
+    public int RenderCount { get; private set; }
+
+    // The first live camera on an object tagged "MainCamera", else the first live camera.
+    public static Camera main
     {
-        static RenderTexture()
+        get
         {
-            Engine.OnReset(() => active = null);
-        }
-
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
-        public static RenderTexture active { get; set; }
-        public int RenderCount { get; internal set; }
-    }
-
-    public class Camera : Behaviour
-    {
-        public RenderTexture targetTexture;
-        public float orthographicSize = 5f;
-        public float fieldOfView = 60f;
-        public int RenderCount { get; private set; }
-
-        // The first live camera on an object tagged "MainCamera", else the first live camera.
-        public static Camera main
-        {
-            get
+            Camera[] cameras = FindObjectsOfType<Camera>();
+            foreach (Camera camera in cameras)
             {
-                Camera[] cameras = FindObjectsOfType<Camera>();
-                foreach (Camera camera in cameras)
+                if (camera.enabled && camera.gameObject.tag == "MainCamera")
                 {
-                    if (camera.enabled && camera.gameObject.tag == "MainCamera")
-                    {
-                        return camera;
-                    }
+                    return camera;
                 }
-                return cameras.Length > 0 ? cameras[0] : null;
             }
+            return cameras.Length > 0 ? cameras[0] : null;
         }
+    }
 
-        public void Render()
+    public void Render()
+    {
+        RenderCount++;
+        if (targetTexture != null)
         {
-            RenderCount++;
-            if (targetTexture != null)
-            {
-                targetTexture.RenderCount++;
-            }
+            targetTexture.RenderCount++;
         }
     }
+}
 
-    public class Material : Object
+public class Material : Object
+{
+    public Color color = Color.white;
+    public Texture mainTexture;
+}
+
+public class Renderer : Component
+{
+    public Material material;
+    public bool enabled = true;
+}
+
+public class MeshRenderer : Renderer
+{
+}
+
+public class SpriteRenderer : Renderer
+{
+    public Color color = Color.white;
+    public Sprite sprite;
+}
+
+public class Light : Behaviour
+{
+    public Color color = Color.white;
+    public float intensity = 1f;
+}
+
+public class ParticleSystem : Component
+{
+    public bool isPlaying { get; private set; }
+    public int PlayCount { get; private set; }
+
+    public void Play()
     {
-        public Color color = Color.white;
-        public Texture mainTexture;
+        isPlaying = true;
+        PlayCount++;
     }
 
-    public class Renderer : Component
-    {
-        public Material material;
-        public bool enabled = true;
-    }
+    public void Stop() => isPlaying = false;
+}
 
-    public class MeshRenderer : Renderer
-    {
-    }
+public class Sprite : Object
+{
+}
 
-    public class SpriteRenderer : Renderer
-    {
-        public Color color = Color.white;
-        public Sprite sprite;
-    }
-
-    public class Light : Behaviour
-    {
-        public Color color = Color.white;
-        public float intensity = 1f;
-    }
-
-    public class ParticleSystem : Component
-    {
-        public bool isPlaying { get; private set; }
-        public int PlayCount { get; private set; }
-
-        public void Play()
-        {
-            isPlaying = true;
-            PlayCount++;
-        }
-
-        public void Stop() => isPlaying = false;
-    }
+public class Canvas : Behaviour
+{
+    public Camera worldCamera;
 }

@@ -1,174 +1,66 @@
-// Stand-in for Unity's UI and events (UnityEngine.UI, UnityEngine.Events): UnityEvent with persistent listeners, Canvas, Graphic, Image, Text, Selectable, Button, Toggle.
-using System;
-using System.Collections.Generic;
+// Stand-in for Unity's UI (UnityEngine.UI): Graphic, Image, RawImage, Text, Selectable, Button, Toggle.
+using UnityEngine.Events;
 
-namespace UnityEngine.Events
+namespace UnityEngine.UI;
+
+public class Graphic : MonoBehaviour
 {
-    public delegate void UnityAction();
+    public Color color = Color.white;
+}
 
-    public delegate void UnityAction<T0>(T0 arg0);
+public class Image : Graphic
+{
+    public Sprite sprite;
+    public float fillAmount = 1f;
+}
 
-    public enum UnityEventCallState
+public class RawImage : Graphic
+{
+    public Texture texture;
+}
+
+public class Text : Graphic
+{
+    public string text = "";
+    public int fontSize = 14;
+}
+
+public class Selectable : MonoBehaviour
+{
+    public bool interactable = true;
+}
+
+public class Button : Selectable
+{
+    public UnityEvent onClick = new UnityEvent();
+
+    // What a tap does: nothing unless the button is interactable and shown.
+    public bool Click()
     {
-        Off = 0,
-        EditorAndRuntime = 1,
-        RuntimeOnly = 2
-    }
-
-    public abstract class UnityEventBase
-    {
-        // Persistent listeners are the ones a scene wires in the inspector; the others are added at run time.
-        internal List<Delegate> _persistent = new List<Delegate>();
-        internal List<UnityEventCallState> _states = new List<UnityEventCallState>();
-        internal List<Delegate> _runtime = new List<Delegate>();
-
-        public int GetPersistentEventCount() => _persistent.Count;
-        public void SetPersistentListenerState(int index, UnityEventCallState state) => _states[index] = state;
-        public void RemoveAllListeners() => _runtime.Clear();
-
-        protected void AddPersistent(Delegate call)
+        if (!interactable || !enabled || gameObject == null || !gameObject.activeInHierarchy)
         {
-            _persistent.Add(call);
-            _states.Add(UnityEventCallState.RuntimeOnly);
+            return false;
         }
-
-        protected List<Delegate> Calls()
-        {
-            List<Delegate> calls = new List<Delegate>();
-            for (int i = 0; i < _persistent.Count; i++)
-            {
-                if (_states[i] != UnityEventCallState.Off)
-                {
-                    calls.Add(_persistent[i]);
-                }
-            }
-            calls.AddRange(_runtime);
-            return calls;
-        }
-
-        // A clone keeps the persistent listeners, pointed at the clone's parts; run-time listeners are dropped.
-        internal UnityEventBase CloneFor(Dictionary<Object, Object> map)
-        {
-            UnityEventBase copy = (UnityEventBase)MemberwiseClone();
-            copy._persistent = new List<Delegate>();
-            copy._states = new List<UnityEventCallState>(_states);
-            copy._runtime = new List<Delegate>();
-            foreach (Delegate call in _persistent)
-            {
-                copy._persistent.Add(call.Target is Object target && map.TryGetValue(target, out Object mapped)
-                    ? Delegate.CreateDelegate(call.GetType(), mapped, call.Method)
-                    : call);
-            }
-            return copy;
-        }
-    }
-
-    public class UnityEvent : UnityEventBase
-    {
-        public void AddListener(UnityAction call) => _runtime.Add(call);
-        public void RemoveListener(UnityAction call) => _runtime.Remove(call);
-        public void AddPersistentListener(UnityAction call) => AddPersistent(call);
-
-        public void Invoke()
-        {
-            foreach (Delegate call in Calls())
-            {
-                ((UnityAction)call)();
-            }
-        }
-    }
-
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) => _runtime.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _runtime.Remove(call);
-        public void AddPersistentListener(UnityAction<T0> call) => AddPersistent(call);
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (Delegate call in Calls())
-            {
-                ((UnityAction<T0>)call)(arg0);
-            }
-        }
+        onClick.Invoke();
+        return true;
     }
 }
 
-namespace UnityEngine
+public class Toggle : Selectable
 {
-    public class Sprite : Object
+    private bool _isOn;
+
+    public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
+
+    public bool isOn
     {
-    }
-
-    public class Canvas : Behaviour
-    {
-        public Camera worldCamera;
-    }
-}
-
-namespace UnityEngine.UI
-{
-    using UnityEngine.Events;
-
-    public class Graphic : MonoBehaviour
-    {
-        public Color color = Color.white;
-    }
-
-    public class Image : Graphic
-    {
-        public Sprite sprite;
-        public float fillAmount = 1f;
-    }
-
-    public class RawImage : Graphic
-    {
-        public Texture texture;
-    }
-
-    public class Text : Graphic
-    {
-        public string text = "";
-        public int fontSize = 14;
-    }
-
-    public class Selectable : MonoBehaviour
-    {
-        public bool interactable = true;
-    }
-
-    public class Button : Selectable
-    {
-        public UnityEvent onClick = new UnityEvent();
-
-        // What a tap does: nothing unless the button is interactable and shown.
-        public bool Click()
+        get => _isOn;
+        set
         {
-            if (!interactable || !enabled || gameObject == null || !gameObject.activeInHierarchy)
+            if (_isOn != value)
             {
-                return false;
-            }
-            onClick.Invoke();
-            return true;
-        }
-    }
-
-    public class Toggle : Selectable
-    {
-        private bool _isOn;
-
-        public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
-
-        public bool isOn
-        {
-            get => _isOn;
-            set
-            {
-                if (_isOn != value)
-                {
-                    _isOn = value;
-                    onValueChanged.Invoke(value);
-                }
+                _isOn = value;
+                onValueChanged.Invoke(value);
             }
         }
     }
