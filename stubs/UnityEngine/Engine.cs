@@ -379,6 +379,7 @@ public static class Engine
         if (co._done)
         {
             _coroutines.Remove(co);
+            _coroutines.Where(c => c._wait == co).ToList().ForEach(Step);
         }
     }
 

@@ -155,11 +155,7 @@ public static class QualitySettings
 
     public static int GetQualityLevel() => _level;
 
-    public static void SetQualityLevel(int index, bool applyExpensiveChanges)
-    {
-        _level = index;
-        Debug.Log("QualitySettings.SetQualityLevel: " + index);
-    }
+    public static void SetQualityLevel(int index, bool applyExpensiveChanges) => _level = index;
 }
 
 public static class RenderSettings
