@@ -1,0 +1,227 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts;
+using Assets.Scripts.Utils;
+using UnityEngine;
+using UnityEngine.UI;
+using GamePlayer;
+using Xunit;
+
+namespace Tests
+{
+    public class IntroTests
+    {
+        private static Transform Obj(string name)
+        {
+            return Engine.Objects.First(o => o.name == name).transform;
+        }
+
+        private static AudioSource Music
+        {
+            get { return Run.Find<AudioSourceController>().GetComponent<AudioSource>(); }
+        }
+
+        [Fact]
+        public void J2_TogglesAndSettingsPopupStoreMusicSoundAndLanguage_BackClosesPopupThenQuits()
+        {
+            Run run = Run.Intro();
+            Assert.True(Music.isPlaying);
+
+            run.Do("toggle MusicToggle", "toggle SoundToggle");
+            Assert.False(Music.isPlaying);
+            Assert.Equal(0, PlayerPrefs.GetInt(UserData.IsMusicOnKey));
+            Assert.Equal(0, PlayerPrefs.GetInt(UserData.IsSoundOnKey));
+
+            run.Do("click SettingsButton");
+            Assert.True(Run.Shown("SettingsPopup"));
+            Assert.False(Run.Find<SettingsPopupController>().MusicToggle.isOn);
+            run.Do("toggle SettingsMusicToggle", "click SettingsLanguageButton", "click SettingsApplyButton");
+            Assert.False(Run.Shown("SettingsPopup"));
+            Assert.True(Music.isPlaying);
+            Assert.True(Run.User.IsMusicEnabled);
+            Assert.False(Run.User.IsSoundEnabled);
+            Assert.Equal(1, Run.User.SelectedLanguage);
+            Assert.Equal("French", I2.Loc.LocalizationManager.CurrentLanguage);
+
+            run.Do("click SettingsButton", "back");
+            Assert.False(Run.Shown("SettingsPopup"));
+            Assert.False(Engine.Quitted);
+            run.Do("back");
+            Assert.True(Engine.Quitted);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void J3_PlayTweensButtonsAway_PlayerGetsUp_LoadingShowsLevel_TileDrops_FreePlayerAt20Plays19()
+        {
+            Run run = Run.Intro(new Dictionary<string, int> { ["isIntroLevelPassed"] = 1, ["lastLevel"] = 20, ["currentLevel"] = 15, [UserData.IsChristmasPopupShownKey] = 1 });
+            Transform play = Obj("PlayButton");
+            float playY = play.localPosition.y;
+
+            run.Do("click PlayButton", "wait 1");
+            Assert.Equal(19, Run.User.SelectedLevel);
+            Assert.True(play.localPosition.y < playY - 250f);
+            Assert.True(Obj("IntroPlayer").localEulerAngles == Vector3.zero);
+            Assert.False(Run.Shown("LoadingScreen"));
+
+            run.Do("wait 2");
+            Assert.True(Run.Shown("LoadingScreen"));
+            Assert.Equal("Level 20", Run.Find<PopupManager>().LoadingTitle.text);
+            Assert.Equal("IntroScene", Engine.ActiveScene);
+            run.Do("wait 0.5");
+            Assert.Equal("GameScene", Engine.ActiveScene);
+            Assert.Equal(19, PlayerPrefs.GetInt("currentLevel"));
+        }
+
+        [Fact]
+        public void J4_PremiumAndRemoveAdsAskBillingWhichAnswersUnpaid_NothingGranted_DeprecatedPlayerSeesRemoveAds()
+        {
+            Run run = Run.Intro();
+            List<string> asked = new List<string>();
+            AndroidInAppPurchaseManager.ActionProductPurchased += r => asked.Add(r.Purchase.SKU);
+            Assert.False(Run.Shown("RemoveAdsButton"));
+
+            run.Do("click PremiumButton", "click PremiumBuyButton", "click RestorePurchasesButton");
+            Assert.True(Run.Shown("PremiumPopup"));
+            Assert.Equal(new[] { StoreController.PremiumId }, asked);
+            Assert.False(Run.User.IsPremium);
+            Assert.Equal(0, Run.User.HintsAvailable);
+            run.Do("click PremiumCloseButton");
+            Assert.False(Run.Shown("PremiumPopup"));
+
+            run = Run.Intro(new Dictionary<string, int> { [UserData.IsDeprecatedKey] = 1 });
+            asked.Clear();
+            AndroidInAppPurchaseManager.ActionProductPurchased += r => asked.Add(r.Purchase.SKU);
+            Assert.False(Run.Shown("PremiumButton"));
+            run.Do("click RemoveAdsButton");
+            Assert.Equal(new[] { StoreController.RemoveAdsId }, asked);
+            Assert.False(Run.User.AdsRemoved);
+            Assert.Empty(Wizzo.Events);
+            Assert.DoesNotContain(GameAnalyticsSDK.GameAnalytics.Events, e => e.StartsWith("business"));
+        }
+
+        [Fact]
+        public void J5_RateOpensStorePage_AchievementsShowsGooglePlayListWhenSignedIn()
+        {
+            Run run = Run.Intro();
+            run.Do("click RateButton");
+            Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.example.app" }, Engine.OpenedUrls);
+
+            Assert.Contains("Google Play achievements:", Log(run, "click AchievementsButton"));
+            Assert.Empty(AndroidDialog.Shown);
+        }
+
+        [Fact]
+        public void J6_IntroOffersChristmasPackPast12_ChristmasLevelHasThemeMusicAndMechanicsPopup()
+        {
+            Run run = Run.Intro(new Dictionary<string, int> { ["isIntroLevelPassed"] = 1, ["lastLevel"] = 13 });
+            Assert.True(Run.Shown("ChristmasPopup"));
+            Assert.Equal("Christmas Pack", Run.Find<PopupManager>().LoadingTitle.text);
+            run.Do("click ChristmasAcceptButton", "wait 0.1");
+            Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
+            Assert.True(Run.User.IsChristmasMap);
+
+            run = Run.Level(0, Christmas(10, 1), new Options { Debug = true });
+            Assert.Equal("Level 11 - Rolling on", Run.Find<PopupManager>().LoadingTitle.text);
+            Assert.Equal("christmas", Run.Find<Assets.Scripts.Game.GameController>().GetComponent<AudioSource>().clip.name);
+            Assert.Contains(Engine.Objects, o => o.GetComponent<Renderer>()?.material?.name == "Theme5Tile");
+            Assert.True(Run.Shown("NewMechanics1Popup"));
+            run.Do("click NewMechanics1OkButton");
+            Assert.False(Run.Shown("NewMechanics1Popup"));
+            Assert.Equal(1, PlayerPrefs.GetInt(UserData.ShowMechanics1PopupKey));
+
+            run.Do("click WinButton", "wait 3", "click NextButton", "wait 2");
+            Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ChristmasRules_GameOffersPackAtLevel12_FreePlayerGoesBackToMapAfterThreeLevels()
+        {
+            Options debug = new Options { Debug = true };
+            Run run = Run.Level(11, null, debug);
+            Assert.False(Run.Shown("ChristmasPopup"));
+            run.Do("click WinButton", "wait 3", "click NextButton", "wait 2");
+            Assert.True(Run.Shown("ChristmasPopup"));
+            run.Do("click ChristmasAcceptButton", "wait 1.5");
+            Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
+            Assert.True(Run.User.IsChristmasMap);
+
+            run = Run.Level(0, Christmas(2, 0), new Options { Debug = true });
+            run.Do("click WinButton", "wait 3", "click NextButton", "wait 2");
+            Assert.Equal(3, Run.User.LastChristmasLevel);
+            Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void J14_DebugShowsWin_BackClosesPopupThenLeavesToMap_HomeOpensIntro()
+        {
+            Run run = Run.Level(5, null, new Options { Debug = true });
+            Assert.Equal("Level 6 - Bright idea", Run.Find<PopupManager>().LoadingTitle.text);
+            Assert.True(Run.Shown("WinButton"));
+            run.Do("click HintButton");
+            Assert.True(Run.Shown("HintPopup"));
+            Assert.False(Run.Shown("ButtonsPanel"));
+            run.Do("back");
+            Assert.False(Run.Shown("HintPopup"));
+            Assert.True(Run.Shown("ButtonsPanel"));
+            run.Do("wait 1");
+            Assert.Equal("GameScene", Engine.ActiveScene);
+            run.Do("click MapButton", "wait 1");
+            Assert.Equal("MapScene", Engine.ActiveScene);
+
+            run = Run.Level(5);
+            Assert.False(Run.Shown("WinButton"));
+            run.Do("click HomeButton", "wait 0.1");
+            Assert.Equal("IntroScene", Engine.ActiveScene);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void J23_PromoStickerSlidesIn_ClickReportsAndOpensPopup_TakingHidesItForGood()
+        {
+            Run run = Run.Intro();
+            RectTransform sticker = Run.Find<CrossPromoController>().buttonTransform;
+            Assert.Equal(-200f, sticker.anchoredPosition.y);
+            run.Do("wait 3");
+            Assert.Equal(0f, sticker.anchoredPosition.y);
+
+            run.Do("click CrossPromoButton");
+            Assert.Contains("design crossPromo:clicked", GameAnalyticsSDK.GameAnalytics.Events);
+            Assert.True(Run.Shown("CrossPromoPopup"));
+            run.Do("click PromoTakeButton");
+            Assert.False(Run.Shown("CrossPromoPopup"));
+            Assert.False(Run.Shown("CrossPromoSticker"));
+            Assert.True(Run.User.IsPromoClicked);
+
+            Run.Intro(new Dictionary<string, int> { [UserData.IsPromoClickedKey] = 1 });
+            Assert.False(Run.Shown("CrossPromoSticker"));
+        }
+
+        private static Dictionary<string, int> Christmas(int level, int premium)
+        {
+            return new Dictionary<string, int>
+            {
+                [UserData.IsChristmasMapKey] = 1, [UserData.IsChristmasPopupShownKey] = 1, [UserData.IsPremiumKey] = premium,
+                ["currentChristmasLevel"] = level, ["lastChristmasLevel"] = level
+            };
+        }
+
+        private static string Log(Run run, params string[] commands)
+        {
+            System.IO.TextWriter console = System.Console.Out;
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.Console.SetOut(log);
+            try
+            {
+                run.Do(commands);
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            return log.ToString();
+        }
+    }
+}
