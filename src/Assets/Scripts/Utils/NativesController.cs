@@ -156,8 +156,10 @@ namespace Assets.Scripts.Utils
         private void InitCloud()
         {
             _userData.InitCloud();
-            GooglePlaySaveController.Load();
+            // iCloud first: the first merge saves to both clouds at once, while the Google Play
+            // snapshot is written only at the end of the frame, after its listing is read.
             ICloudSaveController.Load();
+            GooglePlaySaveController.Load();
         }
 
         private interface INatives
