@@ -123,13 +123,9 @@ namespace Assets.Scripts.Utils
             }
         }
 
-        /// <summary>
-        /// The intro puts the loading screen behind the Christmas popup, so declining lifts both.
-        /// </summary>
         public void CloseChristmasPopupButtonListener()
         {
             HidePopup(ChristmasPopup);
-            StopLoadingScene();
         }
 
         public void BuyPremiumButtonListener()
@@ -168,6 +164,9 @@ namespace Assets.Scripts.Utils
             if (popup == ChristmasPopup)
             {
                 ChristmasPackListener = null;
+                // The intro puts the loading screen behind it, so closing it (button or back)
+                // lifts both; accepting covers the screen again as needed.
+                StopLoadingScene();
             }
             else if (popup == PremiumPopup)
             {
