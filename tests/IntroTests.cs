@@ -49,6 +49,11 @@ namespace Tests
             run.Do("back");
             Assert.True(Engine.Quitted);
             Assert.Empty(Engine.Exceptions);
+
+            Run.Intro(new Dictionary<string, int> { ["lastLevel"] = 13 }).Do("back");
+            Assert.False(Run.Shown("ChristmasPopup"));
+            Assert.False(Run.Shown("LoadingScreen"));
+            Assert.False(Engine.Quitted);
         }
 
         [Fact]
