@@ -160,11 +160,16 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_DebugShowsWin_BackClosesPopupThenLeavesToMap_HomeOpensIntro()
+        public void J14_DebugShowsWin_BackGoesOnFromCardClosesPopupThenLeavesToMap_HomeOpensIntro()
         {
             Run run = Run.Level(5, null, new Options { Debug = true });
             Assert.Equal("Level 6 - Bright idea", Run.Find<PopupManager>().LoadingTitle.text);
             Assert.True(Run.Shown("WinButton"));
+            run.Do("click WinButton", "wait 5");
+            Assert.True(Run.Shown("LevelCompleteScene"));
+            run.Do("back", "wait 2");
+            Assert.False(Run.Shown("LevelCompleteScene"));
+            Assert.Contains("progression Start Level6pack0", GameAnalyticsSDK.GameAnalytics.Events);
             run.Do("click HintButton");
             Assert.True(Run.Shown("HintPopup"));
             Assert.False(Run.Shown("ButtonsPanel"));

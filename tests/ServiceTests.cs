@@ -33,6 +33,15 @@ namespace Tests
         }
 
         /// <summary>
+        /// savedgames.json holding these snapshots (a description is a bare level or GameDataVO JSON).
+        /// </summary>
+        private static void Saves(string folder, params (string Title, string Description, long Stamp)[] saves)
+        {
+            Write(folder, "savedgames.json", Newtonsoft.Json.JsonConvert.SerializeObject(
+                saves.ToDictionary(s => s.Title, s => new { s.Title, s.Description, LastModifiedTimestamp = s.Stamp })));
+        }
+
+        /// <summary>
         /// A swipe (so that restart is offered) and a restart, n times.
         /// </summary>
         private static void Restart(Run run, string swipe, int n)
@@ -143,13 +152,13 @@ namespace Tests
                 Assert.Equal(0, Run.User.InterstitialClosed);
             }
         }
+
         [Fact]
         public void J19_CloudLoadMergesHighest_SavesOneSnapshot_ConflictOnPauseMergesEachCounter()
         {
             Run run = new Run(Prefs(("lastLevel", 3)), null, folder =>
             {
-                Write(folder, "savedgames.json", "{\"Old\":{\"Title\":\"Old\",\"Description\":\"7\",\"LastModifiedTimestamp\":1},"
-                    + "\"Other\":{\"Title\":\"Other\",\"Description\":\"{\\\"LastUnlockedLevel\\\":5,\\\"LastUnlockedChristmasLevel\\\":4}\",\"LastModifiedTimestamp\":2}}");
+                Saves(folder, ("Old", "7", 1), ("Other", "{\"LastUnlockedLevel\":5,\"LastUnlockedChristmasLevel\":4}", 2));
                 Write(folder, "icloud.json", "{\"LastUnlockLevel\":{\"Value\":\"9\",\"Stamp\":1}}");
             });
             run.Do("wait 4");
@@ -161,7 +170,7 @@ namespace Tests
             Assert.Equal("{\"LastUnlockedLevel\":9,\"LastUnlockedChristmasLevel\":4}", (string)File(run, "icloud.json")["LastUnlockLevel"]["Value"]);
 
             long later = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 3600000;
-            Write(run.DataFolder, "savedgames.json", "{\"Roofbot\":{\"Title\":\"Roofbot\",\"Description\":\"{\\\"LastUnlockedLevel\\\":30,\\\"LastUnlockedChristmasLevel\\\":1}\",\"LastModifiedTimestamp\":" + later + "}}");
+            Saves(run.DataFolder, ("Roofbot", "{\"LastUnlockedLevel\":30,\"LastUnlockedChristmasLevel\":1}", later));
             run.Do("pause", "resume", "wait 0.1");
             Assert.Equal(30, Run.User.LastLevel);
             Assert.True(Run.User.IsDeprecated);
@@ -184,7 +193,7 @@ namespace Tests
             })
             {
                 new Run(Prefs(("lastLevel", 12), ("currentLevel", 12), (UserData.IsChristmasPopupShownKey, 1)), null,
-                    folder => Write(folder, "savedgames.json", "{\"S\":{\"Title\":\"S\",\"Description\":" + Newtonsoft.Json.JsonConvert.SerializeObject(remote) + "}}")).Do("wait 4");
+                    folder => Saves(folder, ("S", remote, 1))).Do("wait 4");
                 Assert.Equal((last, selected, deprecated), (Run.User.LastLevel, Run.User.SelectedLevel, Run.User.IsDeprecated));
                 Assert.Empty(Engine.Exceptions);
             }
@@ -226,7 +235,7 @@ namespace Tests
             int second = AndroidNotificationManager.Scheduled[1].Id;
             Assert.Equal(second, PlayerPrefs.GetInt("churn_prevention_2"));
 
-            Run.Level(5, Prefs(("churn_prevention_2", second)), new Options { NotificationId = second });
+            run = Run.Level(5, Prefs(("churn_prevention_2", second)), new Options { NotificationId = second });
             Assert.Contains("design notification:local:churn_prevention_2", Analytics.Events);
             run.Do("click HintButton", "click HintWatchButton");
             Assert.True(Run.Shown("NotifyPopup"));
