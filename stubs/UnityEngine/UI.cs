@@ -41,8 +41,8 @@ public class Button : Selectable
         {
             return false;
         }
-        onClick.Invoke();
-        return true;
+        // The event system logs an exception in a click handler and the game goes on.
+        return Engine.Guard(onClick.Invoke);
     }
 }
 
