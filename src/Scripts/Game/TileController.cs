@@ -181,7 +181,7 @@ namespace Scripts.Game
                 _ownColorBall.transform.DOKill(false);
                 _ownColorBall.transform.position = transform.position;
                 _ownColorBall.GetComponent<RotateController>().Stop();
-                _ownColorBall.tile = null;
+                _ownColorBall.tile = _model;
                 _colorBall = _ownColorBall;
             }
         }
