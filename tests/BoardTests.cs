@@ -147,7 +147,7 @@ namespace Tests
             run.Do("click RateLaterButton", "wait 2");
             Assert.True(Run.Shown("LevelCompleteScene"));
             Assert.NotNull(Obj("Screenshot").GetComponent<RawImage>().texture);
-            Assert.Equal(Vector3.one, Obj("Palaroid").transform.localScale);
+            Near(Vector3.one, Obj("Palaroid").transform.localScale);
 
             run.Do("click NextButton", "wait 2");
             Assert.False(Run.Shown("LevelCompleteScene"));
@@ -163,7 +163,9 @@ namespace Tests
         public void Finish_EveryTwentiethLevelGoesToMap_LastLevelEndsTheGame()
         {
             Run run = Run.Level(19);
-            run.Swipe("left", "left", "down", "right").Do("wait 3", "click RateLaterButton", "wait 2", "click NextButton", "wait 2");
+            run.Swipe("left", "left", "down", "right").Do("wait 3");
+            Assert.True(Run.Shown("RatePopup"));
+            run.Do("click RateLaterButton", "wait 2", "click NextButton", "wait 2");
             Assert.Equal("MapScene", Engine.ActiveScene);
             Assert.Equal((20, 20), (Run.User.SelectedLevel, Run.User.LastLevel));
 
@@ -205,7 +207,7 @@ namespace Tests
         public void Undo_NotBelowLevel3NorOnFilledHole_BridgeStepLowersItsTiles_SlideAndTeleportStepsGoBack()
         {
             Run.Level(2).Swipe("up");
-            Assert.False(Interactable("UndoButton"));
+            Assert.False(Interactable("UndoButton") || Interactable("HintButton"));
 
             Run.Level(0, Christmas(0)).Swipe("right", "right", "right");
             Assert.Equal(5, At);
@@ -224,6 +226,13 @@ namespace Tests
             run.Do("click UndoButton", "wait 2");
             Assert.Equal(1, At);
             Assert.True(Tile(2).IsActive() && Tile(3).IsActive());
+
+            run = Run.Level(5).Swipe("right").Do("wait 1");
+            Assert.False(Run.Shown("HintBulb"));
+            run.Do("click UndoButton", "wait 1.5");
+            Assert.Equal(1, At);
+            Assert.True(Run.Shown("HintBulb"));
+            Near(Obj("Tile2").transform.position + new Vector3(0f, 0.5f, 0f), Obj("HintBulb").transform.position);
 
             run = Run.Level(25).Swipe("right");
             Assert.Equal(3, At);
@@ -266,7 +275,7 @@ namespace Tests
         [Fact]
         public void J11_RestartAndLossRestoreBoardAndPlayer_FailuresCounted_CrossPromoAtTenth()
         {
-            Run run = Run.Level(89, Prefs(UndoKnown, (UserData.LevelFailedKey, 8)));
+            Run run = Run.Level(89, Prefs(UndoKnown, (UserData.LevelFailedKey, 7)));
             run.Swipe("down");
             Assert.True(Player.HasColorPicker());
             run.Do("click RestartButton", "wait 2.5");
@@ -275,12 +284,19 @@ namespace Tests
             Assert.False(Player.HasColorPicker());
             Assert.True(Tile(1).IsActive());
             Assert.Same(Tile(2).ColorPickerPlaceholder.transform, Obj("ColorPicker10").transform.parent);
-            Assert.Equal(9, PlayerPrefs.GetInt(UserData.LevelFailedKey));
+            Assert.Equal(8, PlayerPrefs.GetInt(UserData.LevelFailedKey));
+
+            run.Swipe("down", "left");
+            Assert.True(Board.IsPuzzleSolved);
+            run.Do("click RestartButton", "wait 2.5");
+            Assert.False(Board.IsPuzzleSolved);
+            Assert.True(Tile(4).GetModel().IsColorHole && Run.Shown("Hole10"));
+            Assert.True(Run.Shown("FirstBlock") && Run.Shown("SecondBlock"));
+            Assert.Same(Tile(2).ColorPickerPlaceholder.transform, Obj("ColorPicker10").transform.parent);
 
             run.Swipe("left", "down").Do("wait 3");
             Assert.Equal(1, At);
             Assert.True(Tile(5).IsActive());
-            Assert.True(Tile(4).GetModel().IsColorHole);
             PlayerOn(1f, 3f);
             Assert.Equal(10, PlayerPrefs.GetInt(UserData.LevelFailedKey));
             Assert.True(Run.Shown("CrossPromoPopup"));
@@ -309,7 +325,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_ThreeBonusHintsAtLevel3_HintSpendsOneAndShowsPathToHole()
+        public void J12_ThreeBonusHintsAtLevel3_HintSpendsOneAndShowsThePath()
         {
             Run run = Run.Level(2).Swipe("up", "left", "up").Do("wait 5");
             Assert.Equal(3, Run.User.SelectedLevel);
@@ -345,6 +361,8 @@ namespace Tests
             Assert.Equal(0, Run.User.HintsAvailable);
             GameObject[] particles = Engine.Objects.Where(o => o.name == "HintParticle(Clone)").ToArray();
             Assert.NotEmpty(particles);
+            Assert.All(particles.Select(p => p.transform.position), p => Near(
+                p.x < 0.99f ? new Vector3(Mathf.Max(p.x, 0f), 0f, 1f) : new Vector3(1f, 0f, Mathf.Clamp(p.z, 1f, 2f)), p));
 
             run.Swipe("right", "up", "right").Do("wait 1");
             Assert.False(Run.Shown("SecondBlock"));
@@ -380,7 +398,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_TutorialPromptsRightUpLeftDownAtSteps258_ThenMap()
+        public void J13_TutorialPromptsRightThenUpLeftDownAtItsTurns_ThenMap()
         {
             Run run = Run.Level(-1);
             Text prompt = Obj("TutorialPrompt").GetComponent<Text>();
