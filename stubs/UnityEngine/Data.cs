@@ -42,21 +42,9 @@ public static class PlayerPrefs
     }
 
     public static int GetInt(string key, int defaultValue = 0) => Get(key, "i:") is string v ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-    public static float GetFloat(string key, float defaultValue = 0f) => Get(key, "f:") is string v ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
     public static string GetString(string key, string defaultValue = "") => Get(key, "s:") ?? defaultValue;
     public static void SetInt(string key, int value) => Set(key, "i:" + value.ToString(CultureInfo.InvariantCulture));
-    public static void SetFloat(string key, float value) => Set(key, "f:" + value.ToString("R", CultureInfo.InvariantCulture));
     public static void SetString(string key, string value) => Set(key, "s:" + value);
-    public static bool HasKey(string key) => Values.ContainsKey(key);
-
-    public static void DeleteKey(string key)
-    {
-        if (Values.Remove(key))
-        {
-            Save();
-        }
-    }
-
     public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
 }
 

@@ -22,9 +22,7 @@ public abstract class UnityEventBase
     internal List<UnityEventCallState> _states = new List<UnityEventCallState>();
     internal List<Delegate> _runtime = new List<Delegate>();
 
-    public int GetPersistentEventCount() => _persistent.Count;
     public void SetPersistentListenerState(int index, UnityEventCallState state) => _states[index] = state;
-    public void RemoveAllListeners() => _runtime.Clear();
 
     protected void AddPersistent(Delegate call)
     {

@@ -169,7 +169,6 @@ public struct Color
     }
 
     public static Color white => new Color(1, 1, 1);
-    public static Color black => new Color(0, 0, 0);
     public static Color red => new Color(1, 0, 0);
     public static Color green => new Color(0, 1, 0);
     public static Color yellow => new Color(1, 0.921568632f, 0.0156862754f);
@@ -213,8 +212,6 @@ public static class Mathf
     public static float LerpUnclamped(float a, float b, float t) => t == 1f ? b : a + (b - a) * t;
     public static float PingPong(float t, float length) => length - Math.Abs(t - (float)Math.Floor(t / (2 * length)) * 2 * length - length);
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
-    public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), 1e-6f);
-    public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
 }
 
 public static class ColorUtility

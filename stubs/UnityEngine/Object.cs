@@ -61,8 +61,6 @@ public class Object
 
     public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
 
-    public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-
     public static void DontDestroyOnLoad(Object target)
     {
         GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -224,9 +222,6 @@ public class Transform : Component
         set => SetParent(value, true);
     }
 
-    public int childCount => _children.Count;
-    public Transform GetChild(int index) => _children[index];
-
     public Transform Find(string n)
     {
         Transform t = this;
@@ -345,7 +340,6 @@ public class MonoBehaviour : Behaviour
     }
 
     public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, methodName);
-    public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
     public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
     public void CancelInvoke() => Engine.CancelInvoke(this, null);
     public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);

@@ -18,9 +18,7 @@ public class AudioClip : Object
 public class AudioSource : Behaviour
 {
     public AudioClip clip;
-    public bool mute;
     public bool loop;
-    public float volume = 1f;
     public List<AudioClip> Played = new List<AudioClip>();
 
     public bool isPlaying { get; private set; }
@@ -97,8 +95,6 @@ public class RenderTexture : Texture
 public class Camera : Behaviour
 {
     public RenderTexture targetTexture;
-    public float orthographicSize = 5f;
-    public float fieldOfView = 60f;
     public int RenderCount { get; private set; }
 
     // The first live camera on an object tagged "MainCamera", else the first live camera.
@@ -131,7 +127,6 @@ public class Camera : Behaviour
 public class Material : Object
 {
     public Color color = Color.white;
-    public Texture mainTexture;
 }
 
 public class Renderer : Component
@@ -153,7 +148,6 @@ public class SpriteRenderer : Renderer
 public class Light : Behaviour
 {
     public Color color = Color.white;
-    public float intensity = 1f;
 }
 
 public class ParticleSystem : Component

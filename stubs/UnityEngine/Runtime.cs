@@ -7,7 +7,6 @@ namespace UnityEngine;
 public static class Time
 {
     public static float deltaTime { get; internal set; }
-    public static float unscaledDeltaTime => deltaTime;
     public static float time => (float)Engine._time;
     public static float realtimeSinceStartup => (float)Engine._time;
 }
@@ -74,7 +73,6 @@ public static class Input
     public static Vector3 mousePosition { get; private set; }
 
     public static bool GetMouseButtonDown(int button) => button == 0 && _down;
-    public static bool GetMouseButton(int button) => button == 0 && (_held || _down);
     public static bool GetMouseButtonUp(int button) => button == 0 && _up;
     public static bool GetKeyDown(KeyCode key) => key != KeyCode.None && _key == key;
 

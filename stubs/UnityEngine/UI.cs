@@ -11,7 +11,6 @@ public class Graphic : MonoBehaviour
 public class Image : Graphic
 {
     public Sprite sprite;
-    public float fillAmount = 1f;
 }
 
 public class RawImage : Graphic
