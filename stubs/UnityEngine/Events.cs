@@ -2,91 +2,92 @@
 using System;
 using System.Collections.Generic;
 
-namespace UnityEngine.Events;
-
-public delegate void UnityAction();
-
-public delegate void UnityAction<T0>(T0 arg0);
-
-public enum UnityEventCallState
+namespace UnityEngine.Events
 {
-    Off = 0,
-    EditorAndRuntime = 1,
-    RuntimeOnly = 2
-}
+    public delegate void UnityAction();
 
-public abstract class UnityEventBase
-{
-    // Persistent listeners are the ones a scene wires in the inspector; the others are added at run time.
-    internal List<Delegate> _persistent = new List<Delegate>();
-    internal List<UnityEventCallState> _states = new List<UnityEventCallState>();
-    internal List<Delegate> _runtime = new List<Delegate>();
+    public delegate void UnityAction<T0>(T0 arg0);
 
-    public void SetPersistentListenerState(int index, UnityEventCallState state) => _states[index] = state;
-
-    protected void AddPersistent(Delegate call)
+    public enum UnityEventCallState
     {
-        _persistent.Add(call);
-        _states.Add(UnityEventCallState.RuntimeOnly);
+        Off = 0,
+        EditorAndRuntime = 1,
+        RuntimeOnly = 2
     }
 
-    protected List<Delegate> Calls()
+    public abstract class UnityEventBase
     {
-        List<Delegate> calls = new List<Delegate>();
-        for (int i = 0; i < _persistent.Count; i++)
+        // Persistent listeners are the ones a scene wires in the inspector; the others are added at run time.
+        internal List<Delegate> _persistent = new List<Delegate>();
+        internal List<UnityEventCallState> _states = new List<UnityEventCallState>();
+        internal List<Delegate> _runtime = new List<Delegate>();
+
+        public void SetPersistentListenerState(int index, UnityEventCallState state) => _states[index] = state;
+
+        protected void AddPersistent(Delegate call)
         {
-            if (_states[i] != UnityEventCallState.Off)
+            _persistent.Add(call);
+            _states.Add(UnityEventCallState.RuntimeOnly);
+        }
+
+        protected List<Delegate> Calls()
+        {
+            List<Delegate> calls = new List<Delegate>();
+            for (int i = 0; i < _persistent.Count; i++)
             {
-                calls.Add(_persistent[i]);
+                if (_states[i] != UnityEventCallState.Off)
+                {
+                    calls.Add(_persistent[i]);
+                }
+            }
+            calls.AddRange(_runtime);
+            return calls;
+        }
+
+        // A clone keeps the persistent listeners, pointed at the clone's parts; run-time listeners are dropped.
+        internal UnityEventBase CloneFor(Dictionary<Object, Object> map)
+        {
+            UnityEventBase copy = (UnityEventBase)MemberwiseClone();
+            copy._persistent = new List<Delegate>();
+            copy._states = new List<UnityEventCallState>(_states);
+            copy._runtime = new List<Delegate>();
+            foreach (Delegate call in _persistent)
+            {
+                copy._persistent.Add(call.Target is Object target && map.TryGetValue(target, out Object mapped)
+                    ? Delegate.CreateDelegate(call.GetType(), mapped, call.Method)
+                    : call);
+            }
+            return copy;
+        }
+    }
+
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => _runtime.Add(call);
+        public void RemoveListener(UnityAction call) => _runtime.Remove(call);
+        public void AddPersistentListener(UnityAction call) => AddPersistent(call);
+
+        public void Invoke()
+        {
+            foreach (Delegate call in Calls())
+            {
+                ((UnityAction)call)();
             }
         }
-        calls.AddRange(_runtime);
-        return calls;
     }
 
-    // A clone keeps the persistent listeners, pointed at the clone's parts; run-time listeners are dropped.
-    internal UnityEventBase CloneFor(Dictionary<Object, Object> map)
+    public class UnityEvent<T0> : UnityEventBase
     {
-        UnityEventBase copy = (UnityEventBase)MemberwiseClone();
-        copy._persistent = new List<Delegate>();
-        copy._states = new List<UnityEventCallState>(_states);
-        copy._runtime = new List<Delegate>();
-        foreach (Delegate call in _persistent)
+        public void AddListener(UnityAction<T0> call) => _runtime.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => _runtime.Remove(call);
+        public void AddPersistentListener(UnityAction<T0> call) => AddPersistent(call);
+
+        public void Invoke(T0 arg0)
         {
-            copy._persistent.Add(call.Target is Object target && map.TryGetValue(target, out Object mapped)
-                ? Delegate.CreateDelegate(call.GetType(), mapped, call.Method)
-                : call);
-        }
-        return copy;
-    }
-}
-
-public class UnityEvent : UnityEventBase
-{
-    public void AddListener(UnityAction call) => _runtime.Add(call);
-    public void RemoveListener(UnityAction call) => _runtime.Remove(call);
-    public void AddPersistentListener(UnityAction call) => AddPersistent(call);
-
-    public void Invoke()
-    {
-        foreach (Delegate call in Calls())
-        {
-            ((UnityAction)call)();
-        }
-    }
-}
-
-public class UnityEvent<T0> : UnityEventBase
-{
-    public void AddListener(UnityAction<T0> call) => _runtime.Add(call);
-    public void RemoveListener(UnityAction<T0> call) => _runtime.Remove(call);
-    public void AddPersistentListener(UnityAction<T0> call) => AddPersistent(call);
-
-    public void Invoke(T0 arg0)
-    {
-        foreach (Delegate call in Calls())
-        {
-            ((UnityAction<T0>)call)(arg0);
+            foreach (Delegate call in Calls())
+            {
+                ((UnityAction<T0>)call)(arg0);
+            }
         }
     }
 }
