@@ -23,7 +23,12 @@ namespace Tests
         public Run(Dictionary<string, int> prefs = null, Options options = null, Action<string> files = null)
         {
             options = options ?? new Options();
-            DataFolder = options.DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            string tests = Path.Combine(Path.GetTempPath(), "game-tests");
+            if (Directory.Exists(tests))
+            {
+                Directory.Delete(tests, true);
+            }
+            DataFolder = options.DataFolder = Path.Combine(tests, Guid.NewGuid().ToString("N"));
             Engine.Reset(DataFolder);
             foreach (KeyValuePair<string, int> pref in prefs ?? new Dictionary<string, int>())
             {
