@@ -53,19 +53,6 @@ namespace GamePlayer
             return gameObject;
         }
 
-        public static Button MakeButton(string name, Transform parent, UnityEngine.Events.UnityAction action)
-        {
-            GameObject gameObject = Make(name, parent);
-            gameObject.AddComponent<RectTransform>();
-            gameObject.AddComponent<Image>();
-            Button button = gameObject.AddComponent<Button>();
-            if (action != null)
-            {
-                button.onClick.AddPersistentListener(action);
-            }
-            return button;
-        }
-
         private static void BuildVideoScene(Options options)
         {
             UserData userData = Make("UserData", null).AddComponent<UserData>();
@@ -120,13 +107,13 @@ namespace GamePlayer
             intro.ButtonsSteam = Make("ButtonsSteam", canvas.transform);
             intro.ButtonsSteam.SetActive(false);
 
-            intro.PlayButton = MakeButton("PlayButton", buttons.transform, intro.PlayButtonListener);
-            intro.PremiumButton = MakeButton("PremiumButton", buttons.transform, intro.BuyPremiumButtonListener);
-            intro.RemoveAdsButton = MakeButton("RemoveAdsButton", buttons.transform, intro.BuyRemoveAdsButtonListener);
-            Button settings = MakeButton("SettingsButton", buttons.transform, intro.SettingsButtonListener);
-            Button rate = MakeButton("RateButton", buttons.transform, intro.RateButtonListener);
-            Button achievements = MakeButton("AchievementsButton", buttons.transform, intro.AchievmentButtonListener);
-            Button restore = MakeButton("RestorePurchasesButton", buttons.transform, intro.RestorePurchasesButtonListener);
+            intro.PlayButton = ScreenParts.MakeButton("PlayButton", buttons.transform, intro.PlayButtonListener);
+            intro.PremiumButton = ScreenParts.MakeButton("PremiumButton", buttons.transform, intro.BuyPremiumButtonListener);
+            intro.RemoveAdsButton = ScreenParts.MakeButton("RemoveAdsButton", buttons.transform, intro.BuyRemoveAdsButtonListener);
+            Button settings = ScreenParts.MakeButton("SettingsButton", buttons.transform, intro.SettingsButtonListener);
+            Button rate = ScreenParts.MakeButton("RateButton", buttons.transform, intro.RateButtonListener);
+            Button achievements = ScreenParts.MakeButton("AchievementsButton", buttons.transform, intro.AchievmentButtonListener);
+            Button restore = ScreenParts.MakeButton("RestorePurchasesButton", buttons.transform, intro.RestorePurchasesButtonListener);
             AddTween(intro.PlayButton.gameObject, 300f, 0.2f);
             AddTween(settings.gameObject, -300f, 0.3f);
             AddTween(rate.gameObject, -300f, 0.4f);
@@ -151,7 +138,7 @@ namespace GamePlayer
             promo.buttonTransform.anchoredPosition = new Vector2(0f, -200f);
             promo.promoImage = Make("PromoImage", sticker.transform).AddComponent<Image>();
             promo.promoOverlayImage = Make("PromoOverlay", sticker.transform).AddComponent<Image>();
-            MakeButton("CrossPromoButton", sticker.transform, promo.ShowCrossPromoPopup);
+            ScreenParts.MakeButton("CrossPromoButton", sticker.transform, promo.ShowCrossPromoPopup);
         }
 
         private static void BuildGameScene()
@@ -183,13 +170,13 @@ namespace GamePlayer
 
             GameObject panel = Make("ButtonsPanel", canvas.transform);
             game.ButtonsPanel = panel;
-            game.HintButton = MakeButton("HintButton", panel.transform, game.HintButtonClickListener);
+            game.HintButton = ScreenParts.MakeButton("HintButton", panel.transform, game.HintButtonClickListener);
             Make("HintsText", game.HintButton.transform).AddComponent<Text>();
-            game.RestartButton = MakeButton("RestartButton", panel.transform, game.RestartListener);
-            game.MapButton = MakeButton("MapButton", panel.transform, game.BackToLevelSelectScene);
-            game.HomeButton = MakeButton("HomeButton", panel.transform, game.HomeButtonListener);
-            game.UndoButton = MakeButton("UndoButton", panel.transform, game.UndoButtonListener);
-            game.WinSimulateButton = MakeButton("WinButton", panel.transform, game.SimulateLevelWin);
+            game.RestartButton = ScreenParts.MakeButton("RestartButton", panel.transform, game.RestartListener);
+            game.MapButton = ScreenParts.MakeButton("MapButton", panel.transform, game.BackToLevelSelectScene);
+            game.HomeButton = ScreenParts.MakeButton("HomeButton", panel.transform, game.HomeButtonListener);
+            game.UndoButton = ScreenParts.MakeButton("UndoButton", panel.transform, game.UndoButtonListener);
+            game.WinSimulateButton = ScreenParts.MakeButton("WinButton", panel.transform, game.SimulateLevelWin);
 
             Image hintBlocker = Make("HintBlocker", canvas.transform).AddComponent<Image>();
             hintBlocker.gameObject.SetActive(false);

@@ -28,7 +28,7 @@ namespace GamePlayer
             return MakeUi(name, parent).AddComponent<Text>();
         }
 
-        private static Button MakeButton(string name, Transform parent, UnityAction action)
+        internal static Button MakeButton(string name, Transform parent, UnityAction action)
         {
             GameObject gameObject = MakeUi(name, parent);
             gameObject.AddComponent<Image>().sprite = new Sprite();
