@@ -1,6 +1,7 @@
 // Builds the game's screen objects (popups, loading screen, level-complete card, tutorial, intro
 // player and the kept service objects) as the scenes hold them: every field set, buttons wired as
 // persistent listeners, blank art.
+using System;
 using Assets.Scripts.UIControllers;
 using Assets.Scripts.Utils;
 using Assets.Scripts.Utils.Store;
@@ -161,83 +162,64 @@ namespace GamePlayer
         }
 
         /// <summary>
-        /// Inactive "HintPopup": HintWatchButton, HintCloseButton.
+        /// An inactive popup named name whose buttons call the controller's methods.
         /// </summary>
+        private static T BuildPopup<T>(string name, params (string Button, Func<T, UnityAction> Action)[] buttons) where T : MonoBehaviour
+        {
+            GameObject popup = MakePopup(name, null);
+            T controller = popup.AddComponent<T>();
+            foreach ((string Button, Func<T, UnityAction> Action) button in buttons)
+            {
+                MakeButton(button.Button, popup.transform, button.Action(controller));
+            }
+            popup.SetActive(false);
+            return controller;
+        }
+
         public static HintPopupController BuildHintPopup()
         {
-            GameObject popup = MakePopup("HintPopup", null);
-            HintPopupController controller = popup.AddComponent<HintPopupController>();
-            MakeButton("HintWatchButton", popup.transform, controller.WatchButtonListener);
-            MakeButton("HintCloseButton", popup.transform, controller.CloseButtonListener);
-            popup.SetActive(false);
-            return controller;
+            return BuildPopup<HintPopupController>("HintPopup",
+                ("HintWatchButton", c => c.WatchButtonListener), ("HintCloseButton", c => c.CloseButtonListener));
         }
 
-        /// <summary>
-        /// Inactive "NotifyPopup": NotifyButton, NotifyCloseButton.
-        /// </summary>
         public static NotifyPopupController BuildNotifyPopup()
         {
-            GameObject popup = MakePopup("NotifyPopup", null);
-            NotifyPopupController controller = popup.AddComponent<NotifyPopupController>();
-            MakeButton("NotifyButton", popup.transform, controller.NotifyButtonListener);
-            MakeButton("NotifyCloseButton", popup.transform, controller.CloseButtonListener);
-            popup.SetActive(false);
-            return controller;
+            return BuildPopup<NotifyPopupController>("NotifyPopup",
+                ("NotifyButton", c => c.NotifyButtonListener), ("NotifyCloseButton", c => c.CloseButtonListener));
         }
 
-        /// <summary>
-        /// Inactive "StuckPopup": UseHintsButton, StuckCloseButton.
-        /// </summary>
         public static UseHintsPopupController BuildUseHintsPopup()
         {
-            GameObject popup = MakePopup("StuckPopup", null);
-            UseHintsPopupController controller = popup.AddComponent<UseHintsPopupController>();
-            MakeButton("UseHintsButton", popup.transform, controller.UseButtonListener);
-            MakeButton("StuckCloseButton", popup.transform, controller.CloseButtonListener);
-            popup.SetActive(false);
-            return controller;
+            return BuildPopup<UseHintsPopupController>("StuckPopup",
+                ("UseHintsButton", c => c.UseButtonListener), ("StuckCloseButton", c => c.CloseButtonListener));
         }
 
-        /// <summary>
-        /// Inactive "RemoveAdsPopup": PopupRemoveAdsButton, RemoveAdsCloseButton.
-        /// </summary>
         public static RemoveAdsPopupController BuildRemoveAdsPopup()
         {
-            GameObject popup = MakePopup("RemoveAdsPopup", null);
-            RemoveAdsPopupController controller = popup.AddComponent<RemoveAdsPopupController>();
-            MakeButton("PopupRemoveAdsButton", popup.transform, controller.RemoveAdsButtonListener);
-            MakeButton("RemoveAdsCloseButton", popup.transform, controller.CloseButtonListener);
-            popup.SetActive(false);
-            return controller;
+            return BuildPopup<RemoveAdsPopupController>("RemoveAdsPopup",
+                ("PopupRemoveAdsButton", c => c.RemoveAdsButtonListener), ("RemoveAdsCloseButton", c => c.CloseButtonListener));
         }
 
         /// <summary>
-        /// Inactive "FreeHintsPopup": FreeHintsAmountText, FreeHintsBulb, FreeHintsUseButton.
+        /// With FreeHintsAmountText and FreeHintsBulb.
         /// </summary>
         public static FreeHintsPopupController BuildFreeHintsPopup()
         {
-            GameObject popup = MakePopup("FreeHintsPopup", null);
-            FreeHintsPopupController controller = popup.AddComponent<FreeHintsPopupController>();
-            controller.AmountText = MakeText("FreeHintsAmountText", popup.transform);
-            controller.BulbImage = MakeUi("FreeHintsBulb", popup.transform).AddComponent<Image>();
+            FreeHintsPopupController controller = BuildPopup<FreeHintsPopupController>("FreeHintsPopup",
+                ("FreeHintsUseButton", c => c.UseButtonListener));
+            controller.AmountText = MakeText("FreeHintsAmountText", controller.transform);
+            controller.BulbImage = MakeUi("FreeHintsBulb", controller.transform).AddComponent<Image>();
             controller.BulbImage.sprite = new Sprite();
-            MakeButton("FreeHintsUseButton", popup.transform, controller.UseButtonListener);
-            popup.SetActive(false);
             return controller;
         }
 
         /// <summary>
-        /// Inactive "RatePopup": PopupRateButton, RateLaterButton ("RateButton" is the intro's).
+        /// Its rate button is PopupRateButton: "RateButton" is the intro's.
         /// </summary>
         public static RatePopupController BuildRatePopup()
         {
-            GameObject popup = MakePopup("RatePopup", null);
-            RatePopupController controller = popup.AddComponent<RatePopupController>();
-            MakeButton("PopupRateButton", popup.transform, controller.RateButtonListener);
-            MakeButton("RateLaterButton", popup.transform, controller.LaterButtonListener);
-            popup.SetActive(false);
-            return controller;
+            return BuildPopup<RatePopupController>("RatePopup",
+                ("PopupRateButton", c => c.RateButtonListener), ("RateLaterButton", c => c.LaterButtonListener));
         }
 
         /// <summary>
@@ -246,11 +228,7 @@ namespace GamePlayer
         /// </summary>
         public static SimplePopup BuildSimplePopup(string name)
         {
-            GameObject popup = MakePopup(name, null);
-            SimplePopup controller = popup.AddComponent<SimplePopup>();
-            MakeButton(name.Replace("Popup", string.Empty) + "OkButton", popup.transform, controller.SubmitButtonListener);
-            popup.SetActive(false);
-            return controller;
+            return BuildPopup<SimplePopup>(name, (name.Replace("Popup", string.Empty) + "OkButton", c => c.SubmitButtonListener));
         }
     }
 }
