@@ -31,14 +31,9 @@ namespace Tests
             get { return Board.GetCurrentTile().Id; }
         }
 
-        private static GameObject Obj(string name)
-        {
-            return Engine.Objects.First(o => o.name == name);
-        }
-
         private static TileController Tile(int id)
         {
-            return Obj("Tile" + id).GetComponent<TileController>();
+            return Run.Obj("Tile" + id).GetComponent<TileController>();
         }
 
         private static void Near(Vector3 expected, Vector3 actual)
@@ -48,22 +43,17 @@ namespace Tests
 
         private static void PlayerOn(float x, float z)
         {
-            Near(new Vector3(x, 0.5f, z), Obj("Player").transform.position);
+            Near(new Vector3(x, 0.5f, z), Run.Obj("Player").transform.position);
         }
 
         private static bool Interactable(string button)
         {
-            return Obj(button).GetComponent<Button>().interactable;
-        }
-
-        private static Dictionary<string, int> Prefs(params (string Key, int Value)[] prefs)
-        {
-            return prefs.ToDictionary(p => p.Key, p => p.Value);
+            return Run.Obj(button).GetComponent<Button>().interactable;
         }
 
         private static Dictionary<string, int> Christmas(int level)
         {
-            return Prefs((UserData.IsChristmasMapKey, 1), (UserData.IsChristmasPopupShownKey, 1), (UserData.IsPremiumKey, 1),
+            return Run.Prefs((UserData.IsChristmasMapKey, 1), (UserData.IsChristmasPopupShownKey, 1), (UserData.IsPremiumKey, 1),
                 (UserData.ShowMechanics1PopupKey, 1), (UserData.ShowMechanics2PopupKey, 1),
                 ("currentChristmasLevel", level), ("lastChristmasLevel", level));
         }
@@ -73,11 +63,11 @@ namespace Tests
         [Fact]
         public void J7_LevelBuiltFromData_TilesExitTeleportColoursThemeSceneryCamera_StartTileRisesWithPlayer()
         {
-            Run run = Run.Intro(Prefs(("isIntroLevelPassed", 1), ("currentLevel", 25), ("lastLevel", 25)));
+            Run run = Run.Intro(Run.Prefs(("isIntroLevelPassed", 1), ("currentLevel", 25), ("lastLevel", 25)));
             run.Do("click PlayButton", "wait 3.5");
-            Transform player = Obj("Player").transform;
-            Assert.Same(Obj("Tile1").transform, player.parent);
-            Assert.True(Obj("Tile1").transform.position.y < -0.5f);
+            Transform player = Run.Obj("Player").transform;
+            Assert.Same(Run.Obj("Tile1").transform, player.parent);
+            Assert.True(Run.Obj("Tile1").transform.position.y < -0.5f);
 
             run.Do("wait 2");
             Assert.Null(player.parent);
@@ -86,19 +76,19 @@ namespace Tests
             foreach ((string name, Vector3 at) in new[] { ("Tile1", new Vector3(0, 0, 1)), ("Tile2", new Vector3(1, 0, 1)),
                 ("Tile3", new Vector3(3, 0, 1)), ("Tile4", new Vector3(4, 0, 1)), ("ExitTile(Clone)", new Vector3(4, 0, 0)) })
             {
-                Near(at, Obj(name).transform.position);
+                Near(at, Run.Obj(name).transform.position);
             }
             Assert.True(Run.Shown("FirstBlock") && Run.Shown("SecondBlock"));
             Assert.True(Board.IsPuzzleSolved);
             Assert.True(Tile(2).TeleportMarker.activeSelf && Tile(3).TeleportMarker.activeSelf && !Tile(1).TeleportMarker.activeSelf);
             Assert.Equal(Tile(2).TeleportMarker.name, Tile(3).TeleportMarker.name);
-            Assert.Equal("Theme1Tile", Obj("Tile4").GetComponent<Renderer>().material.name);
-            Assert.Equal("Theme1Finish", Obj("ExitTile(Clone)").GetComponent<Renderer>().material.name);
-            Assert.Equal("Theme1Column", Obj("Column").GetComponent<Renderer>().material.name);
+            Assert.Equal("Theme1Tile", Run.Obj("Tile4").GetComponent<Renderer>().material.name);
+            Assert.Equal("Theme1Finish", Run.Obj("ExitTile(Clone)").GetComponent<Renderer>().material.name);
+            Assert.Equal("Theme1Column", Run.Obj("Column").GetComponent<Renderer>().material.name);
             Assert.True(Run.Shown("level26(Clone)"));
 
             // The camera looks at the middle of the board.
-            Transform camera = Obj("MainCamera").transform;
+            Transform camera = Run.Obj("MainCamera").transform;
             Vector3 seen = camera.position - camera.forward * (camera.position.y / camera.forward.y);
             Near(new Vector3(2f, 0f, 0.5f), seen);
             Assert.Empty(Engine.Exceptions);
@@ -121,7 +111,7 @@ namespace Tests
             run.Do("swipe left", "swipe down", "wait 2");
             Assert.Equal(3, At);
             Assert.False(Player.HasColorPicker());
-            Assert.Same(Obj("Tile4").transform, Obj("ColorPicker10").transform.parent);
+            Assert.Same(Run.Obj("Tile4").transform, Run.Obj("ColorPicker10").transform.parent);
             TileVO hole = Tile(4).GetModel();
             Assert.True(!hole.IsColorHole && hole.IsColorHoleOrigin);
             Assert.True(Board.IsPuzzleSolved);
@@ -136,18 +126,18 @@ namespace Tests
         {
             Run run = Run.Level(9);
             run.Swipe("right", "up");
-            Assert.Same(Obj("ExitTile(Clone)").transform, Obj("Player").transform.parent);
+            Assert.Same(Run.Obj("ExitTile(Clone)").transform, Run.Obj("Player").transform.parent);
             Assert.Equal((10, 10), (Run.User.SelectedLevel, Run.User.LastLevel));
             Assert.True(Run.User.GetBoardHintReceived(9));
             Assert.Equal(1, Run.User.HintsAvailable);
 
             run.Do("wait 2");
-            Assert.True(Obj("Player").transform.position.y > 4f);
+            Assert.True(Run.Obj("Player").transform.position.y > 4f);
             Assert.True(Run.Shown("RatePopup"));
             run.Do("click RateLaterButton", "wait 2");
             Assert.True(Run.Shown("LevelCompleteScene"));
-            Assert.NotNull(Obj("Screenshot").GetComponent<RawImage>().texture);
-            Near(Vector3.one, Obj("Palaroid").transform.localScale);
+            Assert.NotNull(Run.Obj("Screenshot").GetComponent<RawImage>().texture);
+            Near(Vector3.one, Run.Obj("Palaroid").transform.localScale);
 
             run.Do("click NextButton", "wait 2");
             Assert.False(Run.Shown("LevelCompleteScene"));
@@ -232,7 +222,7 @@ namespace Tests
             run.Do("click UndoButton", "wait 1.5");
             Assert.Equal(1, At);
             Assert.True(Run.Shown("HintBulb"));
-            Near(Obj("Tile2").transform.position + new Vector3(0f, 0.5f, 0f), Obj("HintBulb").transform.position);
+            Near(Run.Obj("Tile2").transform.position + new Vector3(0f, 0.5f, 0f), Run.Obj("HintBulb").transform.position);
 
             run = Run.Level(25).Swipe("right");
             Assert.Equal(3, At);
@@ -256,16 +246,16 @@ namespace Tests
             Assert.True(Board.IsPuzzleSolved);
 
             run.Swipe("down", "right");
-            ColorBallVO ball = Obj("ColorBall5").GetComponent<ColorBallVO>();
+            ColorBallVO ball = Run.Obj("ColorBall5").GetComponent<ColorBallVO>();
             Assert.Equal(5, At);
             Assert.Same(ball, Tile(7).GetColorBall());
-            Near(Obj("Tile7").transform.position, ball.transform.position);
+            Near(Run.Obj("Tile7").transform.position, ball.transform.position);
 
             run.Do("click UndoButton", "wait 1");
             Assert.Equal(4, At);
             Assert.Null(Tile(7).GetColorBall());
             Assert.Same(ball, Tile(5).GetColorBall());
-            Near(Obj("Tile5").transform.position, ball.transform.position);
+            Near(Run.Obj("Tile5").transform.position, ball.transform.position);
 
             run.Swipe("right", "down").Do("wait 3");
             Assert.True(Run.User.IsChristmasPackPassed);
@@ -275,7 +265,7 @@ namespace Tests
         [Fact]
         public void J11_RestartAndLossRestoreBoardAndPlayer_FailuresCounted_CrossPromoAtTenth()
         {
-            Run run = Run.Level(89, Prefs(UndoKnown, (UserData.LevelFailedKey, 7)));
+            Run run = Run.Level(89, Run.Prefs(UndoKnown, (UserData.LevelFailedKey, 7)));
             run.Swipe("down");
             Assert.True(Player.HasColorPicker());
             run.Do("click RestartButton", "wait 2.5");
@@ -283,7 +273,7 @@ namespace Tests
             Assert.Equal(0, Board.StepNumber);
             Assert.False(Player.HasColorPicker());
             Assert.True(Tile(1).IsActive());
-            Assert.Same(Tile(2).ColorPickerPlaceholder.transform, Obj("ColorPicker10").transform.parent);
+            Assert.Same(Tile(2).ColorPickerPlaceholder.transform, Run.Obj("ColorPicker10").transform.parent);
             Assert.Equal(8, PlayerPrefs.GetInt(UserData.LevelFailedKey));
 
             run.Swipe("down", "left");
@@ -292,7 +282,7 @@ namespace Tests
             Assert.False(Board.IsPuzzleSolved);
             Assert.True(Tile(4).GetModel().IsColorHole && Run.Shown("Hole10"));
             Assert.True(Run.Shown("FirstBlock") && Run.Shown("SecondBlock"));
-            Assert.Same(Tile(2).ColorPickerPlaceholder.transform, Obj("ColorPicker10").transform.parent);
+            Assert.Same(Tile(2).ColorPickerPlaceholder.transform, Run.Obj("ColorPicker10").transform.parent);
 
             run.Swipe("left", "down").Do("wait 3");
             Assert.Equal(1, At);
@@ -306,7 +296,7 @@ namespace Tests
         [Fact]
         public void Restarts_HintGlowsAtThird_StuckPopupAtFifthOffersHint()
         {
-            Run run = Run.Level(6, Prefs(("hintsAvailable", 1)));
+            Run run = Run.Level(6, Run.Prefs(("hintsAvailable", 1)));
             for (int i = 1; i <= 5; i++)
             {
                 run.Swipe("left").Do("click RestartButton", "wait 2.5");
@@ -339,7 +329,7 @@ namespace Tests
 
             run.Do("click HintButton", "wait 1.5");
             Assert.Equal(2, Run.User.HintsAvailable);
-            Assert.Equal("2", Obj("HintsText").GetComponent<Text>().text);
+            Assert.Equal("2", Run.Obj("HintsText").GetComponent<Text>().text);
             Assert.False(Run.Shown("HintBlocker") || Interactable("HintButton"));
             GameObject[] particles = Engine.Objects.Where(o => o.name == "HintParticle(Clone)").ToArray();
             Assert.NotEmpty(particles);
@@ -350,7 +340,7 @@ namespace Tests
         [Fact]
         public void Hints_EachFilledHoleOpensOneExitBlock_HintShowsTheNextStretchAfterAHole()
         {
-            Run run = Run.Level(0, Prefs(("hintsAvailable", 2)).Concat(Christmas(5)).ToDictionary(p => p.Key, p => p.Value));
+            Run run = Run.Level(0, Run.Prefs(("hintsAvailable", 2)).Concat(Christmas(5)).ToDictionary(p => p.Key, p => p.Value));
             run.Do("click HintButton").Swipe("down", "down");
             Assert.False(Run.Shown("FirstBlock"));
             Assert.True(Run.Shown("SecondBlock"));
@@ -401,7 +391,7 @@ namespace Tests
         public void J13_TutorialPromptsRightThenUpLeftDownAtItsTurns_ThenMap()
         {
             Run run = Run.Level(-1);
-            Text prompt = Obj("TutorialPrompt").GetComponent<Text>();
+            Text prompt = Run.Obj("TutorialPrompt").GetComponent<Text>();
             Assert.True(Run.Shown("TutorialPrompt"));
             Assert.Equal("Swipe Right", prompt.text);
             run.Swipe("right");

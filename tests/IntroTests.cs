@@ -11,11 +11,6 @@ namespace Tests
 {
     public class IntroTests
     {
-        private static Transform Obj(string name)
-        {
-            return Engine.Objects.First(o => o.name == name).transform;
-        }
-
         private static AudioSource Music
         {
             get { return Run.Find<AudioSourceController>().GetComponent<AudioSource>(); }
@@ -60,13 +55,13 @@ namespace Tests
         public void J3_PlayTweensButtonsAway_PlayerGetsUp_LoadingShowsLevel_TileDrops_FreePlayerAt20Plays19()
         {
             Run run = Run.Intro(new Dictionary<string, int> { ["isIntroLevelPassed"] = 1, ["lastLevel"] = 20, ["currentLevel"] = 15, [UserData.IsChristmasPopupShownKey] = 1 });
-            Transform play = Obj("PlayButton");
+            Transform play = Run.Obj("PlayButton").transform;
             float playY = play.localPosition.y;
 
             run.Do("click PlayButton", "wait 1");
             Assert.Equal(19, Run.User.SelectedLevel);
             Assert.True(play.localPosition.y < playY - 250f);
-            Assert.True(Obj("IntroPlayer").localEulerAngles == Vector3.zero);
+            Assert.True(Run.Obj("IntroPlayer").transform.localEulerAngles == Vector3.zero);
             Assert.False(Run.Shown("LoadingScreen"));
 
             run.Do("wait 2");

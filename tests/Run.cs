@@ -90,6 +90,16 @@ namespace Tests
             return this;
         }
 
+        public static Dictionary<string, int> Prefs(params (string Key, int Value)[] prefs)
+        {
+            return prefs.ToDictionary(p => p.Key, p => p.Value);
+        }
+
+        public static GameObject Obj(string name)
+        {
+            return Engine.Objects.First(o => o.name == name);
+        }
+
         public static T Find<T>() where T : UnityEngine.Object
         {
             return UnityEngine.Object.FindObjectOfType<T>();

@@ -17,11 +17,6 @@ namespace Tests
         private const string TitleData = "{\"amountInHint1\":\"3\",\"amountInHint2\":\"9\",\"amountInHint3\":\"20\",\"amountInHint4\":\"130\","
             + "\"levelsPlayedBeforeShowAd\":\"2\",\"restartLevelsBeforeShowAd\":\"1\",\"minutesToWaitBeforeFreeHintOffered\":\"5\"}";
 
-        private static Dictionary<string, int> Prefs(params (string Key, int Value)[] prefs)
-        {
-            return prefs.ToDictionary(p => p.Key, p => p.Value);
-        }
-
         private static JObject File(Run run, string name)
         {
             return JObject.Parse(System.IO.File.ReadAllText(Path.Combine(run.DataFolder, name)));
@@ -64,7 +59,7 @@ namespace Tests
         [Fact]
         public void J15_MovesLossHintShareWinAndLevel2ReachGooglePlayAchievements()
         {
-            Run run = Run.Level(52, Prefs(("hintsAvailable", 1), (UserData.IsUndoIntroducedKey, 1)), new Options { Debug = true });
+            Run run = Run.Level(52, Run.Prefs(("hintsAvailable", 1), (UserData.IsUndoIntroducedKey, 1)), new Options { Debug = true });
             run.Swipe("down", "right").Do("wait 3", "click HintButton", "click WinButton", "wait 3", "click ShareButton", "click NextButton");
             JObject achievements = File(run, "achievements.json");
             Assert.Equal(2, (int)achievements["ACHIEVEMENT_ID_TRAVELER"]["CurrentSteps"]);
@@ -84,7 +79,7 @@ namespace Tests
         [Fact]
         public void J16_LevelStartHintLoseRateShareAndWinReachGameAnalytics()
         {
-            Run run = Run.Level(9, Prefs(("hintsAvailable", 1)), new Options { Debug = true });
+            Run run = Run.Level(9, Run.Prefs(("hintsAvailable", 1)), new Options { Debug = true });
             run.Do("click HintButton").Swipe("right").Do("click RestartButton", "wait 2.5");
             run.Do("click WinButton", "wait 3", "click PopupRateButton", "click ShareButton", "click NextButton", "wait 2");
             Assert.Equal(new[]
@@ -119,7 +114,7 @@ namespace Tests
         [Fact]
         public void J18_InterstitialAfterThreeRestarts_TenthOffersRemoveAdsToDeprecated_VideoGrantsHint()
         {
-            Run run = Run.Level(6, Prefs((UserData.IsDeprecatedKey, 1), (UserData.InterstitialClosedKey, 9)));
+            Run run = Run.Level(6, Run.Prefs((UserData.IsDeprecatedKey, 1), (UserData.InterstitialClosedKey, 9)));
             NoAdTimeGap();
             Restart(run, "left", 3);
             Assert.Equal(9, Run.User.InterstitialClosed);
@@ -143,7 +138,7 @@ namespace Tests
         {
             foreach ((int level, int adsRemoved, bool gap) in new[] { (5, 0, false), (6, 1, false), (6, 0, true) })
             {
-                Run run = Run.Level(level, Prefs((UserData.AdsRemovedKey, adsRemoved)));
+                Run run = Run.Level(level, Run.Prefs((UserData.AdsRemovedKey, adsRemoved)));
                 if (!gap)
                 {
                     NoAdTimeGap();
@@ -156,7 +151,7 @@ namespace Tests
         [Fact]
         public void J19_CloudLoadMergesHighest_SavesOneSnapshot_ConflictOnPauseMergesEachCounter()
         {
-            Run run = new Run(Prefs(("lastLevel", 3)), null, folder =>
+            Run run = new Run(Run.Prefs(("lastLevel", 3)), null, folder =>
             {
                 Saves(folder, ("Old", "7", 1), ("Other", "{\"LastUnlockedLevel\":5,\"LastUnlockedChristmasLevel\":4}", 2));
                 Write(folder, "icloud.json", "{\"LastUnlockLevel\":{\"Value\":\"9\",\"Stamp\":1}}");
@@ -192,7 +187,7 @@ namespace Tests
                 ("5", 12, 12, false), ("20", 20, 19, false), ("25", 25, 25, true), ("{\"LastUnlockedLevel\":120}", 99, 99, true)
             })
             {
-                new Run(Prefs(("lastLevel", 12), ("currentLevel", 12), (UserData.IsChristmasPopupShownKey, 1)), null,
+                new Run(Run.Prefs(("lastLevel", 12), ("currentLevel", 12), (UserData.IsChristmasPopupShownKey, 1)), null,
                     folder => Saves(folder, ("S", remote, 1))).Do("wait 4");
                 Assert.Equal((last, selected, deprecated), (Run.User.LastLevel, Run.User.SelectedLevel, Run.User.IsDeprecated));
                 Assert.Empty(Engine.Exceptions);
@@ -202,7 +197,7 @@ namespace Tests
         [Fact]
         public void J20_PlayFabLoginWithDeviceId_TitleDataSetsHintPacksAdThresholdsAndFreeHintWait()
         {
-            Run run = new Run(Prefs(("isIntroLevelPassed", 1), ("currentLevel", 3), ("lastLevel", 3)), null,
+            Run run = new Run(Run.Prefs(("isIntroLevelPassed", 1), ("currentLevel", 3), ("lastLevel", 3)), null,
                 folder => Write(folder, "titledata.json", TitleData));
             run.Do("wait 4", "click PlayButton", "wait 5");
             string device = System.IO.File.ReadAllText(Path.Combine(run.DataFolder, "DeviceId.txt")).Trim();
@@ -235,7 +230,7 @@ namespace Tests
             int second = AndroidNotificationManager.Scheduled[1].Id;
             Assert.Equal(second, PlayerPrefs.GetInt("churn_prevention_2"));
 
-            run = Run.Level(5, Prefs(("churn_prevention_2", second)), new Options { NotificationId = second });
+            run = Run.Level(5, Run.Prefs(("churn_prevention_2", second)), new Options { NotificationId = second });
             Assert.Contains("design notification:local:churn_prevention_2", Analytics.Events);
             run.Do("click HintButton", "click HintWatchButton");
             Assert.True(Run.Shown("NotifyPopup"));
@@ -258,7 +253,7 @@ namespace Tests
             Assert.Equal(0, QualitySettings.GetQualityLevel());
             Assert.True(Run.User.WeakDevice);
 
-            new Run(Prefs((UserData.WeakDeviceKey, 1))).Do("wait 4");
+            new Run(Run.Prefs((UserData.WeakDeviceKey, 1))).Do("wait 4");
             Assert.Equal(2, QualitySettings.GetQualityLevel());
             Assert.Equal("30 fps (33.3 ms)", GUI.LastLabel);
             Assert.True(GUI.LastStyle.normal.textColor == Color.yellow);
