@@ -236,6 +236,11 @@ namespace Tests
         [Fact]
         public void Balls_OneRollsIntoItsHole_AnotherStopsOnLastFreeTile_UndoRollsItBack()
         {
+            Run.Level(0, Christmas(5)).Swipe("right");
+            Assert.Equal(4, At);
+            Assert.Same(Run.Obj("ColorBall4").GetComponent<ColorBallVO>(), Tile(10).GetColorBall());
+            Assert.Empty(Engine.Exceptions);
+
             Run run = Run.Level(0, Christmas(10)).Swipe("left", "down", "down");
             Assert.Equal(4, At);
             Assert.True(Board.IsPuzzleSolved);
