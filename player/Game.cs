@@ -1,6 +1,7 @@
 // Stands in for the Unity player: loads the first scene, runs frames on simulated time and hands
 // in the input that a player's commands describe.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -121,11 +122,29 @@ namespace GamePlayer
             {
                 Console.WriteLine("no button " + name);
             }
+            else if (Covered(button.gameObject))
+            {
+                Console.WriteLine("covered " + name);
+            }
             else
             {
                 button.Click();
             }
             Engine.Frame();
+        }
+
+        /// <summary>
+        /// As Unity's event system: the tap goes to the topmost object that takes taps, and a shown
+        /// full-screen image (stretched over its parent) drawn after the button covers it. Canvases
+        /// draw by sorting order, then in hierarchy order; within one, later in the hierarchy is on top.
+        /// </summary>
+        private static bool Covered(GameObject button)
+        {
+            List<GameObject> drawn = Engine.Objects.Where(o => o.transform.parent == null)
+                .OrderBy(o => o.GetComponent<Canvas>()?.sortingOrder ?? 0)
+                .SelectMany(o => o.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject)).ToList();
+            return drawn.Skip(drawn.IndexOf(button) + 1).Any(o => o.activeInHierarchy && o.GetComponent<Image>() != null
+                && o.transform is RectTransform rect && rect.anchorMin == Vector2.zero && rect.anchorMax == Vector2.one);
         }
 
         private static T Find<T>(string name) where T : Component

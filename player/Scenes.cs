@@ -125,8 +125,6 @@ namespace GamePlayer
 
             intro.MainTile = Make("MainTile", null);
             intro.Player = ScreenParts.BuildIntroPlayer();
-            intro.Blocker = Make("Blocker", canvas.transform);
-            intro.Blocker.SetActive(false);
             intro.MovementSound = new AudioClip("movement");
             intro.TileSound = new AudioClip("tile");
             Set(intro, "_settingsPopup", ScreenParts.BuildSettingsPopup());
@@ -139,6 +137,8 @@ namespace GamePlayer
             promo.promoImage = Make("PromoImage", sticker.transform).AddComponent<Image>();
             promo.promoOverlayImage = Make("PromoOverlay", sticker.transform).AddComponent<Image>();
             ScreenParts.MakeButton("CrossPromoButton", sticker.transform, promo.ShowCrossPromoPopup);
+            intro.Blocker = ScreenParts.MakePopup("Blocker", canvas.transform);
+            intro.Blocker.SetActive(false);
         }
 
         private static void BuildGameScene()
@@ -170,20 +170,21 @@ namespace GamePlayer
 
             GameObject panel = Make("ButtonsPanel", canvas.transform);
             game.ButtonsPanel = panel;
-            game.HintButton = ScreenParts.MakeButton("HintButton", panel.transform, game.HintButtonClickListener);
-            Make("HintsText", game.HintButton.transform).AddComponent<Text>();
             game.RestartButton = ScreenParts.MakeButton("RestartButton", panel.transform, game.RestartListener);
             game.MapButton = ScreenParts.MakeButton("MapButton", panel.transform, game.BackToLevelSelectScene);
             game.HomeButton = ScreenParts.MakeButton("HomeButton", panel.transform, game.HomeButtonListener);
-            game.UndoButton = ScreenParts.MakeButton("UndoButton", panel.transform, game.UndoButtonListener);
             game.WinSimulateButton = ScreenParts.MakeButton("WinButton", panel.transform, game.SimulateLevelWin);
 
-            Image hintBlocker = Make("HintBlocker", canvas.transform).AddComponent<Image>();
+            // Each blocker covers the buttons before it; the one it leaves free comes after it.
+            Image hintBlocker = ScreenParts.MakePopup("HintBlocker", panel.transform).GetComponent<Image>();
             hintBlocker.gameObject.SetActive(false);
             Set(game, "_hintBlocker", hintBlocker);
-            Image undoBlocker = Make("UndoBlocker", canvas.transform).AddComponent<Image>();
+            game.HintButton = ScreenParts.MakeButton("HintButton", panel.transform, game.HintButtonClickListener);
+            Make("HintsText", game.HintButton.transform).AddComponent<Text>();
+            Image undoBlocker = ScreenParts.MakePopup("UndoBlocker", panel.transform).GetComponent<Image>();
             undoBlocker.gameObject.SetActive(false);
             Set(game, "_undoBlocker", undoBlocker);
+            game.UndoButton = ScreenParts.MakeButton("UndoButton", panel.transform, game.UndoButtonListener);
 
             game.HintGlowController = BoardParts.BuildGlow("HintGlow");
             game.RestartGlowController = BoardParts.BuildGlow("RestartGlow");

@@ -38,10 +38,16 @@ namespace GamePlayer
             return button;
         }
 
-        private static GameObject MakePopup(string name, Transform parent)
+        /// <summary>
+        /// A full-screen image (stretched over its parent) that takes the taps on what it covers.
+        /// </summary>
+        internal static GameObject MakePopup(string name, Transform parent)
         {
             GameObject popup = MakeUi(name, parent);
             popup.AddComponent<Image>().sprite = new Sprite();
+            RectTransform rect = popup.GetComponent<RectTransform>();
+            rect.anchorMin = Vector2.zero;
+            rect.anchorMax = Vector2.one;
             return popup;
         }
 
@@ -49,12 +55,12 @@ namespace GamePlayer
         /// Kept canvas "PopupManager" with the inactive "LoadingScreen" ("LoadingTitle" text) and
         /// popups "ChristmasPopup" (ChristmasAcceptButton, ChristmasCloseButton), "PremiumPopup"
         /// (PremiumBuyButton, PremiumCloseButton), "CrossPromoPopup" (PromoTakeButton,
-        /// PromoCloseButton).
+        /// PromoCloseButton). Its canvas draws above the scenes' canvases.
         /// </summary>
         public static PopupManager BuildPopupManager()
         {
             GameObject root = MakeUi("PopupManager", null);
-            root.AddComponent<Canvas>();
+            root.AddComponent<Canvas>().sortingOrder = 1;
             PopupManager manager = root.AddComponent<PopupManager>();
 
             manager.LoadingScreen = MakePopup("LoadingScreen", root.transform);
@@ -146,11 +152,12 @@ namespace GamePlayer
 
         /// <summary>
         /// Inactive "LevelCompleteScene" holding the "Palaroid" card with its "Screenshot",
-        /// "ShareButton" and "NextButton".
+        /// "ShareButton" and "NextButton"; its canvas draws above PopupManager's loading screen.
         /// </summary>
         public static LevelCompleteSceneController BuildLevelCompleteScene()
         {
             GameObject scene = MakePopup("LevelCompleteScene", null);
+            scene.AddComponent<Canvas>().sortingOrder = 2;
             LevelCompleteSceneController controller = scene.AddComponent<LevelCompleteSceneController>();
             GameObject card = MakeUi("Palaroid", scene.transform);
             controller.Palaroid = card.AddComponent<PalaroidController>();
@@ -214,12 +221,15 @@ namespace GamePlayer
         }
 
         /// <summary>
-        /// Its rate button is PopupRateButton: "RateButton" is the intro's.
+        /// Its rate button is PopupRateButton: "RateButton" is the intro's. Shown, as the card, over
+        /// the loading screen, so its canvas draws above PopupManager's.
         /// </summary>
         public static RatePopupController BuildRatePopup()
         {
-            return BuildPopup<RatePopupController>("RatePopup",
+            RatePopupController controller = BuildPopup<RatePopupController>("RatePopup",
                 ("PopupRateButton", c => c.RateButtonListener), ("RateLaterButton", c => c.LaterButtonListener));
+            controller.gameObject.AddComponent<Canvas>().sortingOrder = 2;
+            return controller;
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace Tests
         public void J7_LevelBuiltFromData_TilesExitTeleportColoursThemeSceneryCamera_StartTileRisesWithPlayer()
         {
             Run run = Run.Intro(Run.Prefs(("isIntroLevelPassed", 1), ("currentLevel", 25), ("lastLevel", 25)));
-            run.Do("click PlayButton", "wait 3.5");
+            run.Do("click ChristmasCloseButton", "click PlayButton", "wait 3.5");
             Transform player = Run.Obj("Player").transform;
             Assert.Same(Run.Obj("Tile1").transform, player.parent);
             Assert.True(Run.Obj("Tile1").transform.position.y < -0.5f);

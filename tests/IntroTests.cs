@@ -81,13 +81,13 @@ namespace Tests
             AndroidInAppPurchaseManager.ActionProductPurchased += r => asked.Add(r.Purchase.SKU);
             Assert.False(Run.Shown("RemoveAdsButton"));
 
-            run.Do("click PremiumButton", "click PremiumBuyButton", "click RestorePurchasesButton");
+            run.Do("click PremiumButton", "click PremiumButton", "click PremiumBuyButton");
             Assert.True(Run.Shown("PremiumPopup"));
             Assert.Equal(new[] { StoreController.PremiumId }, asked);
+            run.Do("click PremiumCloseButton", "click RestorePurchasesButton");
+            Assert.False(Run.Shown("PremiumPopup"));
             Assert.False(Run.User.IsPremium);
             Assert.Equal(0, Run.User.HintsAvailable);
-            run.Do("click PremiumCloseButton");
-            Assert.False(Run.Shown("PremiumPopup"));
 
             run = Run.Intro(new Dictionary<string, int> { [UserData.IsDeprecatedKey] = 1 });
             asked.Clear();
@@ -98,6 +98,18 @@ namespace Tests
             Assert.False(Run.User.AdsRemoved);
             Assert.Empty(Wizzo.Events);
             Assert.DoesNotContain(GameAnalyticsSDK.GameAnalytics.Events, e => e.StartsWith("business"));
+        }
+
+        [Fact]
+        public void Taps_ButtonUnderChristmasPopupOrBlockerGetsNone_PlayTwiceRunsOnce()
+        {
+            Run run = Run.Intro(Run.Prefs(("isIntroLevelPassed", 1), ("currentLevel", 3), ("lastLevel", 13)));
+            run.Do("click PlayButton", "click ChristmasCloseButton", "click PlayButton", "click PlayButton");
+            Assert.Single(Music.Played, clip => clip.name == "movement");
+            run.Do("wait 5").Swipe("up");
+            Assert.True(Run.Shown("UndoBlocker"));
+            run.Do("click HomeButton", "wait 0.1");
+            Assert.Equal("GameScene", Engine.ActiveScene);
         }
 
         [Fact]

@@ -52,7 +52,8 @@ namespace Tests
 
         /// <summary>
         /// A run that has pressed play and stands in GameScene, at the given level of the main map
-        /// with the tutorial passed (or the tutorial itself for level -1).
+        /// with the tutorial passed (or the tutorial itself for level -1); an offered Christmas popup,
+        /// which covers play, is closed first.
         /// </summary>
         public static Run Level(int level, Dictionary<string, int> prefs = null, Options options = null)
         {
@@ -64,6 +65,10 @@ namespace Tests
                 prefs["lastLevel"] = Math.Max(level, prefs.GetValueOrDefault("lastLevel"));
             }
             Run run = Intro(prefs, options);
+            if (Shown("ChristmasPopup"))
+            {
+                run.Do("click ChristmasCloseButton");
+            }
             run.Do("click PlayButton", "wait 5");
             Assert.Equal("GameScene", Engine.ActiveScene);
             return run;

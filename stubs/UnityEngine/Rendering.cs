@@ -171,5 +171,6 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public Camera worldCamera;
+        public int sortingOrder;
     }
 }
