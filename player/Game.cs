@@ -17,6 +17,7 @@ namespace GamePlayer
         public bool Demo;
         public int FrameRate;
         public int NotificationId = -1;
+        public bool NoSignIn;
     }
 
     public class Game
@@ -29,6 +30,7 @@ namespace GamePlayer
             UnityEngine.Debug.isDebugBuild = options.Debug;
             Engine.DeviceFrameRate = options.FrameRate;
             AndroidNotificationManager.LaunchNotificationId = options.NotificationId;
+            GooglePlayConnection.PlayerCancels = options.NoSignIn;
             Scenes.Register(options);
             Engine.LoadFirstScene("VideoScene");
         }

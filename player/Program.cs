@@ -28,8 +28,11 @@ namespace GamePlayer
                     case "--notification":
                         options.NotificationId = int.Parse(args[++i]);
                         break;
+                    case "--no-sign-in":
+                        options.NoSignIn = true;
+                        break;
                     default:
-                        Console.Error.WriteLine("usage: Player [--data DIR] [--debug] [--demo] [--fps N] [--notification ID]");
+                        Console.Error.WriteLine("usage: Player [--data DIR] [--debug] [--demo] [--fps N] [--notification ID] [--no-sign-in]");
                         return 2;
                 }
             }

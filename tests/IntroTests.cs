@@ -113,7 +113,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_RateOpensStorePage_AchievementsShowsGooglePlayListWhenSignedIn()
+        public void J5_RateOpensStorePage_AchievementsShowsGooglePlayListWhenSignedIn_ElseDialog()
         {
             Run run = Run.Intro();
             run.Do("click RateButton");
@@ -121,6 +121,9 @@ namespace Tests
 
             Assert.Contains("Google Play achievements:", Log(run, "click AchievementsButton"));
             Assert.Empty(AndroidDialog.Shown);
+
+            Run.Intro(null, new Options { NoSignIn = true }).Do("click AchievementsButton");
+            Assert.Equal(new[] { "Google Play Services: Player Not Signed In" }, AndroidDialog.Shown);
         }
 
         [Fact]

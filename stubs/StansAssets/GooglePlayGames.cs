@@ -47,15 +47,24 @@ public class GooglePlayConnectionResult
     public string code;
 }
 
-// Sign-in always succeeds; IsConnected stays true for the rest of the run.
+// Sign-in succeeds and IsConnected stays true for the rest of the run, unless the player cancels
+// it (the player's --no-sign-in): then IsConnected stays false.
 public class GooglePlayConnection : Singleton<GooglePlayConnection>
 {
+    public static bool PlayerCancels;
+
     public static event Action<GooglePlayConnectionResult> ActionConnectionResultReceived;
 
     public bool IsConnected { get; private set; }
 
     public void Connect()
     {
+        if (PlayerCancels)
+        {
+            Debug.Log("Google Play: sign-in cancelled by the player");
+            ActionConnectionResultReceived?.Invoke(new GooglePlayConnectionResult { IsSuccess = false, code = "CANCELED" });
+            return;
+        }
         IsConnected = true;
         Debug.Log("Google Play: connected");
         ActionConnectionResultReceived?.Invoke(new GooglePlayConnectionResult { IsSuccess = true, code = "SUCCESS" });
