@@ -12,8 +12,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// One run of the game through the player, in a fresh data folder, with PlayerPrefs set
-    /// beforehand as an earlier run would have left them.
+    /// One run of the game through the player, in a fresh data folder (in the test process's own
+    /// folder, which the run empties), with PlayerPrefs set beforehand as an earlier run would have
+    /// left them.
     /// </summary>
     public class Run
     {
@@ -23,7 +24,7 @@ namespace Tests
         public Run(Dictionary<string, int> prefs = null, Options options = null, Action<string> files = null)
         {
             options = options ?? new Options();
-            string tests = Path.Combine(Path.GetTempPath(), "game-tests");
+            string tests = Path.Combine(Path.GetTempPath(), "game-tests", Environment.ProcessId.ToString());
             if (Directory.Exists(tests))
             {
                 Directory.Delete(tests, true);
