@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts;
 using Assets.Scripts.Game;
@@ -49,13 +48,6 @@ namespace Tests
         private static bool Interactable(string button)
         {
             return Run.Obj(button).GetComponent<Button>().interactable;
-        }
-
-        private static Dictionary<string, int> Christmas(int level)
-        {
-            return Run.Prefs((UserData.IsChristmasMapKey, 1), (UserData.IsChristmasPopupShownKey, 1), (UserData.IsPremiumKey, 1),
-                (UserData.ShowMechanics1PopupKey, 1), (UserData.ShowMechanics2PopupKey, 1),
-                ("currentChristmasLevel", level), ("lastChristmasLevel", level));
         }
 
         private static readonly (string, int) UndoKnown = (UserData.IsUndoIntroducedKey, 1);
@@ -199,7 +191,7 @@ namespace Tests
             Run.Level(2).Swipe("up");
             Assert.False(Interactable("UndoButton") || Interactable("HintButton"));
 
-            Run.Level(0, Christmas(0)).Swipe("right", "right", "right");
+            Run.Christmas(0).Swipe("right", "right", "right");
             Assert.Equal(5, At);
             Assert.True(Board.IsPuzzleSolved);
             Assert.False(Interactable("UndoButton"));
@@ -236,7 +228,7 @@ namespace Tests
         [Fact]
         public void Balls_OneRollsIntoItsHole_AnotherStopsOnLastFreeTile_UndoRollsItBack()
         {
-            Run run = Run.Level(0, Christmas(10)).Swipe("left", "down", "down");
+            Run run = Run.Christmas(10).Swipe("left", "down", "down");
             Assert.Equal(4, At);
             Assert.True(Board.IsPuzzleSolved);
             Assert.False(Tile(6).GetModel().IsColorHole);
@@ -340,7 +332,7 @@ namespace Tests
         [Fact]
         public void Hints_EachFilledHoleOpensOneExitBlock_HintShowsTheNextStretchAfterAHole()
         {
-            Run run = Run.Level(0, Run.Prefs(("hintsAvailable", 2)).Concat(Christmas(5)).ToDictionary(p => p.Key, p => p.Value));
+            Run run = Run.Christmas(5, Run.Prefs(("hintsAvailable", 2)));
             run.Do("click HintButton").Swipe("down", "down");
             Assert.False(Run.Shown("FirstBlock"));
             Assert.True(Run.Shown("SecondBlock"));

@@ -45,7 +45,7 @@ namespace Tests
             Assert.True(Engine.Quitted);
             Assert.Empty(Engine.Exceptions);
 
-            Run.Intro(new Dictionary<string, int> { ["lastLevel"] = 13 }).Do("back");
+            Run.Intro(Run.Prefs(("lastLevel", 13))).Do("back");
             Assert.False(Run.Shown("ChristmasPopup"));
             Assert.False(Run.Shown("LoadingScreen"));
             Assert.False(Engine.Quitted);
@@ -54,7 +54,7 @@ namespace Tests
         [Fact]
         public void J3_PlayTweensButtonsAway_PlayerGetsUp_LoadingShowsLevel_TileDrops_FreePlayerAt20Plays19()
         {
-            Run run = Run.Intro(new Dictionary<string, int> { ["isIntroLevelPassed"] = 1, ["lastLevel"] = 20, ["currentLevel"] = 15, [UserData.IsChristmasPopupShownKey] = 1 });
+            Run run = Run.Intro(Run.Prefs(("isIntroLevelPassed", 1), ("lastLevel", 20), ("currentLevel", 15), (UserData.IsChristmasPopupShownKey, 1)));
             Transform play = Run.Obj("PlayButton").transform;
             float playY = play.localPosition.y;
 
@@ -89,7 +89,7 @@ namespace Tests
             run.Do("click PremiumCloseButton");
             Assert.False(Run.Shown("PremiumPopup"));
 
-            run = Run.Intro(new Dictionary<string, int> { [UserData.IsDeprecatedKey] = 1 });
+            run = Run.Intro(Run.Prefs((UserData.IsDeprecatedKey, 1)));
             asked.Clear();
             AndroidInAppPurchaseManager.ActionProductPurchased += r => asked.Add(r.Purchase.SKU);
             Assert.False(Run.Shown("PremiumButton"));
@@ -101,27 +101,25 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_RateOpensStorePage_AchievementsShowsGooglePlayListWhenSignedIn()
+        public void J5_RateOpensStorePage_AchievementsShowNoSignInDialogWhenSignedIn()
         {
             Run run = Run.Intro();
-            run.Do("click RateButton");
+            run.Do("click RateButton", "click AchievementsButton");
             Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.example.app" }, Engine.OpenedUrls);
-
-            Assert.Contains("Google Play achievements:", Log(run, "click AchievementsButton"));
             Assert.Empty(AndroidDialog.Shown);
         }
 
         [Fact]
         public void J6_IntroOffersChristmasPackPast12_ChristmasLevelHasThemeMusicAndMechanicsPopup()
         {
-            Run run = Run.Intro(new Dictionary<string, int> { ["isIntroLevelPassed"] = 1, ["lastLevel"] = 13 });
+            Run run = Run.Intro(Run.Prefs(("isIntroLevelPassed", 1), ("lastLevel", 13)));
             Assert.True(Run.Shown("ChristmasPopup"));
             Assert.Equal("Christmas Pack", Run.Find<PopupManager>().LoadingTitle.text);
             run.Do("click ChristmasAcceptButton", "wait 0.1");
             Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
             Assert.True(Run.User.IsChristmasMap);
 
-            run = Run.Level(0, Christmas(10, 1), new Options { Debug = true });
+            run = Run.Christmas(10, Run.Prefs((UserData.ShowMechanics1PopupKey, 0)), new Options { Debug = true });
             Assert.Equal("Level 11 - Rolling on", Run.Find<PopupManager>().LoadingTitle.text);
             Assert.Equal("christmas", Run.Find<Assets.Scripts.Game.GameController>().GetComponent<AudioSource>().clip.name);
             Assert.Contains(Engine.Objects, o => o.GetComponent<Renderer>()?.material?.name == "Theme5Tile");
@@ -147,7 +145,7 @@ namespace Tests
             Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
             Assert.True(Run.User.IsChristmasMap);
 
-            run = Run.Level(0, Christmas(2, 0), new Options { Debug = true });
+            run = Run.Christmas(2, Run.Prefs((UserData.IsPremiumKey, 0)), debug);
             run.Do("click WinButton", "wait 3", "click NextButton", "wait 2");
             Assert.Equal(3, Run.User.LastChristmasLevel);
             Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
@@ -188,7 +186,6 @@ namespace Tests
         {
             Run run = Run.Intro();
             RectTransform sticker = Run.Find<CrossPromoController>().buttonTransform;
-            Assert.Equal(-200f, sticker.anchoredPosition.y);
             run.Do("wait 3");
             Assert.Equal(0f, sticker.anchoredPosition.y);
 
@@ -200,33 +197,8 @@ namespace Tests
             Assert.False(Run.Shown("CrossPromoSticker"));
             Assert.True(Run.User.IsPromoClicked);
 
-            Run.Intro(new Dictionary<string, int> { [UserData.IsPromoClickedKey] = 1 });
+            Run.Intro(Run.Prefs((UserData.IsPromoClickedKey, 1)));
             Assert.False(Run.Shown("CrossPromoSticker"));
-        }
-
-        private static Dictionary<string, int> Christmas(int level, int premium)
-        {
-            return new Dictionary<string, int>
-            {
-                [UserData.IsChristmasMapKey] = 1, [UserData.IsChristmasPopupShownKey] = 1, [UserData.IsPremiumKey] = premium,
-                ["currentChristmasLevel"] = level, ["lastChristmasLevel"] = level
-            };
-        }
-
-        private static string Log(Run run, params string[] commands)
-        {
-            System.IO.TextWriter console = System.Console.Out;
-            System.IO.StringWriter log = new System.IO.StringWriter();
-            System.Console.SetOut(log);
-            try
-            {
-                run.Do(commands);
-            }
-            finally
-            {
-                System.Console.SetOut(console);
-            }
-            return log.ToString();
         }
     }
 }

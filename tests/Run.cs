@@ -70,6 +70,24 @@ namespace Tests
             return run;
         }
 
+        /// <summary>
+        /// A run that stands in GameScene at the given Christmas level (counted from 0), the pack
+        /// bought and its new-mechanics popups seen unless the prefs say otherwise.
+        /// </summary>
+        public static Run Christmas(int level, Dictionary<string, int> prefs = null, Options options = null)
+        {
+            prefs = prefs ?? new Dictionary<string, int>();
+            foreach (string key in new[] { UserData.IsPremiumKey, UserData.ShowMechanics1PopupKey, UserData.ShowMechanics2PopupKey })
+            {
+                prefs.TryAdd(key, 1);
+            }
+            prefs[UserData.IsChristmasMapKey] = 1;
+            prefs[UserData.IsChristmasPopupShownKey] = 1;
+            prefs["currentChristmasLevel"] = level;
+            prefs["lastChristmasLevel"] = level;
+            return Level(0, prefs, options);
+        }
+
         public Run Do(params string[] commands)
         {
             foreach (string command in commands)

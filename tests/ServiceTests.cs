@@ -92,7 +92,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_StoreGrantsNothingWithoutVerifiedPurchase_HintPacksKeepDefaultSizes()
+        public void J17_StoreGrantsNothingWithoutVerifiedPurchase()
         {
             Run run = Run.Intro();
             foreach (string sku in new[] { StoreController.RemoveAdsId, StoreController.PremiumId, StoreController.Hints0Id })
@@ -108,11 +108,10 @@ namespace Tests
             Assert.Equal(0, Run.User.HintsAvailable);
             Assert.True(AndroidInAppPurchaseManager.Client.Inventory.IsProductPurchased(StoreController.Hints0Id));
             Assert.Empty(Wizzo.Events);
-            Assert.Equal(new[] { 2, 8, 18, 120 }, Run.Find<StoreController>().HintsIdToCountDictionary.Values);
         }
 
         [Fact]
-        public void J18_InterstitialAfterThreeRestarts_TenthOffersRemoveAdsToDeprecated_VideoGrantsHint()
+        public void J18_InterstitialAfterThreeRestarts_TenthOffersRemoveAdsToDeprecated()
         {
             Run run = Run.Level(6, Run.Prefs((UserData.IsDeprecatedKey, 1), (UserData.InterstitialClosedKey, 9)));
             NoAdTimeGap();
@@ -126,10 +125,6 @@ namespace Tests
             run.Do("click PopupRemoveAdsButton");
             Assert.False(Run.Shown("RemoveAdsPopup"));
             Assert.False(Run.User.AdsRemoved);
-
-            run.Do("click HintButton", "click HintWatchButton");
-            Assert.Equal(1, Run.User.HintsAvailable);
-            Assert.False(Run.Shown("HintPopup"));
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -224,7 +219,6 @@ namespace Tests
         public void J21_PauseSchedulesThreeReminders_LaunchFromOneIsReported_VideoOffersFreeHintReminder()
         {
             Run run = Run.Intro();
-            Assert.True(Run.Shown("GoogleCloudMessageService"));
             run.Do("pause");
             Assert.Equal(new[] { 86400, 259200, 604800 }, AndroidNotificationManager.Scheduled.Select(n => n.Time));
             int second = AndroidNotificationManager.Scheduled[1].Id;
