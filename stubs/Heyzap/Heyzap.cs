@@ -11,17 +11,8 @@ namespace Heyzap
     {
         public const int FLAG_NO_OPTIONS = 0;
 
-        static HeyzapAds()
-        {
-            Engine.OnReset(() => PublisherId = null);
-        }
-
-        // The publisher id given to Start in this run, null before.
-        public static string PublisherId { get; private set; }
-
         public static void Start(string publisherId, int flags)
         {
-            PublisherId = publisherId;
             Debug.Log("Heyzap: started for " + publisherId);
         }
 
@@ -97,22 +88,13 @@ namespace Heyzap
 
     public static class HZBannerAd
     {
-        static HZBannerAd()
-        {
-            Engine.OnReset(() => IsShowing = false);
-        }
-
-        public static bool IsShowing { get; private set; }
-
         public static void ShowWithOptions(HZBannerShowOptions options)
         {
-            IsShowing = true;
             Debug.Log("Heyzap: banner shown at " + options.Position);
         }
 
         public static void Hide()
         {
-            IsShowing = false;
             Debug.Log("Heyzap: banner hidden");
         }
     }

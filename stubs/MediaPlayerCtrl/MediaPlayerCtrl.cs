@@ -10,7 +10,7 @@ public class MediaPlayerCtrl : MonoBehaviour
     public VideoEnd OnEnd;
 
     // Simulated length of every video, in seconds.
-    public float PlayTime = 3f;
+    private const float PlayTime = 3f;
 
     private string _playing;
     private float _elapsed;

@@ -37,19 +37,10 @@ namespace SA.Common.Models
 // Prints each text it is given.
 public static class SA_StatusBar
 {
-    private static string _text;
-
-    static SA_StatusBar()
-    {
-        Engine.OnReset(() => _text = null);
-    }
-
     public static string text
     {
-        get { return _text; }
         set
         {
-            _text = value;
             Debug.Log("Status bar: " + value);
         }
     }

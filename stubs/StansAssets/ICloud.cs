@@ -88,17 +88,8 @@ public class iCloudManager : Singleton<iCloudManager>
 
 public static class GameCenterManager
 {
-    // Every submission of this run, e.g. "com.example.id 25".
-    public static readonly List<string> SubmittedAchievements = new List<string>();
-
-    static GameCenterManager()
-    {
-        Engine.OnReset(() => SubmittedAchievements.Clear());
-    }
-
     public static void SubmitAchievement(float percent, string id, bool notify)
     {
-        SubmittedAchievements.Add(id + " " + percent);
         Debug.Log("Game Center achievement " + id + ": " + percent + "%");
     }
 }

@@ -64,7 +64,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => _runtime.Add(call);
-        public void RemoveListener(UnityAction call) => _runtime.Remove(call);
         public void AddPersistentListener(UnityAction call) => AddPersistent(call);
 
         public void Invoke()
@@ -79,8 +78,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => _runtime.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _runtime.Remove(call);
-        public void AddPersistentListener(UnityAction<T0> call) => AddPersistent(call);
 
         public void Invoke(T0 arg0)
         {

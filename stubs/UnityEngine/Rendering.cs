@@ -1,5 +1,4 @@
-// Stand-in for Unity's audio, camera, rendering, Sprite and Canvas types (UnityEngine): each records what it was told so it can be read back.
-using System.Collections.Generic;
+// Stand-in for Unity's audio, camera, rendering, Sprite and Canvas types (UnityEngine): each keeps only what is read back.
 
 namespace UnityEngine
 {
@@ -19,23 +18,18 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public List<AudioClip> Played = new List<AudioClip>();
 
         public bool isPlaying { get; private set; }
-        public AudioClip LastOneShot { get; private set; }
 
         public void Play()
         {
             isPlaying = clip != null;
-            Played.Add(clip);
         }
 
         public void Stop() => isPlaying = false;
 
         public void PlayOneShot(AudioClip oneShot)
         {
-            LastOneShot = oneShot;
-            Played.Add(oneShot);
         }
     }
 
@@ -68,11 +62,13 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public RenderTexture ReadFrom { get; private set; }
-        public bool Applied { get; private set; }
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+        }
 
-        public void ReadPixels(Rect source, int destX, int destY) => ReadFrom = RenderTexture.active;
-        public void Apply() => Applied = true;
+        public void Apply()
+        {
+        }
     }
 
     public class RenderTexture : Texture
@@ -89,13 +85,11 @@ namespace UnityEngine
         }
 
         public static RenderTexture active { get; set; }
-        public int RenderCount { get; internal set; }
     }
 
     public class Camera : Behaviour
     {
         public RenderTexture targetTexture;
-        public int RenderCount { get; private set; }
 
         // The first live camera on an object tagged "MainCamera", else the first live camera.
         public static Camera main
@@ -116,23 +110,16 @@ namespace UnityEngine
 
         public void Render()
         {
-            RenderCount++;
-            if (targetTexture != null)
-            {
-                targetTexture.RenderCount++;
-            }
         }
     }
 
     public class Material : Object
     {
-        public Color color = Color.white;
     }
 
     public class Renderer : Component
     {
         public Material material;
-        public bool enabled = true;
     }
 
     public class MeshRenderer : Renderer
@@ -142,7 +129,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Color color = Color.white;
-        public Sprite sprite;
     }
 
     public class Light : Behaviour
@@ -152,16 +138,9 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public int PlayCount { get; private set; }
-
         public void Play()
         {
-            isPlaying = true;
-            PlayCount++;
         }
-
-        public void Stop() => isPlaying = false;
     }
 
     public class Sprite : Object

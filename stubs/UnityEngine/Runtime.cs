@@ -160,11 +160,10 @@ namespace UnityEngine
     {
         static RenderSettings()
         {
-            Engine.OnReset(() => ambientLight = fogColor = default);
+            Engine.OnReset(() => ambientLight = default);
         }
 
         public static Color ambientLight { get; set; }
-        public static Color fogColor { get; set; }
     }
 
     public enum TextAnchor
