@@ -108,7 +108,8 @@ public class AndroidInAppBillingClient
         GooglePurchaseTemplate purchase = Inventory.GetPurchaseDetails(sku);
         bool owned = Inventory.Purchases.Remove(sku);
         Debug.Log("Billing: consume " + sku + (owned ? "" : " (not owned)"));
-        AndroidInAppPurchaseManager.ActionProductConsumed?.Invoke(new BillingResult(owned ? BillingResult.OK : BillingResult.ItemNotOwned, owned ? "Consumed" : "Item not owned", sku, purchase));
+        // A failure names no product, as the service's does.
+        AndroidInAppPurchaseManager.ActionProductConsumed?.Invoke(new BillingResult(owned ? BillingResult.OK : BillingResult.ItemNotOwned, owned ? "Consumed" : "Item not owned", null, purchase));
     }
 }
 
