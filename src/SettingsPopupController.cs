@@ -54,10 +54,6 @@ public class SettingsPopupController : MonoBehaviour
         MusicToggle.isOn = _userData.IsMusicEnabled;
         SoundToggle.isOn = _userData.IsSoundEnabled;
         _currentLanguage = _userData.SelectedLanguage;
-        if (_currentLanguage >= I2.Loc.LocalizationManager.GetAllLanguages().Count)
-        {
-            _currentLanguage = 0;
-        }
         ShowLanguage();
     }
 

@@ -2,7 +2,7 @@ namespace Assets.Scripts.Game
 {
     /// <summary>
     /// The kinds of tile that TileVO.Type holds. Holes, pickers and balls hold their colour
-    /// instead, counted from FirstColor.
+    /// instead, from 10 up.
     /// </summary>
     public static class TileType
     {
@@ -14,6 +14,5 @@ namespace Assets.Scripts.Game
         public const int Teleport = 5;
         public const int HintCollect = 6;
         public const int Bridge = 7;
-        public const int FirstColor = 10;
     }
 }
