@@ -36,7 +36,7 @@ namespace Scripts.Game
 
         public void GoToNextTile(TileVO tile, SwipeDirection direction)
         {
-            Walk(tile, direction, StepTime, () => EndStep(tile));
+            Walk(tile, direction, StepTime, () => { EndStep(tile); });
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Scripts.Game
         /// </summary>
         public void GoAndShoot(TileVO tile, SwipeDirection direction)
         {
-            Walk(tile, direction, ShootTime, () => EndStep(tile));
+            Walk(tile, direction, ShootTime, () => { EndStep(tile); });
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace Scripts.Game
                 _colorPicker = null;
                 _color = -1;
             }
-            Walk(tile, direction, StepTime, () => EndStep(tile));
+            Walk(tile, direction, StepTime, () => { EndStep(tile); });
         }
 
         public void PlayCantMoveAnimation(SwipeDirection direction)
@@ -105,7 +105,7 @@ namespace Scripts.Game
             Face(direction);
             Body.transform.DOKill(false);
             Body.transform.localPosition = Vector3.zero;
-            Body.transform.DOLocalMoveY(0.2f, 0.1f).OnComplete(() => Body.transform.DOLocalMoveY(0f, 0.1f));
+            Body.transform.DOLocalMoveY(0.2f, 0.1f).OnComplete(() => { Body.transform.DOLocalMoveY(0f, 0.1f); });
         }
 
         public void PlayLoseAnimation()

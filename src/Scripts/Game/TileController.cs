@@ -123,7 +123,7 @@ namespace Scripts.Game
         {
             _isActive = false;
             transform.DOKill(false);
-            transform.DOMoveY(LoweredY, MoveTime).OnComplete(() => gameObject.SetActive(false));
+            transform.DOMoveY(LoweredY, MoveTime).OnComplete(() => { gameObject.SetActive(false); });
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace Scripts.Game
             }
             _model.IsColorHole = false;
             _model.IsColorHoleOrigin = true;
-            Hole.transform.DOScale(0f, animate ? MoveTime : 0.01f).SetDelay(delay).OnComplete(() => Hole.SetActive(false));
+            Hole.transform.DOScale(0f, animate ? MoveTime : 0.01f).SetDelay(delay).OnComplete(() => { Hole.SetActive(false); });
             if (PuzzleSolvedListener != null)
             {
                 PuzzleSolvedListener();

@@ -14,6 +14,10 @@ namespace Assets.Scripts.UIControllers
 
         public event UseAction UseListener;
 
+        public Text AmountText;
+
+        public Image BulbImage;
+
         /// <summary>
         /// GameController adds its handlers each time it shows the popup, so they last one showing.
         /// </summary>
@@ -21,10 +25,6 @@ namespace Assets.Scripts.UIControllers
         {
             UseListener = null;
         }
-
-        public Text AmountText;
-
-        public Image BulbImage;
 
         public void SetHintsAmount(int amount)
         {
@@ -48,7 +48,7 @@ namespace Assets.Scripts.UIControllers
             RectTransform bulb = BulbImage.GetComponent<RectTransform>();
             bulb.SetParent(parent, true);
             BulbImage.gameObject.SetActive(true);
-            bulb.DOAnchorPos(targetAnchoredPosition, 0.8f).SetEase(Ease.InOutQuad).OnComplete(() => callback());
+            bulb.DOAnchorPos(targetAnchoredPosition, 0.8f).SetEase(Ease.InOutQuad).OnComplete(() => { callback(); });
         }
     }
 }

@@ -17,6 +17,10 @@ namespace Assets.Scripts.UIControllers
 
         public event ShareAction ShareListener;
 
+        public PalaroidController Palaroid;
+
+        public RawImage Screenshot;
+
         /// <summary>
         /// GameController adds its handlers each time it shows the popup, so they last one showing.
         /// </summary>
@@ -25,10 +29,6 @@ namespace Assets.Scripts.UIControllers
             NextListener = null;
             ShareListener = null;
         }
-
-        public PalaroidController Palaroid;
-
-        public RawImage Screenshot;
 
         public void SetTexture(Texture2D texture)
         {

@@ -64,7 +64,7 @@ namespace Assets.Scripts.Utils
         /// </summary>
         public bool IsPopupShown()
         {
-            _popups.RemoveAll(popup => popup == null);
+            _popups.RemoveAll(popup => { return popup == null; });
             return _popups.Count > 0;
         }
 
