@@ -146,7 +146,7 @@ namespace GamePlayer
                 .OrderBy(o => o.GetComponent<Canvas>()?.sortingOrder ?? 0)
                 .SelectMany(o => o.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject)).ToList();
             return drawn.Skip(drawn.IndexOf(button) + 1).Any(o => o.activeInHierarchy && o.GetComponent<Image>() != null
-                && o.transform is RectTransform rect && rect.anchorMin == Vector2.zero && rect.anchorMax == Vector2.one);
+                && o.transform is RectTransform rect && rect.anchorMin.Equals(Vector2.zero) && rect.anchorMax.Equals(Vector2.one));
         }
 
         private static T Find<T>(string name) where T : Component

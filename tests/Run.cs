@@ -12,8 +12,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// One run of the game through the player, in a fresh data folder, with PlayerPrefs set
-    /// beforehand as an earlier run would have left them.
+    /// One run of the game through the player, in a fresh data folder (in the test process's own
+    /// folder, which the run empties), with PlayerPrefs set beforehand as an earlier run would have
+    /// left them.
     /// </summary>
     public class Run
     {
@@ -23,7 +24,7 @@ namespace Tests
         public Run(Dictionary<string, int> prefs = null, Options options = null, Action<string> files = null)
         {
             options = options ?? new Options();
-            string tests = Path.Combine(Path.GetTempPath(), "game-tests");
+            string tests = Path.Combine(Path.GetTempPath(), "game-tests", Environment.ProcessId.ToString());
             if (Directory.Exists(tests))
             {
                 Directory.Delete(tests, true);
@@ -72,6 +73,24 @@ namespace Tests
             run.Do("click PlayButton", "wait 5");
             Assert.Equal("GameScene", Engine.ActiveScene);
             return run;
+        }
+
+        /// <summary>
+        /// A run that stands in GameScene at the given Christmas level (counted from 0), the pack
+        /// bought and its new-mechanics popups seen unless the prefs say otherwise.
+        /// </summary>
+        public static Run Christmas(int level, Dictionary<string, int> prefs = null, Options options = null)
+        {
+            prefs = prefs ?? new Dictionary<string, int>();
+            foreach (string key in new[] { UserData.IsPremiumKey, UserData.ShowMechanics1PopupKey, UserData.ShowMechanics2PopupKey })
+            {
+                prefs.TryAdd(key, 1);
+            }
+            prefs[UserData.IsChristmasMapKey] = 1;
+            prefs[UserData.IsChristmasPopupShownKey] = 1;
+            prefs["currentChristmasLevel"] = level;
+            prefs["lastChristmasLevel"] = level;
+            return Level(0, prefs, options);
         }
 
         public Run Do(params string[] commands)
