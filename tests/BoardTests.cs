@@ -190,6 +190,12 @@ namespace Tests
             run.Do("click UndoButton", "wait 1", "click UndoButton", "wait 1");
             Assert.Equal(2, At);
             Assert.False(Interactable("UndoButton"));
+
+            // Undo on the solution path steps back along it: the hint stays.
+            run = Run.Level(4, Run.Prefs(("hintsAvailable", 1))).Do("click HintButton").Swipe("up", "up").Do("click UndoButton", "wait 2");
+            Assert.Equal(1, Board.StepNumber);
+            Assert.True(Board.IsOriginalPath());
+            Assert.Contains(Engine.Objects, o => o.name == "HintParticle(Clone)");
             Assert.Empty(Engine.Exceptions);
         }
 

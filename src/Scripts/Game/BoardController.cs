@@ -393,8 +393,8 @@ namespace Scripts.Game
 
         /// <summary>
         /// When isUndo is true, the passed tile is ignored: the last step is dropped and the
-        /// previous one becomes current. Either way the step counter rises, and playing the sound
-        /// comes first.
+        /// previous one becomes current and the step counter falls; otherwise it rises. Playing the
+        /// sound comes first.
         /// </summary>
         public void SetCurrentTile(TileVO tile, bool execute, bool isUndo)
         {
@@ -414,7 +414,7 @@ namespace Scripts.Game
                 _tilesStepList.RemoveAt(_tilesStepList.Count - 1);
                 _currentTile = _tilesStepList[_tilesStepList.Count - 1];
             }
-            _currentStepNumber++;
+            _currentStepNumber += isUndo ? -1 : 1;
             if (_correctPathIds.Count > 0)
             {
                 // Once the player leaves the recorded solution, the flag stays false until
