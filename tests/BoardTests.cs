@@ -323,19 +323,19 @@ namespace Tests
         [Fact]
         public void J12_ThreeBonusHintsAtLevel3_HintSpendsOneAndShowsThePath()
         {
-            Run run = Run.Level(2).Swipe("up", "left", "up").Do("wait 5");
+            Run run = Run.Level(2, Run.Prefs(("hintsAvailable", 1))).Swipe("up", "left", "up").Do("wait 5");
             Assert.Equal(3, Run.User.SelectedLevel);
             Assert.True(Run.Shown("FreeHintsPopup"));
             run.Swipe("right");
             Assert.Equal(1, At);
             run.Do("click FreeHintsUseButton", "wait 1");
-            Assert.Equal(3, Run.User.HintsAvailable);
+            Assert.Equal(4, Run.User.HintsAvailable);
             Assert.True(Run.User.GotBonusHint);
             Assert.True(Run.Shown("HintBlocker") && Run.Shown("HintGlow"));
 
             run.Do("click HintButton", "wait 1.5");
-            Assert.Equal(2, Run.User.HintsAvailable);
-            Assert.Equal("2", Run.Obj("HintsText").GetComponent<Text>().text);
+            Assert.Equal(3, Run.User.HintsAvailable);
+            Assert.Equal("3", Run.Obj("HintsText").GetComponent<Text>().text);
             Assert.False(Run.Shown("HintBlocker") || Interactable("HintButton"));
             GameObject[] particles = Engine.Objects.Where(o => o.name == "HintParticle(Clone)").ToArray();
             Assert.NotEmpty(particles);

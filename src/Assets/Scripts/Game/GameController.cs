@@ -1626,7 +1626,7 @@ namespace Assets.Scripts.Game
 
             _useHintPopup.TweenBulb(RemoveBulbImage, HintButton.GetComponent<RectTransform>().anchoredPosition, HintButton.transform.parent);
             _userData.GotBonusHint = true;
-            _userData.HintsAvailable = _freeHintsAmount;
+            _userData.HintsAvailable += _freeHintsAmount;
             SetHintButtonActive(true);
             _hintsAvailableText.text = _userData.HintsAvailable.ToString();
             _hintBlocker.gameObject.SetActive(true);
