@@ -163,6 +163,7 @@ namespace Tests
             run.Swipe("up", "up").Do("wait 3");
             Assert.True(Run.User.IsGamePassed);
             Assert.Equal((99, 99), (Run.User.SelectedLevel, Run.User.LastLevel));
+            Assert.Contains("progression Complete Level99pack0", GameAnalyticsSDK.GameAnalytics.Events);
             run.Do("click NextButton", "wait 2");
             Assert.Equal("MapScene", Engine.ActiveScene);
             Assert.Empty(Engine.Exceptions);

@@ -85,8 +85,8 @@ namespace Tests
             Assert.Equal(new[]
             {
                 "progression Start Level9pack0", "design hintUsed:normal:level9pack0", "progression Start Level9pack0",
-                "progression Fail Level9pack0", "progression Start Level9pack0", "design rate:level10:submit",
-                "design share:10pack0", "progression Complete Level10pack0", "progression Start Level10pack0"
+                "progression Fail Level9pack0", "progression Start Level9pack0", "progression Complete Level9pack0",
+                "design rate:level10:submit", "design share:10pack0", "progression Start Level10pack0"
             }, Analytics.Events);
             Assert.Contains("https://play.google.com/store/apps/details?id=com.example.puzzlegame", Engine.OpenedUrls);
         }

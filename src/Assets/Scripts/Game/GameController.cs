@@ -1372,8 +1372,6 @@ namespace Assets.Scripts.Game
                 LevelPassedListener(_boardController.IsOriginalPath(), _boardController.IsBoardClean(), _boardController.GetTotalPuzzlesNumber());
             }
 
-            _analyticsController.SendLevelWinEvent(_userData.SelectedLevel, _userData.IsChristmasMap);
-
             _heyzapController.ShowInterstitialAd();
         }
 
@@ -1423,6 +1421,7 @@ namespace Assets.Scripts.Game
             {
                 _userData.SetBoardHintReceived(_userData.SelectedLevel);
             }
+            _analyticsController.SendLevelWinEvent(_userData.SelectedLevel, _userData.IsChristmasMap);
 
             if (_userData.IsIntroLevelPassed == 0)
             {
