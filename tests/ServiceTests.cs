@@ -67,7 +67,7 @@ namespace Tests
             Assert.Equal("UNLOCKED", (string)achievements["ACHIEVEMENT_ID_HAND_IN_NEED"]["State"]);
             Assert.Equal("UNLOCKED", (string)achievements["ACHIEVEMENT_ID_SOCIAL_BOT"]["State"]);
             Assert.Null(achievements["ACHIEVEMENT_ID_VENI_VIDI_VICI"]);
-            Assert.Equal(1, PlayerPrefs.GetInt("currentLoseSessoin"));
+            Assert.Equal(0, PlayerPrefs.GetInt("currentLoseSessoin"));
             Assert.Equal(1, PlayerPrefs.GetInt("currentWinSessoin"));
             Assert.Equal(new[] { "action ACHIEVEMENT", "action LEVELCOMPLETE" }, Wizzo.Events);
 

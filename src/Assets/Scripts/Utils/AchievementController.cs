@@ -204,11 +204,10 @@ namespace Assets.Scripts.Utils
                 {
                     this._achievmentResolver.RoofLegend();
                 }
-                // The lose count is saved before the reset below. PlayerPrefs keeps the pre-win
-                // value while memory holds 0.
+                // The win ends the lose streak; it is reset before both values are saved.
+                this._currentLoseSession = 0;
                 PlayerPrefs.SetInt("currentLoseSessoin", this._currentLoseSession);
                 PlayerPrefs.SetInt("currentWinSessoin", this._currentWinSession);
-                this._currentLoseSession = 0;
             }
             else if (this._userData.SelectedLevel == 2)
             {
