@@ -98,13 +98,15 @@ public class IntroController : MonoBehaviour
 		_userData.PremiumPurchasedListener += PremiumPurchasedListener;
 		_userData.DeprecatedVersionListener += DeprecatedVersionListener;
 
-		// These handlers are removed only in ChangeScene; leaving through CheckListener keeps them
-		// attached.
+		// These handlers are removed when the scene is left, in ChangeScene and CheckListener.
 		GesturesController.BackButtonListener += QuitApplication;
 	}
 
 
 	public void CheckListener(){
+		GesturesController.BackButtonListener -= QuitApplication;
+		_userData.PremiumPurchasedListener -= PremiumPurchasedListener;
+		_userData.DeprecatedVersionListener -= DeprecatedVersionListener;
 		_userData.IsChristmasMap = true;
 		SceneManager.LoadScene ("ChristmasMapScene");
 	}

@@ -120,6 +120,8 @@ namespace Tests
             run.Do("click ChristmasAcceptButton", "wait 0.1");
             Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
             Assert.True(Run.User.IsChristmasMap);
+            run.Do("back");
+            Assert.False(Engine.Quitted);
 
             run = Run.Level(0, Christmas(10, 1), new Options { Debug = true });
             Assert.Equal("Level 11 - Rolling on", Run.Find<PopupManager>().LoadingTitle.text);
