@@ -225,7 +225,7 @@ namespace Tests
         {
             Run run = Run.Intro();
             Assert.True(Run.Shown("GoogleCloudMessageService"));
-            run.Do("pause");
+            run.Do("pause", "resume", "pause");
             Assert.Equal(new[] { 86400, 259200, 604800 }, AndroidNotificationManager.Scheduled.Select(n => n.Time));
             int second = AndroidNotificationManager.Scheduled[1].Id;
             Assert.Equal(second, PlayerPrefs.GetInt("churn_prevention_2"));
@@ -239,6 +239,8 @@ namespace Tests
             AndroidNotificationBuilder reminder = AndroidNotificationManager.Scheduled.Single();
             Assert.Equal(("Come back now to get a FREE HINT!", 1800), (reminder.Message, reminder.Time));
             Assert.Contains("design hintVideoNotify:notify", Analytics.Events);
+            run.Do("pause");
+            Assert.Equal(new[] { 1800, 86400, 259200, 604800 }, AndroidNotificationManager.Scheduled.Select(n => n.Time));
         }
 
         [Fact]

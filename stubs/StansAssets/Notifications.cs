@@ -84,12 +84,12 @@ public class AndroidNotificationManager : Singleton<AndroidNotificationManager>
         return builder.Id;
     }
 
-    public void CancelAllLocalNotifications()
+    public void CancelLocalNotification(int id)
     {
         NotificationData data = ServiceDataFile.Read<NotificationData>(FileName);
-        data.Scheduled.Clear();
+        data.Scheduled.RemoveAll(n => { return n.Id == id; });
         ServiceDataFile.Write(FileName, data);
-        Debug.Log("Notifications cancelled");
+        Debug.Log("Notification cancelled: " + id);
     }
 
     public void LocadAppLaunchNotificationId()

@@ -92,15 +92,18 @@ namespace Assets.Scripts.Utils
         }
 
         /// <summary>
-        /// Does nothing before Init. Cancelling first keeps repeated pauses from stacking
-        /// reminders, and also clears the free-hint notification. Ids are stored so the next launch
-        /// can tell which reminder opened the app.
+        /// Does nothing before Init. Cancelling the stored three first keeps repeated pauses from
+        /// stacking reminders, and leaves the free-hint notification. Ids are stored so the next
+        /// launch can tell which reminder opened the app.
         /// </summary>
         private void SetupLocalNotifications()
         {
             if (_natives != null)
             {
-                _natives.CancelAllLocalNotifications();
+                foreach (string churnPrevention in _churnPreventions)
+                {
+                    _natives.CancelLocalNotification(PlayerPrefs.GetInt(churnPrevention));
+                }
 
                 int id1 = _natives.ScheduleLocalNotification("Roofbot", "Help Roofie rise!", Hours24);
                 int id2 = _natives.ScheduleLocalNotification("Roofbot", "So many levels to go. Surely you can spare a few moments to help Roofie out?", Hours72);
@@ -167,7 +170,7 @@ namespace Assets.Scripts.Utils
             event Action<bool> ActionConnected;
             void Connect();
             int ScheduleLocalNotification(string title, string message, int seconds);
-            void CancelAllLocalNotifications();
+            void CancelLocalNotification(int id);
 
             Action<int> OnNotificationIdLoaded { get; set; }
             void LoadAppLaunchNotificationId();
@@ -202,9 +205,9 @@ namespace Assets.Scripts.Utils
                 return Singleton<AndroidNotificationManager>.Instance.ScheduleLocalNotification(builder);
             }
 
-            public void CancelAllLocalNotifications()
+            public void CancelLocalNotification(int id)
             {
-                Singleton<AndroidNotificationManager>.Instance.CancelAllLocalNotifications();
+                Singleton<AndroidNotificationManager>.Instance.CancelLocalNotification(id);
             }
 
             public Action<int> OnNotificationIdLoaded { get; set; }
