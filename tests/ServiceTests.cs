@@ -89,6 +89,7 @@ namespace Tests
                 "design rate:level10:submit", "design share:10pack0", "progression Start Level10pack0"
             }, Analytics.Events);
             Assert.Contains("https://play.google.com/store/apps/details?id=com.example.puzzlegame", Engine.OpenedUrls);
+            Assert.True(Run.User.IsRated);
         }
 
         [Fact]

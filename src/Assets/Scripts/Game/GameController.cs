@@ -1247,6 +1247,7 @@ namespace Assets.Scripts.Game
 
         private void RateListener()
         {
+            _userData.IsRated = true;
             _popupManager.RemoveCurrentPopup();
             Application.OpenURL("https://play.google.com/store/apps/details?id=com.example.puzzlegame");
             ShowSharePopup();
