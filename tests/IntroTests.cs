@@ -149,6 +149,10 @@ namespace Tests
             Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
             Assert.True(Run.User.IsChristmasMap);
 
+            // Closing it instead gives the level back.
+            Run.Level(11, null, debug).Do("click WinButton", "wait 3", "click NextButton", "wait 2", "click ChristmasCloseButton").Swipe("down");
+            Assert.Equal(1, Run.Find<Scripts.Game.BoardController>().StepNumber);
+
             run = Run.Level(0, Christmas(2, 0), new Options { Debug = true });
             run.Do("click WinButton", "wait 3", "click NextButton", "wait 2");
             Assert.Equal(3, Run.User.LastChristmasLevel);

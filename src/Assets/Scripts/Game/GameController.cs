@@ -1589,6 +1589,7 @@ namespace Assets.Scripts.Game
                 _userData.IsChristmasPopupShown = true;
                 _popupManager.ShowChristmasPopup();
                 _popupManager.ChristmasPackListener += ChristmasPackListener;
+                _popupManager.ChristmasCloseListener += AddGestureListener;
             }
 
             _popupManager.StopLoadingScene();

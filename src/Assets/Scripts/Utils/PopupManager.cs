@@ -12,11 +12,15 @@ namespace Assets.Scripts.Utils
     {
         public delegate void ChristmasPackAction();
 
+        public delegate void ChristmasCloseAction();
+
         public delegate void BuyPremiumAction();
 
         public delegate void CrossPromoAction();
 
         public event ChristmasPackAction ChristmasPackListener;
+
+        public event ChristmasCloseAction ChristmasCloseListener;
 
         public event BuyPremiumAction BuyPremiumListener;
 
@@ -125,7 +129,12 @@ namespace Assets.Scripts.Utils
 
         public void CloseChristmasPopupButtonListener()
         {
+            ChristmasCloseAction listener = ChristmasCloseListener;
             HidePopup(ChristmasPopup);
+            if (listener != null)
+            {
+                listener();
+            }
         }
 
         public void BuyPremiumButtonListener()
@@ -164,6 +173,7 @@ namespace Assets.Scripts.Utils
             if (popup == ChristmasPopup)
             {
                 ChristmasPackListener = null;
+                ChristmasCloseListener = null;
                 // The intro puts the loading screen behind it, so closing it (button or back)
                 // lifts both; accepting covers the screen again as needed.
                 StopLoadingScene();
