@@ -257,7 +257,7 @@ namespace Tests
             Assert.True(Run.User.WeakDevice);
 
             new Run(Run.Prefs((UserData.WeakDeviceKey, 1))).Do("wait 4");
-            Assert.Equal(2, QualitySettings.GetQualityLevel());
+            Assert.Equal(0, QualitySettings.GetQualityLevel());
             Assert.Equal("30 fps (33.3 ms)", GUI.LastLabel);
             Assert.True(GUI.LastStyle.normal.textColor == Color.yellow);
         }

@@ -144,11 +144,11 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        private static int _level = 2;
+        private static int _level = 0;
 
         static QualitySettings()
         {
-            Engine.OnReset(() => _level = 2);
+            Engine.OnReset(() => _level = 0);
         }
 
         public static int GetQualityLevel() => _level;
