@@ -155,6 +155,7 @@ namespace Tests
             run.Swipe("up", "up").Do("wait 3");
             Assert.True(Run.User.IsGamePassed);
             Assert.Equal((99, 99), (Run.User.SelectedLevel, Run.User.LastLevel));
+            Assert.Contains("progression Complete Level99pack0", GameAnalyticsSDK.GameAnalytics.Events);
             run.Do("click NextButton", "wait 2");
             Assert.Equal("MapScene", Engine.ActiveScene);
             Assert.Empty(Engine.Exceptions);
@@ -182,6 +183,12 @@ namespace Tests
             run.Do("click UndoButton", "wait 1", "click UndoButton", "wait 1");
             Assert.Equal(2, At);
             Assert.False(Interactable("UndoButton"));
+
+            // Undo on the solution path steps back along it: the hint stays.
+            run = Run.Level(4, Run.Prefs(("hintsAvailable", 1))).Do("click HintButton").Swipe("up", "up").Do("click UndoButton", "wait 2");
+            Assert.Equal(1, Board.StepNumber);
+            Assert.True(Board.IsOriginalPath());
+            Assert.Contains(Engine.Objects, o => o.name == "HintParticle(Clone)");
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -314,19 +321,19 @@ namespace Tests
         [Fact]
         public void J12_ThreeBonusHintsAtLevel3_HintSpendsOneAndShowsThePath()
         {
-            Run run = Run.Level(2).Swipe("up", "left", "up").Do("wait 5");
+            Run run = Run.Level(2, Run.Prefs(("hintsAvailable", 1))).Swipe("up", "left", "up").Do("wait 5");
             Assert.Equal(3, Run.User.SelectedLevel);
             Assert.True(Run.Shown("FreeHintsPopup"));
             run.Swipe("right");
             Assert.Equal(1, At);
             run.Do("click FreeHintsUseButton", "wait 1");
-            Assert.Equal(3, Run.User.HintsAvailable);
+            Assert.Equal(4, Run.User.HintsAvailable);
             Assert.True(Run.User.GotBonusHint);
             Assert.True(Run.Shown("HintBlocker") && Run.Shown("HintGlow"));
 
             run.Do("click HintButton", "wait 1.5");
-            Assert.Equal(2, Run.User.HintsAvailable);
-            Assert.Equal("2", Run.Obj("HintsText").GetComponent<Text>().text);
+            Assert.Equal(3, Run.User.HintsAvailable);
+            Assert.Equal("3", Run.Obj("HintsText").GetComponent<Text>().text);
             Assert.False(Run.Shown("HintBlocker") || Interactable("HintButton"));
             GameObject[] particles = Engine.Objects.Where(o => o.name == "HintParticle(Clone)").ToArray();
             Assert.NotEmpty(particles);

@@ -137,6 +137,8 @@ namespace Tests
             run.Do("click ChristmasAcceptButton", "wait 0.1");
             Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
             Assert.True(Run.User.IsChristmasMap);
+            run.Do("back");
+            Assert.False(Engine.Quitted);
 
             run = Run.Christmas(10, Run.Prefs((UserData.ShowMechanics1PopupKey, 0)), new Options { Debug = true });
             Assert.Equal("Level 11 - Rolling on", Run.Find<PopupManager>().LoadingTitle.text);
@@ -163,6 +165,10 @@ namespace Tests
             run.Do("click ChristmasAcceptButton", "wait 1.5");
             Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
             Assert.True(Run.User.IsChristmasMap);
+
+            // Closing it instead gives the level back.
+            Run.Level(11, null, debug).Do("click WinButton", "wait 3", "click NextButton", "wait 2", "click ChristmasCloseButton").Swipe("down");
+            Assert.Equal(1, Run.Find<Scripts.Game.BoardController>().StepNumber);
 
             run = Run.Christmas(2, Run.Prefs((UserData.IsPremiumKey, 0)), debug);
             run.Do("click WinButton", "wait 3", "click NextButton", "wait 2");

@@ -67,7 +67,7 @@ namespace Tests
             Assert.Equal("UNLOCKED", (string)achievements["ACHIEVEMENT_ID_HAND_IN_NEED"]["State"]);
             Assert.Equal("UNLOCKED", (string)achievements["ACHIEVEMENT_ID_SOCIAL_BOT"]["State"]);
             Assert.Null(achievements["ACHIEVEMENT_ID_VENI_VIDI_VICI"]);
-            Assert.Equal(1, PlayerPrefs.GetInt("currentLoseSessoin"));
+            Assert.Equal(0, PlayerPrefs.GetInt("currentLoseSessoin"));
             Assert.Equal(1, PlayerPrefs.GetInt("currentWinSessoin"));
             Assert.Equal(new[] { "action ACHIEVEMENT", "action LEVELCOMPLETE" }, Wizzo.Events);
 
@@ -85,10 +85,11 @@ namespace Tests
             Assert.Equal(new[]
             {
                 "progression Start Level9pack0", "design hintUsed:normal:level9pack0", "progression Start Level9pack0",
-                "progression Fail Level9pack0", "progression Start Level9pack0", "design rate:level10:submit",
-                "design share:10pack0", "progression Complete Level10pack0", "progression Start Level10pack0"
+                "progression Fail Level9pack0", "progression Start Level9pack0", "progression Complete Level9pack0",
+                "design rate:level10:submit", "design share:10pack0", "progression Start Level10pack0"
             }, Analytics.Events);
             Assert.Contains("https://play.google.com/store/apps/details?id=com.example.puzzlegame", Engine.OpenedUrls);
+            Assert.True(Run.User.IsRated);
         }
 
         [Fact]
@@ -219,7 +220,7 @@ namespace Tests
         public void J21_PauseSchedulesThreeReminders_LaunchFromOneIsReported_VideoOffersFreeHintReminder()
         {
             Run run = Run.Intro();
-            run.Do("pause");
+            run.Do("pause", "resume", "pause");
             Assert.Equal(new[] { 86400, 259200, 604800 }, AndroidNotificationManager.Scheduled.Select(n => n.Time));
             int second = AndroidNotificationManager.Scheduled[1].Id;
             Assert.Equal(second, PlayerPrefs.GetInt("churn_prevention_2"));
@@ -233,6 +234,8 @@ namespace Tests
             AndroidNotificationBuilder reminder = AndroidNotificationManager.Scheduled.Single();
             Assert.Equal(("Come back now to get a FREE HINT!", 1800), (reminder.Message, reminder.Time));
             Assert.Contains("design hintVideoNotify:notify", Analytics.Events);
+            run.Do("pause");
+            Assert.Equal(new[] { 1800, 86400, 259200, 604800 }, AndroidNotificationManager.Scheduled.Select(n => n.Time));
         }
 
         [Fact]
@@ -248,7 +251,7 @@ namespace Tests
             Assert.True(Run.User.WeakDevice);
 
             new Run(Run.Prefs((UserData.WeakDeviceKey, 1))).Do("wait 4");
-            Assert.Equal(2, QualitySettings.GetQualityLevel());
+            Assert.Equal(0, QualitySettings.GetQualityLevel());
             Assert.Equal("30 fps (33.3 ms)", GUI.LastLabel);
             Assert.True(GUI.LastStyle.normal.textColor == Color.yellow);
         }

@@ -1247,6 +1247,7 @@ namespace Assets.Scripts.Game
 
         private void RateListener()
         {
+            _userData.IsRated = true;
             _popupManager.RemoveCurrentPopup();
             Application.OpenURL("https://play.google.com/store/apps/details?id=com.example.puzzlegame");
             ShowSharePopup();
@@ -1372,8 +1373,6 @@ namespace Assets.Scripts.Game
                 LevelPassedListener(_boardController.IsOriginalPath(), _boardController.IsBoardClean(), _boardController.GetTotalPuzzlesNumber());
             }
 
-            _analyticsController.SendLevelWinEvent(_userData.SelectedLevel, _userData.IsChristmasMap);
-
             _heyzapController.ShowInterstitialAd();
         }
 
@@ -1423,6 +1422,7 @@ namespace Assets.Scripts.Game
             {
                 _userData.SetBoardHintReceived(_userData.SelectedLevel);
             }
+            _analyticsController.SendLevelWinEvent(_userData.SelectedLevel, _userData.IsChristmasMap);
 
             if (_userData.IsIntroLevelPassed == 0)
             {
@@ -1589,6 +1589,7 @@ namespace Assets.Scripts.Game
                 _userData.IsChristmasPopupShown = true;
                 _popupManager.ShowChristmasPopup();
                 _popupManager.ChristmasPackListener += ChristmasPackListener;
+                _popupManager.ChristmasCloseListener += AddGestureListener;
             }
 
             _popupManager.StopLoadingScene();
@@ -1626,7 +1627,7 @@ namespace Assets.Scripts.Game
 
             _useHintPopup.TweenBulb(RemoveBulbImage, HintButton.GetComponent<RectTransform>().anchoredPosition, HintButton.transform.parent);
             _userData.GotBonusHint = true;
-            _userData.HintsAvailable = _freeHintsAmount;
+            _userData.HintsAvailable += _freeHintsAmount;
             SetHintButtonActive(true);
             _hintsAvailableText.text = _userData.HintsAvailable.ToString();
             _hintBlocker.gameObject.SetActive(true);
