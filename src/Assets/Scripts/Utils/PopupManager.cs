@@ -63,12 +63,8 @@ namespace Assets.Scripts.Utils
             }
         }
 
-        /// <summary>
-        /// Popups of a scene that has been unloaded no longer count.
-        /// </summary>
         public bool IsPopupShown()
         {
-            _popups.RemoveAll(popup => { return popup == null; });
             return _popups.Count > 0;
         }
 
