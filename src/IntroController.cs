@@ -118,8 +118,9 @@ public class IntroController : MonoBehaviour
 
 	public void SettingsButtonListener(){
 		_popupManager.ShowPopup (_settingsPopup.gameObject);
-		// Each opening adds the handlers again, so repeated openings call them more than once per
-		// apply.
+		// Removed first, so repeated openings keep one handler each.
+		_settingsPopup.ApplyListener -= SettingsApplyListener;
+		_settingsPopup.CloseListener -= CloseSettingsPopup;
 		_settingsPopup.ApplyListener += SettingsApplyListener;
 		_settingsPopup.CloseListener += CloseSettingsPopup;
 	}

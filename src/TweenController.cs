@@ -15,10 +15,10 @@ public class TweenController : MonoBehaviour {
 		switch (Axis)
 		{
 			case "x":
-				_tweener = rectT.DOLocalMoveX(rectT.anchoredPosition.x + Distance, Duration).SetEase(Ease.OutBack).SetDelay(Delay);
+				_tweener = rectT.DOLocalMoveX(rectT.localPosition.x + Distance, Duration).SetEase(Ease.OutBack).SetDelay(Delay);
 				break;
 			case "y":
-				_tweener = rectT.DOLocalMoveY(rectT.anchoredPosition.y + Distance, Duration).SetEase(Ease.OutBack).SetDelay(Delay);
+				_tweener = rectT.DOLocalMoveY(rectT.localPosition.y + Distance, Duration).SetEase(Ease.OutBack).SetDelay(Delay);
 				break;
 		}
 	}
@@ -28,13 +28,16 @@ public class TweenController : MonoBehaviour {
 		Distance *= -1;
 		const float duration = 0.5f;
 		RectTransform rectT = GetComponent<RectTransform>();
+		// An entry tween still delayed or running is completed first, so the way back starts
+		// from where it ends.
+		rectT.DOKill(true);
 		switch (Axis)
 		{
 			case "x":
-				_tweener = rectT.DOLocalMoveX(rectT.anchoredPosition.x + Distance, duration).SetEase(Ease.InBack).SetDelay(Delay);
+				_tweener = rectT.DOLocalMoveX(rectT.localPosition.x + Distance, duration).SetEase(Ease.InBack).SetDelay(Delay);
 				break;
 			case "y":
-				_tweener = rectT.DOLocalMoveY(rectT.anchoredPosition.y + Distance, duration).SetEase(Ease.InBack).SetDelay(Delay);
+				_tweener = rectT.DOLocalMoveY(rectT.localPosition.y + Distance, duration).SetEase(Ease.InBack).SetDelay(Delay);
 				break;
 		}
 	}

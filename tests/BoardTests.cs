@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Assets.Scripts;
 using Assets.Scripts.Game;
 using Assets.Scripts.Game.VO;
@@ -117,6 +118,9 @@ namespace Tests
         public void J9_ExitLiftsPlayer_ProgressAndBoardHintAdvance_RateThenSpinningCard_NextLevelBuilt()
         {
             Run run = Run.Level(9);
+            FieldInfo screenshot = typeof(GameController).GetField("currentRT", BindingFlags.NonPublic | BindingFlags.Instance);
+            RenderTexture first = (RenderTexture)screenshot.GetValue(Run.Find<GameController>());
+            Assert.True(first != null);
             run.Swipe("right", "up");
             Assert.Same(Run.Obj("ExitTile(Clone)").transform, Run.Obj("Player").transform.parent);
             Assert.Equal((10, 10), (Run.User.SelectedLevel, Run.User.LastLevel));
@@ -138,6 +142,8 @@ namespace Tests
             Assert.Equal(1, At);
             Assert.True(Tile(4).GetModel().IsColorHole);
             PlayerOn(0f, 0f);
+            // The next level's screenshot replaced the first, which is freed.
+            Assert.True(first == null);
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -158,6 +164,8 @@ namespace Tests
             Assert.Contains("progression Complete Level99pack0", GameAnalyticsSDK.GameAnalytics.Events);
             run.Do("click NextButton", "wait 2");
             Assert.Equal("MapScene", Engine.ActiveScene);
+            Assert.Null(Run.Handlers(typeof(GesturesController), "BackButtonListener"));
+            Assert.Null(Run.Handlers(typeof(GesturesController), "SwipeListener"));
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -27,9 +27,10 @@ namespace Tests
             Assert.Equal(0, PlayerPrefs.GetInt(UserData.IsMusicOnKey));
             Assert.Equal(0, PlayerPrefs.GetInt(UserData.IsSoundOnKey));
 
-            run.Do("click SettingsButton");
+            run.Do("click SettingsButton", "click SettingsCloseButton", "click SettingsButton");
             Assert.True(Run.Shown("SettingsPopup"));
             Assert.False(Run.Find<SettingsPopupController>().MusicToggle.isOn);
+            Assert.Single(Run.Handlers(typeof(SettingsPopupController), "ApplyListener", Run.Find<SettingsPopupController>()).GetInvocationList());
             run.Do("toggle SettingsMusicToggle", "click SettingsLanguageButton", "click SettingsApplyButton");
             Assert.False(Run.Shown("SettingsPopup"));
             Assert.True(Music.isPlaying);
@@ -71,6 +72,12 @@ namespace Tests
             run.Do("wait 0.5");
             Assert.Equal("GameScene", Engine.ActiveScene);
             Assert.Equal(19, PlayerPrefs.GetInt("currentLevel"));
+
+            // Pressed while the buttons still slide in, they slide back to where they started.
+            run = new Run(Run.Prefs((UserData.IsChristmasPopupShownKey, 1))).Do("wait 3.1");
+            playY = Run.Obj("PlayButton").transform.localPosition.y;
+            run.Do("click PlayButton", "wait 1.5");
+            Assert.Equal(playY, Run.Obj("PlayButton").transform.localPosition.y);
         }
 
         [Fact]
@@ -165,6 +172,8 @@ namespace Tests
             run.Do("click ChristmasAcceptButton", "wait 1.5");
             Assert.Equal("ChristmasMapScene", Engine.ActiveScene);
             Assert.True(Run.User.IsChristmasMap);
+            Assert.Null(Run.Handlers(typeof(GesturesController), "BackButtonListener"));
+            Assert.Null(Run.Handlers(typeof(GesturesController), "SwipeListener"));
 
             // Closing it instead gives the level back.
             Run.Level(11, null, debug).Do("click WinButton", "wait 3", "click NextButton", "wait 2", "click ChristmasCloseButton").Swipe("down");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Assets.Scripts;
 using GamePlayer;
 using UnityEngine;
@@ -132,6 +133,15 @@ namespace Tests
         public static UserData User
         {
             get { return Find<UserData>(); }
+        }
+
+        /// <summary>
+        /// The handlers of an event of type (a static one when target is null).
+        /// </summary>
+        public static Delegate Handlers(Type type, string name, object target = null)
+        {
+            BindingFlags flags = BindingFlags.NonPublic | (target == null ? BindingFlags.Static : BindingFlags.Instance);
+            return (Delegate)type.GetField(name, flags).GetValue(target);
         }
 
         public static bool Shown(string name)

@@ -127,6 +127,13 @@ namespace Tests
             Assert.False(Run.Shown("RemoveAdsPopup"));
             Assert.False(Run.User.AdsRemoved);
             Assert.Empty(Engine.Exceptions);
+
+            // A game scene left for the intro no longer answers.
+            run = Run.Level(6, Run.Prefs((UserData.IsDeprecatedKey, 1), (UserData.InterstitialClosedKey, 9))).Do("click HomeButton", "wait 0.1", "click PlayButton", "wait 5");
+            NoAdTimeGap();
+            Restart(run, "left", 4);
+            run.Do("click PopupRemoveAdsButton");
+            Assert.False(Run.Find<PopupManager>().IsPopupShown());
         }
 
         [Fact]
@@ -155,6 +162,7 @@ namespace Tests
             run.Do("wait 4");
             Assert.Equal(9, Run.User.LastLevel);
             Assert.Equal(4, Run.User.LastChristmasLevel);
+            Assert.Equal((4, 4), (PlayerPrefs.GetInt("lastChristmasLevel"), PlayerPrefs.GetInt("currentChristmasLevel")));
             JObject saved = File(run, "savedgames.json");
             Assert.Equal(new[] { "Roofbot" }, saved.Properties().Select(p => p.Name));
             Assert.Equal("{\"LastUnlockedLevel\":9,\"LastUnlockedChristmasLevel\":4}", (string)saved["Roofbot"]["Description"]);
@@ -172,6 +180,13 @@ namespace Tests
             run.Do("click PremiumButton");
             Assert.False(Run.Shown("PremiumPopup"));
             Assert.Equal(new[] { StoreController.RemoveAdsId }, asked);
+            Assert.Empty(Engine.Exceptions);
+
+            // A conflict with a snapshot that holds a bare level number.
+            run = new Run().Do("wait 4");
+            Saves(run.DataFolder, ("Roofbot", "40", later));
+            run.Do("pause", "resume", "wait 0.1");
+            Assert.Equal(40, Run.User.LastLevel);
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -695,22 +695,21 @@ namespace Assets.Scripts
 
 					if (IsDeprecated)
 					{
-						// These branches write the field directly, so CurrentLevelKey in
-						// PlayerPrefs is not updated unless the clamp to 99 below runs.
-						_selectedLevel = _gameData.LastUnlockedLevel;
+						// The SelectedLevel setter stores CurrentLevelKey in PlayerPrefs too.
+						SelectedLevel = _gameData.LastUnlockedLevel;
 					}
 					else if (IsPremium)
 					{
-						_selectedLevel = _gameData.LastUnlockedLevel;
+						SelectedLevel = _gameData.LastUnlockedLevel;
 					}
 					else if(_gameData.LastUnlockedLevel == LAST_FREE_LEVEL_NUMBER + 1)
 					{
-						_selectedLevel = LAST_FREE_LEVEL_NUMBER;
+						SelectedLevel = LAST_FREE_LEVEL_NUMBER;
 					}
 					else if(_gameData.LastUnlockedLevel > LAST_FREE_LEVEL_NUMBER + 1)
 					{
 						IsDeprecated = true;
-						_selectedLevel = _gameData.LastUnlockedLevel;
+						SelectedLevel = _gameData.LastUnlockedLevel;
 
 					}
 
@@ -729,11 +728,11 @@ namespace Assets.Scripts
 
 			if (gameData.LastUnlockedChristmasLevel > _gameData.LastUnlockedChristmasLevel)
 			{
-				// Only the in-memory copy is raised here. LastChristmasLevelKey in PlayerPrefs is
-				// not written by this branch.
+				// The setters store both levels in PlayerPrefs as well.
 				GameDataVO vo = _gameData;
 				int level = gameData.LastUnlockedChristmasLevel;
-				_selectedChristmasLevel = gameData.LastUnlockedChristmasLevel;
+				SelectedChristmasLevel = gameData.LastUnlockedChristmasLevel;
+				LastChristmasLevel = level;
 				vo.LastUnlockedChristmasLevel = level;
 			}
 

@@ -844,6 +844,8 @@ namespace Assets.Scripts.Game
             GesturesController.BackButtonListener -= BackToLevelSelectScene;
 
             _userData.HintsUpdated -= HintsUpdated;
+            _userData.InterstitialClosedListener -= InterstitialClosedListener;
+            _userData.LevelFailedListener -= CheckForCrossPromo;
 
             _playerController.PlayerMoveListener -= PlayerMovedListener;
             _playerController.LoseAnimationCompleteListener -= RestartListener;
@@ -1362,6 +1364,7 @@ namespace Assets.Scripts.Game
                 }
                 else if (_userData.IsGamePassed)
                 {
+                    RemoveListeners();
                     GotoMapScene();
                     return;
                 }
@@ -1608,6 +1611,7 @@ namespace Assets.Scripts.Game
         {
             _popupManager.ShowLoadingScene("Christmas Pack", 0f);
             _userData.IsChristmasMap = true;            
+            RemoveListeners();
 
             Invoke("GotoMapScene", 1f);
         }
@@ -1781,6 +1785,11 @@ namespace Assets.Scripts.Game
 
             yield return new WaitForSeconds(0.01f);
             
+            // The previous screenshot is replaced, so its render texture is freed first.
+            if (currentRT != null)
+            {
+                Destroy(currentRT);
+            }
             currentRT = new RenderTexture(width, height, 24);
 
             ButtonsPanel.SetActive(false);
