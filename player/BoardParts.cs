@@ -80,7 +80,7 @@ namespace GamePlayer
         {
             GameObject cameraObject = new GameObject("MainCamera");
             cameraObject.tag = "MainCamera";
-            cameraObject.transform.rotation = Quaternion.Euler(50f, 45f, 0f);
+            cameraObject.transform.rotation = Quaternion.Euler(50f, 0f, 0f);
             CameraControl control = cameraObject.AddComponent<CameraControl>();
             control.CameraObject = cameraObject.AddComponent<Camera>();
             return control;

@@ -100,14 +100,14 @@ public class ExitTileController : MonoBehaviour, ITileController
         switch (_currentBlock)
         {
             case 1:
-                FirstBlock.transform.DOLocalMoveY(FirstBlock.transform.position.y - BlockStepY / _firstCounter, 0.5f).OnComplete(FirstBlockRemove);
+                FirstBlock.transform.DOLocalMoveY(FirstBlock.transform.localPosition.y - BlockStepY / _firstCounter, 0.5f).OnComplete(FirstBlockRemove);
                 break;
             case 2:
                 if (FirstBlock.activeSelf)
                 {
-                    FirstBlock.transform.DOLocalMoveY(FirstBlock.transform.position.y - BlockStepY * 2f, 0.5f).OnComplete(FirstBlockRemove);
+                    FirstBlock.transform.DOLocalMoveY(FirstBlock.transform.localPosition.y - BlockStepY * 2f, 0.5f).OnComplete(FirstBlockRemove);
                 }
-                SecondBlock.transform.DOLocalMoveY(SecondBlock.transform.position.y - BlockStepY / _secondCounter, 0.5f).OnComplete(SecondBlockRemove);
+                SecondBlock.transform.DOLocalMoveY(SecondBlock.transform.localPosition.y - BlockStepY / _secondCounter, 0.5f).OnComplete(SecondBlockRemove);
                 break;
             case 3:
                 break;
@@ -145,8 +145,8 @@ public class ExitTileController : MonoBehaviour, ITileController
 
     public void FirstBlockRemove()
     {
-        // Hides the first block only once as many puzzles have been counted as it holds.
-        if (_firstCounter == _currentPuzzle - 1)
+        // Hides the first block once at least as many puzzles have been counted as it holds.
+        if (_firstCounter <= _currentPuzzle - 1)
         {
             FirstBlock.SetActive(false);
         }

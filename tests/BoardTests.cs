@@ -43,7 +43,15 @@ namespace Tests
 
         private static void PlayerOn(float x, float z)
         {
-            Near(new Vector3(x, 0.5f, z), Run.Obj("Player").transform.position);
+            Near(new Vector3(x, 0.5f, z), OnBoard(Run.Obj("Player").transform.position));
+        }
+
+        /// <summary>
+        /// A world position in the board's grid space: the board container is turned, not moved.
+        /// </summary>
+        private static Vector3 OnBoard(Vector3 world)
+        {
+            return Quaternion.Inverse(Run.Obj("BoardContainer").transform.rotation) * world;
         }
 
         private static bool Interactable(string button)
@@ -69,7 +77,7 @@ namespace Tests
             foreach ((string name, Vector3 at) in new[] { ("Tile1", new Vector3(0, 0, 1)), ("Tile2", new Vector3(1, 0, 1)),
                 ("Tile3", new Vector3(3, 0, 1)), ("Tile4", new Vector3(4, 0, 1)), ("ExitTile(Clone)", new Vector3(4, 0, 0)) })
             {
-                Near(at, Run.Obj(name).transform.position);
+                Near(at, OnBoard(Run.Obj(name).transform.position));
             }
             Assert.True(Run.Shown("FirstBlock") && Run.Shown("SecondBlock"));
             Assert.True(Board.IsPuzzleSolved);
@@ -80,10 +88,10 @@ namespace Tests
             Assert.Equal("Theme1Column", Run.Obj("Column").GetComponent<Renderer>().material.name);
             Assert.True(Run.Shown("level26(Clone)"));
 
-            // The camera looks at the middle of the board.
+            // The camera looks at the middle of the turned board.
             Transform camera = Run.Obj("MainCamera").transform;
             Vector3 seen = camera.position - camera.forward * (camera.position.y / camera.forward.y);
-            Near(new Vector3(2f, 0f, 0.5f), seen);
+            Near(new Vector3(1.061f, 0f, 2.121f), seen);
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -345,7 +353,7 @@ namespace Tests
             Assert.False(Run.Shown("HintBlocker") || Interactable("HintButton"));
             GameObject[] particles = Engine.Objects.Where(o => o.name == "HintParticle(Clone)").ToArray();
             Assert.NotEmpty(particles);
-            Assert.All(particles, p => Near(new Vector3(Mathf.Clamp(p.transform.position.x, 0f, 2f), 0f, 0f), p.transform.position));
+            Assert.All(particles.Select(p => OnBoard(p.transform.position)), p => Near(new Vector3(Mathf.Clamp(p.x, 0f, 2f), 0f, 0f), p));
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -363,7 +371,7 @@ namespace Tests
             Assert.Equal(0, Run.User.HintsAvailable);
             GameObject[] particles = Engine.Objects.Where(o => o.name == "HintParticle(Clone)").ToArray();
             Assert.NotEmpty(particles);
-            Assert.All(particles.Select(p => p.transform.position), p => Near(
+            Assert.All(particles.Select(p => OnBoard(p.transform.position)), p => Near(
                 p.x < 0.99f ? new Vector3(Mathf.Max(p.x, 0f), 0f, 1f) : new Vector3(1f, 0f, Mathf.Clamp(p.z, 1f, 2f)), p));
 
             run.Swipe("right", "up", "right").Do("wait 1");

@@ -338,10 +338,8 @@ namespace UnityEngine
                 Debug.LogWarning("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            // A compiler-made iterator is named <Method>d__N.
-            string typeName = routine.GetType().Name;
-            int end = typeName.IndexOf('>');
-            Coroutine co = new Coroutine { _owner = owner, _method = method ?? (typeName.StartsWith("<") && end > 0 ? typeName.Substring(1, end - 1) : typeName) };
+            // As in Unity, only a coroutine started by its method's name can be stopped by that name.
+            Coroutine co = new Coroutine { _owner = owner, _method = method };
             co._stack.Push(routine);
             _coroutines.Add(co);
             Step(co);

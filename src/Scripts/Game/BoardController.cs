@@ -112,6 +112,7 @@ namespace Scripts.Game
             _tiles = new TileVO[_levelVO.Width, _levelVO.Height];
             _levelTileMap = new Dictionary<int, TileVO>();
             _tilesStepList.Clear();
+            _correctPathIds.Clear();
             _teleportTiles = new List<TileVO>();
             foreach (TileVO tileVO in _levelVO.Tiles)
             {
@@ -189,11 +190,10 @@ namespace Scripts.Game
                 // over it.
                 tile.IsNormalTile = true;
                 ((TileController)tile.Controller).SetColorBall(null);
-                colorBallVO.gameObject.transform.DOMove(finalTile.Obj.transform.position, delay + 0.15f * count).SetEase(Ease.OutCirc).SetDelay(startDelay);
+                colorBallVO.gameObject.transform.DOMove(finalTile.Obj.transform.position, delay + 0.15f * count).SetEase(Ease.OutCirc).SetDelay(startDelay).OnComplete(() => { colorBallVO.gameObject.GetComponent<RotateController>().Stop(); });
                 ((TileController)finalTile.Controller).SetColorBall(colorBallVO);
                 // The tile it stopped on is kept on the ball so that Undo can find and clear it.
                 colorBallVO.tile = finalTile;
-                colorBallVO.gameObject.GetComponent<RotateController>().Stop();
                 // A rolled ball changes the layout, so the running hint animation no longer
                 // applies and is stopped.
                 StopCoroutine("CreateHintParticles");
@@ -232,7 +232,7 @@ namespace Scripts.Game
         public bool CheckForNeighbourColorBall(out SwipeDirection direction)
         {
             TileVO currentTileVO = _currentTile;
-            if (currentTileVO.X - 1 >= 0 && _tiles[currentTileVO.X - 1, currentTileVO.Y] != null && _tiles[currentTileVO.X - 1, currentTileVO.Y].Controller.GetColorBall() != null && currentTileVO.X - 2 >= 0 && (
+            if (currentTileVO.X - 1 >= 0 && _tiles[currentTileVO.X - 1, currentTileVO.Y] != null && _tiles[currentTileVO.X - 1, currentTileVO.Y].Controller.GetColorBall() != null && currentTileVO.X - 2 >= 0 && _tiles[currentTileVO.X - 2, currentTileVO.Y] != null && (
                 (_tiles[currentTileVO.X - 2, currentTileVO.Y].Type == TileType.Normal || _tiles[currentTileVO.X - 2, currentTileVO.Y].Type == TileType.Empty || _tiles[currentTileVO.X - 2, currentTileVO.Y].IsNormalTile) ||
                 (_tiles[currentTileVO.X - 2, currentTileVO.Y].IsColorHole && _tiles[currentTileVO.X - 2, currentTileVO.Y].Type == _tiles[currentTileVO.X - 1, currentTileVO.Y].Controller.GetColorBall().Color)))
             {
@@ -242,7 +242,7 @@ namespace Scripts.Game
                     return true;
                 }
             }
-            if (currentTileVO.X + 1 < _levelVO.Width && _tiles[currentTileVO.X + 1, currentTileVO.Y] != null && _tiles[currentTileVO.X + 1, currentTileVO.Y].Controller.GetColorBall() != null && currentTileVO.X + 2 < _levelVO.Width && (
+            if (currentTileVO.X + 1 < _levelVO.Width && _tiles[currentTileVO.X + 1, currentTileVO.Y] != null && _tiles[currentTileVO.X + 1, currentTileVO.Y].Controller.GetColorBall() != null && currentTileVO.X + 2 < _levelVO.Width && _tiles[currentTileVO.X + 2, currentTileVO.Y] != null && (
                 (_tiles[currentTileVO.X + 2, currentTileVO.Y].Type == TileType.Normal || _tiles[currentTileVO.X + 2, currentTileVO.Y].Type == TileType.Empty || _tiles[currentTileVO.X + 2, currentTileVO.Y].IsNormalTile) ||
                 (_tiles[currentTileVO.X + 2, currentTileVO.Y].IsColorHole && _tiles[currentTileVO.X + 2, currentTileVO.Y].Type == _tiles[currentTileVO.X + 1, currentTileVO.Y].Controller.GetColorBall().Color)))
             {
@@ -252,7 +252,7 @@ namespace Scripts.Game
                     return true;
                 }
             }
-            if (currentTileVO.Y - 1 >= 0 && _tiles[currentTileVO.X, currentTileVO.Y - 1] != null && _tiles[currentTileVO.X, currentTileVO.Y - 1].Controller.GetColorBall() != null && currentTileVO.Y - 2 >= 0 && (
+            if (currentTileVO.Y - 1 >= 0 && _tiles[currentTileVO.X, currentTileVO.Y - 1] != null && _tiles[currentTileVO.X, currentTileVO.Y - 1].Controller.GetColorBall() != null && currentTileVO.Y - 2 >= 0 && _tiles[currentTileVO.X, currentTileVO.Y - 2] != null && (
                 (_tiles[currentTileVO.X, currentTileVO.Y - 2].Type == TileType.Normal || _tiles[currentTileVO.X, currentTileVO.Y - 2].Type == TileType.Empty || _tiles[currentTileVO.X, currentTileVO.Y - 2].IsNormalTile) ||
                 (_tiles[currentTileVO.X, currentTileVO.Y - 2].IsColorHole && _tiles[currentTileVO.X, currentTileVO.Y - 2].Type == _tiles[currentTileVO.X, currentTileVO.Y - 1].Controller.GetColorBall().Color)))
             {
@@ -262,7 +262,7 @@ namespace Scripts.Game
                     return true;
                 }
             }
-            if (currentTileVO.Y + 1 < _levelVO.Height && _tiles[currentTileVO.X, currentTileVO.Y + 1] != null && _tiles[currentTileVO.X, currentTileVO.Y + 1].Controller.GetColorBall() != null && currentTileVO.Y + 2 < _levelVO.Height && (
+            if (currentTileVO.Y + 1 < _levelVO.Height && _tiles[currentTileVO.X, currentTileVO.Y + 1] != null && _tiles[currentTileVO.X, currentTileVO.Y + 1].Controller.GetColorBall() != null && currentTileVO.Y + 2 < _levelVO.Height && _tiles[currentTileVO.X, currentTileVO.Y + 2] != null && (
                 (_tiles[currentTileVO.X, currentTileVO.Y + 2].Type == TileType.Normal || _tiles[currentTileVO.X, currentTileVO.Y + 2].Type == TileType.Empty || _tiles[currentTileVO.X, currentTileVO.Y + 2].IsNormalTile) ||
                 (_tiles[currentTileVO.X, currentTileVO.Y + 2].IsColorHole && _tiles[currentTileVO.X, currentTileVO.Y + 2].Type == _tiles[currentTileVO.X, currentTileVO.Y + 1].Controller.GetColorBall().Color)))
             {
@@ -379,8 +379,8 @@ namespace Scripts.Game
                 GameObject exitColumn = tileInstance.GetComponent<ExitTileController>().Column;
                 exitColumn.GetComponent<Renderer>().material = TileController.ColumnMaterial;
                 // The finish tile is placed directly at its grid X,Y in the container's space.
-                tileInstance.transform.position = new Vector3(tile.X, 0f, tile.Y);
                 tileInstance.transform.SetParent(_levelContainer.transform);
+                tileInstance.transform.localPosition = new Vector3(tile.X, 0f, tile.Y);
                 tile.Obj = tileInstance;
                 _finishTileController = tileInstance.GetComponent<ExitTileController>();
                 _finishTileController.SetTexture(TileController.FinishMaterial, TileController.FinishBlockMaterial);
@@ -688,7 +688,7 @@ namespace Scripts.Game
         {
             _isHintEnabled = true;
             SetHintTiles();
-            StartCoroutine(CreateHintParticles());
+            StartCoroutine("CreateHintParticles");
         }
 
         /// <summary>

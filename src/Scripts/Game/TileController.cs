@@ -154,7 +154,7 @@ namespace Scripts.Game
             _model.IsNormalTile = _isNormalTile;
             _isActive = !_isRaisedByBridge;
             transform.DOKill(false);
-            transform.position = new Vector3(_model.X, _isActive ? 0f : LoweredY, _model.Y);
+            transform.localPosition = new Vector3(_model.X, _isActive ? 0f : LoweredY, _model.Y);
             gameObject.SetActive(_isActive);
 
             ColorPicker.transform.DOKill(false);
