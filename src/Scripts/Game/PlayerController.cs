@@ -24,6 +24,8 @@ namespace Scripts.Game
         private const float StepTime = 0.25f;
         private const float ShootTime = 0.4f;
         private const float PickTime = 0.2f;
+        // Grid directions turn with the board, which BoardController turns by -45 degrees.
+        private const float BoardTurnY = -45f;
 
         // The model, which the hop and fall animations move.
         public GameObject Body;
@@ -214,16 +216,16 @@ namespace Scripts.Game
             switch (direction)
             {
                 case SwipeDirection.Up:
-                    transform.rotation = Quaternion.Euler(0f, 0f, 0f);
+                    transform.rotation = Quaternion.Euler(0f, BoardTurnY + 0f, 0f);
                     break;
                 case SwipeDirection.Right:
-                    transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+                    transform.rotation = Quaternion.Euler(0f, BoardTurnY + 90f, 0f);
                     break;
                 case SwipeDirection.Down:
-                    transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+                    transform.rotation = Quaternion.Euler(0f, BoardTurnY + 180f, 0f);
                     break;
                 case SwipeDirection.Left:
-                    transform.rotation = Quaternion.Euler(0f, 270f, 0f);
+                    transform.rotation = Quaternion.Euler(0f, BoardTurnY + 270f, 0f);
                     break;
             }
         }
