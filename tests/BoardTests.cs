@@ -62,7 +62,7 @@ namespace Tests
         private static readonly (string, int) UndoKnown = (UserData.IsUndoIntroducedKey, 1);
 
         [Fact]
-        public void J7_LevelBuiltFromData_TilesExitTeleportColoursThemeSceneryCamera_StartTileRisesWithPlayer()
+        public void LevelBuiltFromData_TilesExitTeleportColoursThemeSceneryCamera_StartTileRisesWithPlayer()
         {
             Run run = Run.Intro(Run.Prefs(("isIntroLevelPassed", 1), ("currentLevel", 25), ("lastLevel", 25)));
             run.Do("click ChristmasCloseButton", "click PlayButton", "wait 3.5");
@@ -96,7 +96,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_SwipesQueue_BlockedMovesBounce_PickerPickedAndThrownIntoHoleOpensExitBlock()
+        public void SwipesQueue_BlockedMovesBounce_PickerPickedAndThrownIntoHoleOpensExitBlock()
         {
             Run run = Run.Level(19);
             run.Swipe("down");
@@ -123,7 +123,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_ExitLiftsPlayer_ProgressAndBoardHintAdvance_RateThenSpinningCard_NextLevelBuilt()
+        public void ExitLiftsPlayer_ProgressAndBoardHintAdvance_RateThenSpinningCard_NextLevelBuilt()
         {
             Run run = Run.Level(9);
             FieldInfo screenshot = typeof(GameController).GetField("currentRT", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -178,7 +178,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_LeavingPathAtLevel3ForcesUndo_UndoReversesOneStepOnly()
+        public void LeavingPathAtLevel3ForcesUndo_UndoReversesOneStepOnly()
         {
             Run run = Run.Level(3);
             run.Swipe("up");
@@ -283,7 +283,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_RestartAndLossRestoreBoardAndPlayer_FailuresCounted_CrossPromoAtTenth()
+        public void RestartAndLossRestoreBoardAndPlayer_FailuresCounted_CrossPromoAtTenth()
         {
             Run run = Run.Level(89, Run.Prefs(UndoKnown, (UserData.LevelFailedKey, 7)));
             run.Swipe("down");
@@ -335,7 +335,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_ThreeBonusHintsAtLevel3_HintSpendsOneAndShowsThePath()
+        public void ThreeBonusHintsAtLevel3_HintSpendsOneAndShowsThePath()
         {
             Run run = Run.Level(2, Run.Prefs(("hintsAvailable", 1))).Swipe("up", "left", "up").Do("wait 5");
             Assert.Equal(3, Run.User.SelectedLevel);
@@ -408,7 +408,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_TutorialPromptsRightThenUpLeftDownAtItsTurns_ThenMap()
+        public void TutorialPromptsRightThenUpLeftDownAtItsTurns_ThenMap()
         {
             Run run = Run.Level(-1);
             Text prompt = Run.Obj("TutorialPrompt").GetComponent<Text>();

@@ -17,7 +17,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_TogglesAndSettingsPopupStoreMusicSoundAndLanguage_BackClosesPopupThenQuits()
+        public void TogglesAndSettingsPopupStoreMusicSoundAndLanguage_BackClosesPopupThenQuits()
         {
             Run run = Run.Intro();
             Assert.True(Music.isPlaying);
@@ -53,7 +53,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_PlayTweensButtonsAway_PlayerGetsUp_LoadingShowsLevel_TileDrops_FreePlayerAt20Plays19()
+        public void PlayTweensButtonsAway_PlayerGetsUp_LoadingShowsLevel_TileDrops_FreePlayerAt20Plays19()
         {
             Run run = Run.Intro(Run.Prefs(("isIntroLevelPassed", 1), ("lastLevel", 20), ("currentLevel", 15), (UserData.IsChristmasPopupShownKey, 1)));
             Transform play = Run.Obj("PlayButton").transform;
@@ -81,7 +81,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_PremiumAndRemoveAdsAskBillingWhichAnswersUnpaid_NothingGranted_DeprecatedPlayerSeesRemoveAds()
+        public void PremiumAndRemoveAdsAskBillingWhichAnswersUnpaid_NothingGranted_DeprecatedPlayerSeesRemoveAds()
         {
             Run run = Run.Intro();
             List<string> asked = new List<string>();
@@ -124,7 +124,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_RateOpensStorePage_AchievementsDialogOnlyWhenNotSignedIn()
+        public void RateOpensStorePage_AchievementsDialogOnlyWhenNotSignedIn()
         {
             Run run = Run.Intro();
             run.Do("click RateButton", "click AchievementsButton");
@@ -136,7 +136,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_IntroOffersChristmasPackPast12_ChristmasLevelHasThemeMusicAndMechanicsPopup()
+        public void IntroOffersChristmasPackPast12_ChristmasLevelHasThemeMusicAndMechanicsPopup()
         {
             Run run = Run.Intro(Run.Prefs(("isIntroLevelPassed", 1), ("lastLevel", 13)));
             Assert.True(Run.Shown("ChristmasPopup"));
@@ -187,7 +187,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_DebugShowsWin_BackGoesOnFromCardClosesPopupThenLeavesToMap_HomeOpensIntro()
+        public void DebugShowsWin_BackGoesOnFromCardClosesPopupThenLeavesToMap_HomeOpensIntro()
         {
             Run run = Run.Level(5, null, new Options { Debug = true });
             Assert.Equal("Level 6 - Bright idea", Run.Find<PopupManager>().LoadingTitle.text);
@@ -216,7 +216,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J23_PromoStickerSlidesIn_ClickReportsAndOpensPopup_TakingHidesItForGood()
+        public void PromoStickerSlidesIn_ClickReportsAndOpensPopup_TakingHidesItForGood()
         {
             Run run = Run.Intro();
             RectTransform sticker = Run.Find<CrossPromoController>().buttonTransform;

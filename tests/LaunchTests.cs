@@ -7,7 +7,7 @@ namespace Tests
     public class LaunchTests
     {
         [Fact]
-        public void J1_LaunchPlaysIntroVideoThenCountsSessionAndOpensIntro()
+        public void LaunchPlaysIntroVideoThenCountsSessionAndOpensIntro()
         {
             Run run = new Run();
             run.Do("wait 0.1");

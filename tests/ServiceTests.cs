@@ -57,7 +57,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J15_MovesLossHintShareWinAndLevel2ReachGooglePlayAchievements()
+        public void MovesLossHintShareWinAndLevel2ReachGooglePlayAchievements()
         {
             Run run = Run.Level(52, Run.Prefs(("hintsAvailable", 1), (UserData.IsUndoIntroducedKey, 1)), new Options { Debug = true });
             run.Swipe("down", "right").Do("wait 3", "click HintButton", "click WinButton", "wait 3", "click ShareButton", "click NextButton");
@@ -77,7 +77,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J16_LevelStartHintLoseRateShareAndWinReachGameAnalytics()
+        public void LevelStartHintLoseRateShareAndWinReachGameAnalytics()
         {
             Run run = Run.Level(9, Run.Prefs(("hintsAvailable", 1)), new Options { Debug = true });
             run.Do("click HintButton").Swipe("right").Do("click RestartButton", "wait 2.5");
@@ -93,7 +93,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J17_StoreGrantsNothingWithoutVerifiedPurchase()
+        public void StoreGrantsNothingWithoutVerifiedPurchase()
         {
             Run run = Run.Intro();
             foreach (string sku in new[] { StoreController.RemoveAdsId, StoreController.PremiumId, StoreController.Hints0Id })
@@ -112,7 +112,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J18_InterstitialAfterThreeRestarts_TenthOffersRemoveAdsToDeprecated()
+        public void InterstitialAfterThreeRestarts_TenthOffersRemoveAdsToDeprecated()
         {
             Run run = Run.Level(6, Run.Prefs((UserData.IsDeprecatedKey, 1), (UserData.InterstitialClosedKey, 9)));
             NoAdTimeGap();
@@ -152,7 +152,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J19_CloudLoadMergesHighest_SavesOneSnapshot_ConflictOnPauseMergesEachCounter()
+        public void CloudLoadMergesHighest_SavesOneSnapshot_ConflictOnPauseMergesEachCounter()
         {
             Run run = new Run(Run.Prefs(("lastLevel", 3)), null, folder =>
             {
@@ -206,7 +206,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J20_PlayFabLoginWithDeviceId_TitleDataSetsHintPacksAdThresholdsAndFreeHintWait()
+        public void PlayFabLoginWithDeviceId_TitleDataSetsHintPacksAdThresholdsAndFreeHintWait()
         {
             Run run = new Run(Run.Prefs(("isIntroLevelPassed", 1), ("currentLevel", 3), ("lastLevel", 3)), null,
                 folder => Write(folder, "titledata.json", TitleData));
@@ -232,7 +232,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J21_PauseSchedulesThreeReminders_LaunchFromOneIsReported_VideoOffersFreeHintReminder()
+        public void PauseSchedulesThreeReminders_LaunchFromOneIsReported_VideoOffersFreeHintReminder()
         {
             Run run = Run.Intro();
             run.Do("pause", "resume", "pause");
@@ -254,7 +254,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J22_SustainedLowFrameRateDropsQualityOnceAndMarksWeakDevice_FpsLabelInItsColour()
+        public void SustainedLowFrameRateDropsQualityOnceAndMarksWeakDevice_FpsLabelInItsColour()
         {
             Run run = new Run(null, new Options { FrameRate = 10 });
             run.Do("wait 94");
