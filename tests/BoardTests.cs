@@ -184,7 +184,7 @@ namespace Tests
             run.Swipe("up");
             Assert.False(Board.IsOriginalPath());
             Assert.True(Run.Shown("UndoBlocker") && Run.Shown("UndoGlow"));
-            Assert.True(Run.User.IsUndoIndroduce);
+            Assert.True(Run.User.IsUndoIntroduced);
             run.Swipe("right");
             Assert.Equal(4, At);
 

@@ -497,7 +497,7 @@ namespace Assets.Scripts
 			}
 		}
 
-		public bool IsUndoIndroduce
+		public bool IsUndoIntroduced
 		{
 			get
 			{

@@ -497,14 +497,14 @@ namespace Assets.Scripts.Game
             // moves are dropped and swipes are detached until the undo button is pressed, which is
             // what forces the undo introduction; the undo handler removes the blocker and restores
             // input.
-            if (!_userData.IsUndoIndroduce && !_boardController.IsOriginalPath())
+            if (!_userData.IsUndoIntroduced && !_boardController.IsOriginalPath())
             {
                 if (_userData.SelectedLevel >= 3)
                 {
                     _undoBlocker.gameObject.SetActive(true);
                     _commands.Clear();
                     GesturesController.SwipeListener -= AddMoveCommand;
-                    _userData.IsUndoIndroduce = true;
+                    _userData.IsUndoIntroduced = true;
                     UndoGlowController.StartAnimation();
                 }
             }
@@ -794,7 +794,7 @@ namespace Assets.Scripts.Game
         {
             if (_boardController.UndoIsAvailable())
             {
-                _userData.IsUndoIndroduce = true;
+                _userData.IsUndoIntroduced = true;
 
                 if (_undoBlocker.gameObject.activeSelf)
                 {
