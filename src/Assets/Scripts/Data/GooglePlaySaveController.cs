@@ -166,7 +166,7 @@ namespace Assets.Scripts.Data
             {
                 SA_StatusBar.text = "Games Saved: " + result.Snapshot.meta.Title;
                 // Every snapshot whose title differs from the one just saved is deleted.
-                RemoveAllSnapsotExceptLast(result.Snapshot.meta.Title);
+                RemoveAllSnapshotsExceptLast(result.Snapshot.meta.Title);
 
             }
             else
@@ -175,7 +175,7 @@ namespace Assets.Scripts.Data
             }
         }
 
-        void RemoveAllSnapsotExceptLast(string snapshotName)
+        void RemoveAllSnapshotsExceptLast(string snapshotName)
         {
             foreach (var snapshot in Singleton<GooglePlaySavedGamesManager>.Instance.AvailableGameSaves)
             {

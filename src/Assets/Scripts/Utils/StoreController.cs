@@ -38,7 +38,7 @@ namespace Assets.Scripts.Utils
 
         void Awake()
         {
-            SetDefauldValues();
+            SetDefaultValues();
         }
 
         void Start()
@@ -265,11 +265,11 @@ namespace Assets.Scripts.Utils
             }
             catch (Exception)
             {
-                SetDefauldValues();
+                SetDefaultValues();
             }
         }
 
-        private void SetDefauldValues()
+        private void SetDefaultValues()
         {
             HintsIdToCountDictionary[Hints0Id] = 2;
             HintsIdToCountDictionary[Hints1Id] = 8;
