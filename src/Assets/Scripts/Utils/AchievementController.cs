@@ -13,8 +13,7 @@ namespace Assets.Scripts.Utils
     public class AchievementController
     {
         /// <summary>
-        /// The constructor and listeners repeat these key strings as literals instead of using the
-        /// constants, so renaming a key means changing both places or saved progress is lost.
+        /// PlayerPrefs names of the saved counters. Changing one makes existing players lose it.
         /// </summary>
         private const string CurrentWinSession = "currentWinSessoin";
 
@@ -38,13 +37,13 @@ namespace Assets.Scripts.Utils
 
         private int _alternatePath;
 
-        private Assets.Scripts.Game.GameController _gameController;
+        private GameController _gameController;
 
         private readonly LevelController _levelController;
 
         private UserData _userData;
 
-        private AchievementController.AchievmentResolver _achievmentResolver;
+        private AchievementResolver _achievementResolver;
 
         private WizzoController _wizzoController;
 
@@ -58,14 +57,14 @@ namespace Assets.Scripts.Utils
             this._levelController = UnityEngine.Object.FindObjectOfType<LevelController>();
             this._userData = UnityEngine.Object.FindObjectOfType<UserData>();
             this._wizzoController = UnityEngine.Object.FindObjectOfType<WizzoController>();
-            this._currentWinSession = PlayerPrefs.GetInt("currentWinSessoin");
-            this._cleanBoardsNumber = PlayerPrefs.GetInt("cleanBoardsNumber");
-            this._currentLoseSession = PlayerPrefs.GetInt("currentLoseSessoin");
-            this._totalStepsNumber = PlayerPrefs.GetInt("playerMovesNumber");
-            this._alternatePath = PlayerPrefs.GetInt("alternatePath");
+            this._currentWinSession = PlayerPrefs.GetInt(CurrentWinSession);
+            this._cleanBoardsNumber = PlayerPrefs.GetInt(CleanBoardsNumber);
+            this._currentLoseSession = PlayerPrefs.GetInt(CurrentLoseSession);
+            this._totalStepsNumber = PlayerPrefs.GetInt(PlayerMovesNumber);
+            this._alternatePath = PlayerPrefs.GetInt(AlternatePath);
             // The resolver constructor also fills the shared static achievement IDs, so it must
             // run before any achievement call.
-            this._achievmentResolver = new AchievementController.AndroidAchievmentResolver();
+            this._achievementResolver = new AndroidAchievementResolver();
         }
 
         /// <summary>
@@ -74,8 +73,8 @@ namespace Assets.Scripts.Utils
         /// </summary>
         public void LoadAchievements()
         {
-            GooglePlayManager.ActionAchievementsLoaded += OnAchivmentsLoaded;
-            GooglePlayManager.ActionAchievementUpdated += OnAchivmentsUpdated;
+            GooglePlayManager.ActionAchievementsLoaded += OnAchievementsLoaded;
+            GooglePlayManager.ActionAchievementUpdated += OnAchievementUpdated;
             Singleton<GooglePlayManager>.Instance.LoadAchievements();
         }
 
@@ -83,16 +82,16 @@ namespace Assets.Scripts.Utils
         /// The handler detaches before the status check, so a failed update also ends the
         /// subscription. Only the first update after LoadAchievements reaches Wizzo.
         /// </summary>
-        private void OnAchivmentsUpdated(GP_AchievementResult obj) {
-            GooglePlayManager.ActionAchievementUpdated -= OnAchivmentsUpdated;
-            if(obj.Response == GP_GamesStatusCodes.OK) {
-                Debug.Log("Achievement Unlocked Wizzo - " + obj.achievementId + " " + obj.Response);
+        private void OnAchievementUpdated(GP_AchievementResult result) {
+            GooglePlayManager.ActionAchievementUpdated -= OnAchievementUpdated;
+            if(result.Response == GP_GamesStatusCodes.OK) {
+                Debug.Log("Achievement Unlocked Wizzo - " + result.achievementId + " " + result.Response);
                 this._wizzoController.TrackAction(Wizzo.ACTION.ACHIEVEMENT);
             }
         }
 
-        private void OnAchivmentsLoaded (GooglePlayResult result) {
-            GooglePlayManager.ActionAchievementsLoaded -= OnAchivmentsLoaded;
+        private void OnAchievementsLoaded (GooglePlayResult result) {
+            GooglePlayManager.ActionAchievementsLoaded -= OnAchievementsLoaded;
 
             if(result.IsSucceeded == false) {
                 return;
@@ -117,14 +116,14 @@ namespace Assets.Scripts.Utils
         /// </summary>
         private bool IsTutorialMode()
         {
-            return this._userData.SelectedLevel <= 2;
+            return this._userData.SelectedLevel <= TutorialLastLevel;
         }
 
         /// <summary>
         /// Each call adds another set of handlers. Calling it twice for the same controller makes
         /// every event count twice.
         /// </summary>
-        public void SetGameController(Assets.Scripts.Game.GameController gameController)
+        public void SetGameController(GameController gameController)
         {
             this._gameController = gameController;
             this._gameController.LevelPassedListener += this.LevelPassedListener;
@@ -146,28 +145,28 @@ namespace Assets.Scripts.Utils
                 if (isBoardClean)
                 {
                     this._cleanBoardsNumber++;
-                    PlayerPrefs.SetInt("cleanBoardsNumber", this._cleanBoardsNumber);
+                    PlayerPrefs.SetInt(CleanBoardsNumber, this._cleanBoardsNumber);
                 }
                 if (!isOriginalPath)
                 {
                     this._alternatePath++;
-                    PlayerPrefs.SetInt("alternatePath", this._alternatePath);
+                    PlayerPrefs.SetInt(AlternatePath, this._alternatePath);
                 }
                 if (colorNum == 2)
                 {
-                    this._achievmentResolver.Brainy();
+                    this._achievementResolver.Brainy();
                 }
                 if (colorNum == 4)
                 {
-                    this._achievmentResolver.Smart();
+                    this._achievementResolver.Smart();
                 }
                 if (colorNum == 6)
                 {
-                    this._achievmentResolver.Wise();
+                    this._achievementResolver.Wise();
                 }
                 if (colorNum == 8)
                 {
-                    this._achievmentResolver.Enlightened();
+                    this._achievementResolver.Enlightened();
                 }
                 // At 2 alternate paths the achievement is only revealed. From 3 on it is unlocked,
                 // and reveal is still sent each time.
@@ -175,43 +174,43 @@ namespace Assets.Scripts.Utils
                 {
                     if (this._alternatePath >= 3)
                     {
-                        this._achievmentResolver.IllDoItMyWay();
+                        this._achievementResolver.IllDoItMyWay();
                     }
-                    this._achievmentResolver.RevealIllDoItMyWay();
+                    this._achievementResolver.RevealIllDoItMyWay();
                 }
                 // The lose count holds the failures since the previous win, so 0 means this level
                 // was won without a failure since then.
                 if (this._currentLoseSession == 0)
                 {
-                    this._achievmentResolver.VeniVidiVici();
+                    this._achievementResolver.VeniVidiVici();
                 }
                 // Ten or more failures came before this win.
                 if (this._currentLoseSession >= 10)
                 {
-                    this._achievmentResolver.NeverBackDown();
+                    this._achievementResolver.NeverBackDown();
                 }
                 // The checks use exact equality, so each tier fires once as the streak passes it.
                 // For example, a streak of 12 sent RoofHero at 10 and sends nothing new now.
                 if (this._currentWinSession == 5)
                 {
-                    this._achievmentResolver.RoofChampion();
+                    this._achievementResolver.RoofChampion();
                 }
                 if (this._currentWinSession == 10)
                 {
-                    this._achievmentResolver.RoofHero();
+                    this._achievementResolver.RoofHero();
                 }
                 if (this._currentWinSession == 15)
                 {
-                    this._achievmentResolver.RoofLegend();
+                    this._achievementResolver.RoofLegend();
                 }
                 // The win ends the lose streak; it is reset before both values are saved.
                 this._currentLoseSession = 0;
-                PlayerPrefs.SetInt("currentLoseSessoin", this._currentLoseSession);
-                PlayerPrefs.SetInt("currentWinSessoin", this._currentWinSession);
+                PlayerPrefs.SetInt(CurrentLoseSession, this._currentLoseSession);
+                PlayerPrefs.SetInt(CurrentWinSession, this._currentWinSession);
             }
-            else if (this._userData.SelectedLevel == 2)
+            else if (this._userData.SelectedLevel == TutorialLastLevel)
             {
-                this._achievmentResolver.FirstSteps();
+                this._achievementResolver.FirstSteps();
             }
         }
 
@@ -227,8 +226,8 @@ namespace Assets.Scripts.Utils
             }
             this._currentWinSession = 0;
             this._currentLoseSession++;
-            PlayerPrefs.SetInt("currentLoseSessoin", this._currentLoseSession);
-            PlayerPrefs.SetInt("currentWinSessoin", this._currentWinSession);
+            PlayerPrefs.SetInt(CurrentLoseSession, this._currentLoseSession);
+            PlayerPrefs.SetInt(CurrentWinSession, this._currentWinSession);
         }
 
         /// <summary>
@@ -242,10 +241,10 @@ namespace Assets.Scripts.Utils
                 return;
             }
             this._totalStepsNumber++;
-            PlayerPrefs.SetInt("playerMovesNumber", this._totalStepsNumber);
-            this._achievmentResolver.Traveler();
-            this._achievmentResolver.Adventurer();
-            this._achievmentResolver.Nomad();
+            PlayerPrefs.SetInt(PlayerMovesNumber, this._totalStepsNumber);
+            this._achievementResolver.Traveler();
+            this._achievementResolver.Adventurer();
+            this._achievementResolver.Nomad();
         }
 
         public void HintUsedListener()
@@ -254,7 +253,7 @@ namespace Assets.Scripts.Utils
             {
                 return;
             }
-            this._achievmentResolver.HandInNeed();
+            this._achievementResolver.HandInNeed();
         }
 
         /// <summary>
@@ -262,14 +261,14 @@ namespace Assets.Scripts.Utils
         /// </summary>
         public void ShareListener()
         {
-            this._achievmentResolver.SocialBot();
+            this._achievementResolver.SocialBot();
         }
 
         /// <summary>
         /// Maps game events to platform calls. The IDs are static, so all instances share them, and
         /// whichever subclass was constructed last decides the IDs for all.
         /// </summary>
-        private abstract class AchievmentResolver
+        private abstract class AchievementResolver
         {
             protected static string AchievementFirstSteps;
 
@@ -305,73 +304,69 @@ namespace Assets.Scripts.Utils
 
             protected static string AchievementSocialBot;
 
-            protected AchievmentResolver()
-            {
-            }
-
             public void FirstSteps()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementFirstSteps);
+                this.Unlock(AchievementFirstSteps);
             }
 
             public void VeniVidiVici()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementVeniVidiVici);
+                this.Unlock(AchievementVeniVidiVici);
             }
 
             public void Wise()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementWise);
+                this.Unlock(AchievementWise);
             }
 
             public void Brainy()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementBrainy);
+                this.Unlock(AchievementBrainy);
             }
 
             public void Smart()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementSmart);
+                this.Unlock(AchievementSmart);
             }
 
             public void Enlightened()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementEnlightened);
+                this.Unlock(AchievementEnlightened);
             }
 
             public void NeverBackDown()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementNeverBackDown);
+                this.Unlock(AchievementNeverBackDown);
             }
 
             public void RoofChampion()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementRoofChampion);
+                this.Unlock(AchievementRoofChampion);
             }
 
             public void RoofHero()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementRoofHero);
+                this.Unlock(AchievementRoofHero);
             }
 
             public void RoofLegend()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementRoofLegend);
+                this.Unlock(AchievementRoofLegend);
             }
 
             public void HandInNeed()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementHandInNeed);
+                this.Unlock(AchievementHandInNeed);
             }
 
             public void RevealIllDoItMyWay()
             {
-                this.Reveal(AchievementController.AchievmentResolver.AchievementIllDoItMyWay);
+                this.Reveal(AchievementIllDoItMyWay);
             }
 
             public void IllDoItMyWay()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementIllDoItMyWay);
+                this.Unlock(AchievementIllDoItMyWay);
             }
 
             /// <summary>
@@ -379,22 +374,22 @@ namespace Assets.Scripts.Utils
             /// </summary>
             public virtual void Traveler()
             {
-                this.Increment(AchievementController.AchievmentResolver.AchievementTraveler, 1f);
+                this.Increment(AchievementTraveler, 1f);
             }
 
             public virtual void Adventurer()
             {
-                this.Increment(AchievementController.AchievmentResolver.AchievementAdventurer, 1f);
+                this.Increment(AchievementAdventurer, 1f);
             }
 
             public virtual void Nomad()
             {
-                this.Increment(AchievementController.AchievmentResolver.AchievementNomad, 1f);
+                this.Increment(AchievementNomad, 1f);
             }
 
             public void SocialBot()
             {
-                this.Unlock(AchievementController.AchievmentResolver.AchievementSocialBot);
+                this.Unlock(AchievementSocialBot);
             }
 
             protected abstract void Unlock(string id);
@@ -407,26 +402,26 @@ namespace Assets.Scripts.Utils
         /// <summary>
         /// Google Play resolver: the step achievements are incremented by whole steps.
         /// </summary>
-        private class AndroidAchievmentResolver : AchievementController.AchievmentResolver
+        private class AndroidAchievementResolver : AchievementResolver
         {
-            public AndroidAchievmentResolver()
+            public AndroidAchievementResolver()
             {
-                AchievementController.AchievmentResolver.AchievementFirstSteps = "ACHIEVEMENT_ID_FIRST_STEPS";
-                AchievementController.AchievmentResolver.AchievementVeniVidiVici = "ACHIEVEMENT_ID_VENI_VIDI_VICI";
-                AchievementController.AchievmentResolver.AchievementWise = "ACHIEVEMENT_ID_WISE";
-                AchievementController.AchievmentResolver.AchievementBrainy = "ACHIEVEMENT_ID_BRAINY";
-                AchievementController.AchievmentResolver.AchievementSmart = "ACHIEVEMENT_ID_SMART";
-                AchievementController.AchievmentResolver.AchievementEnlightened = "ACHIEVEMENT_ID_ENLIGHTENED";
-                AchievementController.AchievmentResolver.AchievementNeverBackDown = "ACHIEVEMENT_ID_NEVER_BACK_DOWN";
-                AchievementController.AchievmentResolver.AchievementRoofChampion = "ACHIEVEMENT_ID_ROOF_CHAMPION";
-                AchievementController.AchievmentResolver.AchievementRoofHero = "ACHIEVEMENT_ID_ROOF_HERO";
-                AchievementController.AchievmentResolver.AchievementRoofLegend = "ACHIEVEMENT_ID_ROOF_LEGEND";
-                AchievementController.AchievmentResolver.AchievementHandInNeed = "ACHIEVEMENT_ID_HAND_IN_NEED";
-                AchievementController.AchievmentResolver.AchievementIllDoItMyWay = "ACHIEVEMENT_ID_ILL_DO_IT_MY_WAY";
-                AchievementController.AchievmentResolver.AchievementTraveler = "ACHIEVEMENT_ID_TRAVELER";
-                AchievementController.AchievmentResolver.AchievementAdventurer = "ACHIEVEMENT_ID_ADVENTURER";
-                AchievementController.AchievmentResolver.AchievementNomad = "ACHIEVEMENT_ID_NOMAD";
-                AchievementController.AchievmentResolver.AchievementSocialBot = "ACHIEVEMENT_ID_SOCIAL_BOT";
+                AchievementFirstSteps = "ACHIEVEMENT_ID_FIRST_STEPS";
+                AchievementVeniVidiVici = "ACHIEVEMENT_ID_VENI_VIDI_VICI";
+                AchievementWise = "ACHIEVEMENT_ID_WISE";
+                AchievementBrainy = "ACHIEVEMENT_ID_BRAINY";
+                AchievementSmart = "ACHIEVEMENT_ID_SMART";
+                AchievementEnlightened = "ACHIEVEMENT_ID_ENLIGHTENED";
+                AchievementNeverBackDown = "ACHIEVEMENT_ID_NEVER_BACK_DOWN";
+                AchievementRoofChampion = "ACHIEVEMENT_ID_ROOF_CHAMPION";
+                AchievementRoofHero = "ACHIEVEMENT_ID_ROOF_HERO";
+                AchievementRoofLegend = "ACHIEVEMENT_ID_ROOF_LEGEND";
+                AchievementHandInNeed = "ACHIEVEMENT_ID_HAND_IN_NEED";
+                AchievementIllDoItMyWay = "ACHIEVEMENT_ID_ILL_DO_IT_MY_WAY";
+                AchievementTraveler = "ACHIEVEMENT_ID_TRAVELER";
+                AchievementAdventurer = "ACHIEVEMENT_ID_ADVENTURER";
+                AchievementNomad = "ACHIEVEMENT_ID_NOMAD";
+                AchievementSocialBot = "ACHIEVEMENT_ID_SOCIAL_BOT";
             }
 
             protected override void Unlock(string id)
@@ -450,29 +445,29 @@ namespace Assets.Scripts.Utils
         /// <summary>
         /// Game Center resolver. Progress is sent as a percentage of the goal instead of as steps.
         /// </summary>
-        private class IosAchievmentResolver : AchievementController.AchievmentResolver
+        private class IosAchievementResolver : AchievementResolver
         {
             private readonly AchievementController _achievementController;
 
-            public IosAchievmentResolver(AchievementController achievementController)
+            public IosAchievementResolver(AchievementController achievementController)
             {
                 this._achievementController = achievementController;
-                AchievementController.AchievmentResolver.AchievementFirstSteps = "com.example.roofbot.tutorial";
-                AchievementController.AchievmentResolver.AchievementVeniVidiVici = "com.example.roofbot.firsttry";
-                AchievementController.AchievmentResolver.AchievementBrainy = "com.example.roofbot.2pair";
-                AchievementController.AchievmentResolver.AchievementSmart = "com.example.roofbot.4pair";
-                AchievementController.AchievmentResolver.AchievementWise = "com.example.roofbot.6pair";
-                AchievementController.AchievmentResolver.AchievementEnlightened = "com.example.roofbot.8pair";
-                AchievementController.AchievmentResolver.AchievementNeverBackDown = "com.example.roofbot.10failed";
-                AchievementController.AchievmentResolver.AchievementRoofChampion = "com.example.roofbot.5in1";
-                AchievementController.AchievmentResolver.AchievementRoofHero = "com.example.roofbot.10in1";
-                AchievementController.AchievmentResolver.AchievementRoofLegend = "com.example.roofbot.15in1";
-                AchievementController.AchievmentResolver.AchievementHandInNeed = "com.example.roofbot.hint";
-                AchievementController.AchievmentResolver.AchievementIllDoItMyWay = "com.example.roofbot.alternate";
-                AchievementController.AchievmentResolver.AchievementTraveler = "com.example.roofbot.1000steps";
-                AchievementController.AchievmentResolver.AchievementAdventurer = "com.example.roofbot.2500steps";
-                AchievementController.AchievmentResolver.AchievementNomad = "com.example.roofbot.4000steps";
-                AchievementController.AchievmentResolver.AchievementSocialBot = "com.example.roofbot.share";
+                AchievementFirstSteps = "com.example.roofbot.tutorial";
+                AchievementVeniVidiVici = "com.example.roofbot.firsttry";
+                AchievementBrainy = "com.example.roofbot.2pair";
+                AchievementSmart = "com.example.roofbot.4pair";
+                AchievementWise = "com.example.roofbot.6pair";
+                AchievementEnlightened = "com.example.roofbot.8pair";
+                AchievementNeverBackDown = "com.example.roofbot.10failed";
+                AchievementRoofChampion = "com.example.roofbot.5in1";
+                AchievementRoofHero = "com.example.roofbot.10in1";
+                AchievementRoofLegend = "com.example.roofbot.15in1";
+                AchievementHandInNeed = "com.example.roofbot.hint";
+                AchievementIllDoItMyWay = "com.example.roofbot.alternate";
+                AchievementTraveler = "com.example.roofbot.1000steps";
+                AchievementAdventurer = "com.example.roofbot.2500steps";
+                AchievementNomad = "com.example.roofbot.4000steps";
+                AchievementSocialBot = "com.example.roofbot.share";
             }
 
             /// <summary>
@@ -480,19 +475,19 @@ namespace Assets.Scripts.Utils
             /// </summary>
             public override void Traveler()
             {
-                this.Increment(AchievementController.AchievmentResolver.AchievementTraveler, 100f * (float)this._achievementController._totalStepsNumber / 1000f);
+                this.Increment(AchievementTraveler, 100f * this._achievementController._totalStepsNumber / 1000f);
             }
 
             public override void Adventurer()
             {
                 // For example, 250 moves gives 100 × 250 / 2500 = 10 percent.
-                this.Increment(AchievementController.AchievmentResolver.AchievementAdventurer, 100f * (float)this._achievementController._totalStepsNumber / 2500f);
+                this.Increment(AchievementAdventurer, 100f * this._achievementController._totalStepsNumber / 2500f);
             }
 
             public override void Nomad()
             {
                 // For example, 250 moves gives 6.25 percent.
-                this.Increment(AchievementController.AchievmentResolver.AchievementNomad, 100f * (float)this._achievementController._totalStepsNumber / 4000f);
+                this.Increment(AchievementNomad, 100f * this._achievementController._totalStepsNumber / 4000f);
             }
 
             protected override void Unlock(string id)
