@@ -470,7 +470,7 @@ namespace Assets.Scripts
 				// The remote value is in minutes and is stored in seconds, for example "5" gives
 				// 300. A missing key or a non-numeric value falls back to the 30-minute default of
 				// 1800 seconds.
-				SecondsToWaitBeforeFreeHintOffered = Convert.ToInt32(data["minutesToWaitBeforeFreeHintOffered"]) * 60;
+				SecondsToWaitBeforeFreeHintOffered = Convert.ToInt32(data[PlayFabController.MinutesToWaitBeforeFreeHintOffered]) * 60;
 			}
 			catch (Exception)
 			{

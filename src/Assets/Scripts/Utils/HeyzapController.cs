@@ -166,8 +166,8 @@ namespace Assets.Scripts.Utils
         {
             try
             {
-                this._levelsPlayedBeforeShowAd = Convert.ToInt32(data["levelsPlayedBeforeShowAd"]);
-                this._attemptCountForAd = Convert.ToInt32(data["restartLevelsBeforeShowAd"]);
+                this._levelsPlayedBeforeShowAd = Convert.ToInt32(data[PlayFabController.LevelsPlayedBeforeShowAd]);
+                this._attemptCountForAd = Convert.ToInt32(data[PlayFabController.RestartLevelsBeforeShowAd]);
             }
             catch (Exception)
             {

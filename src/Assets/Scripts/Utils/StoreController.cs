@@ -258,10 +258,10 @@ namespace Assets.Scripts.Utils
         {
             try
             {
-                HintsIdToCountDictionary[Hints0Id] = Convert.ToInt32(data["amountInHint1"]);
-                HintsIdToCountDictionary[Hints1Id] = Convert.ToInt32(data["amountInHint2"]);
-                HintsIdToCountDictionary[Hints2Id] = Convert.ToInt32(data["amountInHint3"]);
-                HintsIdToCountDictionary[Hints3Id] = Convert.ToInt32(data["amountInHint4"]);
+                HintsIdToCountDictionary[Hints0Id] = Convert.ToInt32(data[PlayFabController.AmountInHint1Key]);
+                HintsIdToCountDictionary[Hints1Id] = Convert.ToInt32(data[PlayFabController.AmountInHint2Key]);
+                HintsIdToCountDictionary[Hints2Id] = Convert.ToInt32(data[PlayFabController.AmountInHint3Key]);
+                HintsIdToCountDictionary[Hints3Id] = Convert.ToInt32(data[PlayFabController.AmountInHint4Key]);
             }
             catch (Exception)
             {
