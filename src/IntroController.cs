@@ -203,8 +203,8 @@ public class IntroController : MonoBehaviour
 
 		// Non-premium, non-deprecated players whose last level is 20 get level 19 selected before
 		// the title is built, so it reads "level 20".
-		if (!_userData.IsPremium && _userData.LastLevel == 20 && !_userData.IsDeprecated) {
-			_userData.SelectedLevel = 19;
+		if (!_userData.IsPremium && _userData.LastLevel == UserData.LAST_FREE_LEVEL_NUMBER + 1 && !_userData.IsDeprecated) {
+			_userData.SelectedLevel = UserData.LAST_FREE_LEVEL_NUMBER;
 		}
 
 		string levelTitle = string.Empty;

@@ -33,7 +33,7 @@ namespace Assets.Scripts.Game
         public CameraControl CameraControlComponent;
         
         [SerializeField]
-        private Assets.Scripts.Game.VO.BackgroundVO[] Backgrounds = new Assets.Scripts.Game.VO.BackgroundVO[6];
+        private BackgroundVO[] Backgrounds = new BackgroundVO[6];
 
         public LevelCompleteSceneController _levelEndScene;
 
@@ -533,7 +533,7 @@ namespace Assets.Scripts.Game
 
         /// <summary>
         /// Decides one move. The order of checks matters: a colour ball on the next tile is handled
-        /// before colour pickers, exit tiles (Type 2) and colour holes, and every blocked case goes
+        /// before colour pickers, exit tiles and colour holes, and every blocked case goes
         /// through HandleCantMoveState so the queue keeps draining.
         /// </summary>
         public void MovePlayer(SwipeDirection direction)
@@ -556,7 +556,7 @@ namespace Assets.Scripts.Game
             _lastDirection = direction;
 
             // Pushing a ball is allowed only without a picker in hand, and only when the tile
-            // behind the ball is active, free of another ball and of Type 0 or 3 or a normal tile,
+            // behind the ball is active, free of another ball and Normal, Empty or a normal tile,
             // or is a colour hole of the ball's own colour; any other case bounces.
             if (_nextTile.Controller.GetColorBall() != null)
             {
@@ -571,7 +571,7 @@ namespace Assets.Scripts.Game
                 if (farthestTile != null
                     && farthestTile.Controller.IsActive()
                     && farthestTile.Controller.GetColorBall() == null
-                    && (farthestTile.Type == 0 || farthestTile.Type == 3 || farthestTile.IsNormalTile)
+                    && (farthestTile.Type == TileType.Normal || farthestTile.Type == TileType.Empty || farthestTile.IsNormalTile)
                     && !_playerController.HasColorPicker())
                 {
                     ShootTheBall();
@@ -620,7 +620,7 @@ namespace Assets.Scripts.Game
                     return;
                 }
             }
-            else if (field.Type == 2 && !_boardController.IsPuzzleSolved)
+            else if (field.Type == TileType.Finish && !_boardController.IsPuzzleSolved)
             {
                 HandleCantMoveState(direction);
                 return;
@@ -629,7 +629,7 @@ namespace Assets.Scripts.Game
             {
                 _playerController.PutColorPickerToPosition(_nextTile, direction);
             }
-            else if (_nextTile.Type == 2 && _boardController.IsPuzzleSolved)
+            else if (_nextTile.Type == TileType.Finish && _boardController.IsPuzzleSolved)
             {
                 if (HintButton.interactable)
                 {
@@ -643,7 +643,7 @@ namespace Assets.Scripts.Game
                 // instead of continuing, and AddMoveCommand ignores later swipes.
                 _isLevelPassed = true;
             }
-            else if (_nextTile.Type == 2 && !_boardController.IsPuzzleSolved)
+            else if (_nextTile.Type == TileType.Finish && !_boardController.IsPuzzleSolved)
             {
                 HandleCantMoveState(direction);
             }
@@ -683,7 +683,7 @@ namespace Assets.Scripts.Game
         }
 
         /// <summary>
-        /// Invoked after each step of the player. In undo mode it only updates the board (Type 4
+        /// Invoked after each step of the player. In undo mode it only updates the board (slide
         /// tiles chain straight into another undo step); in normal mode it resets the undo counter
         /// so undo is offered again after a real move.
         /// </summary>
@@ -769,7 +769,7 @@ namespace Assets.Scripts.Game
             {
                 _boardController.SetCurrentTile(_nextTile, false, true);
 
-                if (_boardController.GetCurrentTile().Type == 4)
+                if (_boardController.GetCurrentTile().Type == TileType.Slide)
                 {
                     SwipeDirection direction = _boardController.GetDirectionByTiles(_boardController.GetCurrentTile(),
                     _boardController.GetPreviousTile());
@@ -816,7 +816,7 @@ namespace Assets.Scripts.Game
         }
 
         /// <summary>
-        /// Raised by the board during undo; two consecutive Type 5 tiles are teleports, so the way
+        /// Raised by the board during undo; two consecutive teleport tiles, so the way
         /// back is a teleport rather than a walk.
         /// </summary>
         private void PreviousTileActivatedListener()
@@ -828,7 +828,7 @@ namespace Assets.Scripts.Game
 
             _nextTile = _boardController.GetPreviousTile();
 
-            if (_nextTile.Type == 5 && _boardController.GetCurrentTile().Type == 5)
+            if (_nextTile.Type == TileType.Teleport && _boardController.GetCurrentTile().Type == TileType.Teleport)
             {
                 TeleportEventListener(_nextTile);
             }
