@@ -17,10 +17,6 @@ public class CrossPromoController : MonoBehaviour
     public Image promoImage;
     public Image promoOverlayImage;
 
-    public CrossPromoController()
-    {
-    }
-
     private void Awake()
     {
         this._popupManager = Object.FindObjectOfType<PopupManager>();
@@ -39,10 +35,10 @@ public class CrossPromoController : MonoBehaviour
     {
         // Base duration of 1 s. All three tweens wait 2 s, then the slide takes 1 s and the fades
         // take 1.2 s.
-        float num = 1f;
-        this.buttonTransform.DOAnchorPosY(0f, num, false).SetEase(Ease.OutCubic).SetDelay(num * 2f);
-        this.promoImage.DOFade(1f, num * 1.2f).SetDelay(num * 2f);
-        this.promoOverlayImage.DOFade(0f, num * 1.2f).SetDelay(num * 2f);
+        float duration = 1f;
+        this.buttonTransform.DOAnchorPosY(0f, duration, false).SetEase(Ease.OutCubic).SetDelay(duration * 2f);
+        this.promoImage.DOFade(1f, duration * 1.2f).SetDelay(duration * 2f);
+        this.promoOverlayImage.DOFade(0f, duration * 1.2f).SetDelay(duration * 2f);
     }
 
     private void OnEnable()

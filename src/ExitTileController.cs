@@ -60,7 +60,7 @@ public class ExitTileController : MonoBehaviour, ITileController
     {
     }
 
-    public void SetTeleportColor(int teleportColor10)
+    public void SetTeleportColor(int teleportColor)
     {
     }
 
@@ -95,8 +95,8 @@ public class ExitTileController : MonoBehaviour, ITileController
     {
         // The ratio is taken before the increment, so with 4 puzzles, puzzles 1 and 2 (0.25 and
         // 0.5) move the first block and puzzles 3 and 4 move the second.
-        float num = (float)_currentPuzzle / (float)_totalPuzzles;
-        _currentBlock = ((num <= 0.5f) ? 1 : 2);
+        float ratio = (float)_currentPuzzle / _totalPuzzles;
+        _currentBlock = ratio <= 0.5f ? 1 : 2;
         switch (_currentBlock)
         {
             case 1:

@@ -6,10 +6,6 @@ public class FPSDisplay : MonoBehaviour
 
     private Color textColor;
 
-    public FPSDisplay() 
-    {
-    }
-
     private void Awake()
     {
         Object.DontDestroyOnLoad(this.gameObject);
@@ -26,27 +22,27 @@ public class FPSDisplay : MonoBehaviour
     {
         int width = Screen.width;
         int height = Screen.height;
-        GUIStyle gUIStyle = new GUIStyle();
-        float num = this.deltaTime * 1000f;
-        float num2 = 1f / this.deltaTime;
+        GUIStyle style = new GUIStyle();
+        float milliseconds = this.deltaTime * 1000f;
+        float fps = 1f / this.deltaTime;
         // The label box is 2 % of screen height and the font is 3 %, so the text can overflow the
         // box.
-        Rect position = new Rect(0f, 0f, (float)width, (float)(height * 2 / 100));
-        gUIStyle.alignment = TextAnchor.UpperLeft;
-        gUIStyle.fontSize = height * 3 / 100;
+        Rect position = new Rect(0f, 0f, width, height * 2 / 100);
+        style.alignment = TextAnchor.UpperLeft;
+        style.fontSize = height * 3 / 100;
         this.textColor = Color.green;
         // Below 30 fps the text is red, from 30 up to 50 it is yellow, otherwise green.
-        if (num2 < 30f)
+        if (fps < 30f)
         {
             this.textColor = Color.red;
         }
-        else if (num2 < 50f)
+        else if (fps < 50f)
         {
             this.textColor = Color.yellow;
         }
-        gUIStyle.normal.textColor = this.textColor;
+        style.normal.textColor = this.textColor;
         // The fps value goes first. For example, 0.02 s gives "50 fps (20.0 ms)".
-        string text = string.Format("{1:0.} fps ({0:0.0} ms)", num, num2);
-        GUI.Label(position, text, gUIStyle);
+        string text = string.Format("{1:0.} fps ({0:0.0} ms)", milliseconds, fps);
+        GUI.Label(position, text, style);
     }
 }

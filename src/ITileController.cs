@@ -5,7 +5,7 @@ using UnityEngine;
 public interface ITileController
 {
     bool IsActive();
-    void SetTeleportColor(int teleportColor10);
+    void SetTeleportColor(int teleportColor);
     void Execute();
     void TweenTile(float tweenY, float tweenDuration, float delay, System.Action onCompleteAction, Ease easeType);
 

@@ -529,13 +529,11 @@ namespace Scripts.Game
                 // Undoing a bridge step resets its button and lowers the tiles it had raised.
                 if (_currentTile.Type == TileType.Bridge)
                 {
-                    List<TileVO> bindTileVOs = new List<TileVO>();
                     _currentTile.Controller.ResetButton();
                     foreach (int bindTileId in _currentTile.BindIDs)
                     {
                         if (_levelTileMap.ContainsKey(bindTileId))
                         {
-                            bindTileVOs.Add(_levelTileMap[bindTileId]);
                             _levelTileMap[bindTileId].Controller.Deactivate();
                         }
                     }
@@ -551,9 +549,7 @@ namespace Scripts.Game
                 {
                     ((TileController)_currentColorBall.tile.Controller).SetColorBall(null);
                     ((TileController)_currentTile.Controller).SetColorBall(_currentColorBall);
-                    _currentColorBall.gameObject.transform.DOMove(_currentTile.Obj.transform.position, 0.5f).OnComplete(() =>
-                    {
-                    });
+                    _currentColorBall.gameObject.transform.DOMove(_currentTile.Obj.transform.position, 0.5f);
                 }
                 else if (_tilesStepList.Count > 2)
                 {
@@ -585,12 +581,10 @@ namespace Scripts.Game
 
         void BridgeTriggerListener(List<int> bindTileIDs)
         {
-            List<TileVO> bindTileVOs = new List<TileVO>();
             foreach (int bindTileId in bindTileIDs)
             {
                 if (_levelTileMap.ContainsKey(bindTileId))
                 {
-                    bindTileVOs.Add(_levelTileMap[bindTileId]);
                     _levelTileMap[bindTileId].Controller.Activate(onBridgeActivate);
                 }
             }
@@ -715,10 +709,10 @@ namespace Scripts.Game
         {
             // Travel time is 0.3 s per point, so a path of 4 points takes 1.2 s. Each particle
             // removes itself when it arrives.
-            GameObject prtcl = (GameObject)UnityEngine.Object.Instantiate(HintParticle, _currentTile.Obj.transform.position, Quaternion.identity);
-            prtcl.transform.position = positions[0];
-            prtcl.transform.DOLocalPath(positions, positions.Length * 0.3f, PathType.Linear, PathMode.TopDown2D).OnComplete(() => { RemoveParticle(prtcl); });
-            _hintParticles.Add(prtcl);
+            GameObject particle = UnityEngine.Object.Instantiate(HintParticle, _currentTile.Obj.transform.position, Quaternion.identity);
+            particle.transform.position = positions[0];
+            particle.transform.DOLocalPath(positions, positions.Length * 0.3f, PathType.Linear, PathMode.TopDown2D).OnComplete(() => { RemoveParticle(particle); });
+            _hintParticles.Add(particle);
         }
 
         void RemoveParticle(GameObject particle)
@@ -818,11 +812,11 @@ namespace Scripts.Game
             int x = _currentTile.X;
             int y = _currentTile.Y;
 
-            bool test1 = CheckTileAvailable(hasColorPicker, x - 1, y);
-            bool test2 = CheckTileAvailable(hasColorPicker, x + 1, y);
-            bool test3 = CheckTileAvailable(hasColorPicker, x, y + 1);
-            bool test4 = CheckTileAvailable(hasColorPicker, x, y - 1);
-            return (test1 || test2 || test3 || test4);
+            bool isLeftAvailable = CheckTileAvailable(hasColorPicker, x - 1, y);
+            bool isRightAvailable = CheckTileAvailable(hasColorPicker, x + 1, y);
+            bool isUpAvailable = CheckTileAvailable(hasColorPicker, x, y + 1);
+            bool isDownAvailable = CheckTileAvailable(hasColorPicker, x, y - 1);
+            return isLeftAvailable || isRightAvailable || isUpAvailable || isDownAvailable;
         }
 
         bool CheckTileAvailable(bool hasColorPicker, int x, int y)

@@ -233,9 +233,9 @@ namespace Scripts.Game
             }
         }
 
-        public void SetTeleportColor(int teleportColor10)
+        public void SetTeleportColor(int teleportColor)
         {
-            TeleportMarker.name = "TeleportColor" + teleportColor10;
+            TeleportMarker.name = "TeleportColor" + teleportColor;
         }
 
         /// <summary>
