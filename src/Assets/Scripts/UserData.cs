@@ -682,12 +682,8 @@ namespace Assets.Scripts
 			// unchanged.
 			if(gameData.LastUnlockedLevel > _gameData.LastUnlockedLevel)
 			{
-				// vo refers to the same object as _gameData, and the LastLevel setter has already
-				// stored the level in it and in PlayerPrefs.
-				GameDataVO vo = _gameData;
-				int level = gameData.LastUnlockedLevel;
-				LastLevel = level;
-				vo.LastUnlockedLevel = level;
+				// The LastLevel setter stores the level in _gameData and in PlayerPrefs.
+				LastLevel = gameData.LastUnlockedLevel;
 
 				if (_gameData.LastUnlockedLevel > 0)
 				{
@@ -729,11 +725,8 @@ namespace Assets.Scripts
 			if (gameData.LastUnlockedChristmasLevel > _gameData.LastUnlockedChristmasLevel)
 			{
 				// The setters store both levels in PlayerPrefs as well.
-				GameDataVO vo = _gameData;
-				int level = gameData.LastUnlockedChristmasLevel;
 				SelectedChristmasLevel = gameData.LastUnlockedChristmasLevel;
-				LastChristmasLevel = level;
-				vo.LastUnlockedChristmasLevel = level;
+				LastChristmasLevel = gameData.LastUnlockedChristmasLevel;
 			}
 
 			_isSynced = true;

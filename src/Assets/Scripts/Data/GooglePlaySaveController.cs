@@ -43,12 +43,9 @@ namespace Assets.Scripts.Data
 
             result.Resolve(mostRecentSnapshot);
 
-            GameDataVO serverVo = new GameDataVO();
-            GameDataVO deviceVo = new GameDataVO();
-
             // As in the listing, a description shorter than 3 characters is a bare level number.
-            serverVo = serverSnapshot.meta.Description.Length < 3 ? new GameDataVO { LastUnlockedLevel = int.Parse(serverSnapshot.meta.Description) } : JsonConvert.DeserializeObject<GameDataVO>(serverSnapshot.meta.Description);
-            deviceVo = deviceSnapshot.meta.Description.Length < 3 ? new GameDataVO { LastUnlockedLevel = int.Parse(deviceSnapshot.meta.Description) } : JsonConvert.DeserializeObject<GameDataVO>(deviceSnapshot.meta.Description);
+            GameDataVO serverVo = serverSnapshot.meta.Description.Length < 3 ? new GameDataVO { LastUnlockedLevel = int.Parse(serverSnapshot.meta.Description) } : JsonConvert.DeserializeObject<GameDataVO>(serverSnapshot.meta.Description);
+            GameDataVO deviceVo = deviceSnapshot.meta.Description.Length < 3 ? new GameDataVO { LastUnlockedLevel = int.Parse(deviceSnapshot.meta.Description) } : JsonConvert.DeserializeObject<GameDataVO>(deviceSnapshot.meta.Description);
 
             // Each counter is merged on its own, so the result can mix both copies. For example,
             // server 12/3 and device 10/5 give 12/5.
