@@ -73,7 +73,7 @@ namespace Assets.Scripts.Data
             if (res.IsSucceeded)
             {
 
-                GameDataVO lastUnlockedLevel = new GameDataVO();
+                GameDataVO savedData = new GameDataVO();
                 GameDataVO finalData = new GameDataVO();
                 foreach (var snapshot in Singleton<GooglePlaySavedGamesManager>.Instance.AvailableGameSaves)
                 {
@@ -83,25 +83,25 @@ namespace Assets.Scripts.Data
                     // as "15". Longer text is read as serialized GameDataVO JSON.
                     if (snapshot.Description.Length < 3)
                     {
-                        lastUnlockedLevel = new GameDataVO();
-                        lastUnlockedLevel.LastUnlockedLevel = int.Parse(snapshot.Description);
+                        savedData = new GameDataVO();
+                        savedData.LastUnlockedLevel = int.Parse(snapshot.Description);
                     }
                     else
                     {
-                        lastUnlockedLevel = JsonConvert.DeserializeObject<GameDataVO>(snapshot.Description);
+                        savedData = JsonConvert.DeserializeObject<GameDataVO>(snapshot.Description);
                     }
 
 
                     // This keeps the maximum over all snapshots, starting from a fresh GameDataVO.
                     // An empty listing reports those starting values.
-                    if (lastUnlockedLevel.LastUnlockedLevel >= finalData.LastUnlockedLevel)
+                    if (savedData.LastUnlockedLevel >= finalData.LastUnlockedLevel)
                     {
-                        finalData.LastUnlockedLevel = lastUnlockedLevel.LastUnlockedLevel;
+                        finalData.LastUnlockedLevel = savedData.LastUnlockedLevel;
                     }
 
-                    if (lastUnlockedLevel.LastUnlockedChristmasLevel >= finalData.LastUnlockedChristmasLevel)
+                    if (savedData.LastUnlockedChristmasLevel >= finalData.LastUnlockedChristmasLevel)
                     {
-                        finalData.LastUnlockedChristmasLevel = lastUnlockedLevel.LastUnlockedChristmasLevel;
+                        finalData.LastUnlockedChristmasLevel = savedData.LastUnlockedChristmasLevel;
                     }
                 }
 
@@ -125,7 +125,7 @@ namespace Assets.Scripts.Data
             StartCoroutine(MakeScreenshotAndSaveGameData(JsonConvert.SerializeObject(gameData)));
         }
 
-        IEnumerator MakeScreenshotAndSaveGameData(string lastUnlockLevel)
+        IEnumerator MakeScreenshotAndSaveGameData(string gameDataJson)
         {
 
             // Waiting for the end of the frame lets ReadPixels capture a fully rendered frame.
@@ -141,11 +141,10 @@ namespace Assets.Scripts.Data
             // Play time is whole seconds since the app started.
             long TotalPlayedTime = (long)Time.realtimeSinceStartup;
             string CurrentSaveName = "Roofbot";
-            string Description = lastUnlockLevel;
 
             GooglePlaySavedGamesManager.ActionGameSaveResult += ActionGameSaveResult;
             // The JSON goes in the description, which the load and conflict handlers parse back.
-            Singleton<GooglePlaySavedGamesManager>.Instance.CreateNewSnapshot(CurrentSaveName, Description, Screenshot, Description, TotalPlayedTime);
+            Singleton<GooglePlaySavedGamesManager>.Instance.CreateNewSnapshot(CurrentSaveName, gameDataJson, Screenshot, gameDataJson, TotalPlayedTime);
 
 
             GameObject.Destroy(Screenshot);

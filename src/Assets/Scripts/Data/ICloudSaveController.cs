@@ -39,7 +39,7 @@ namespace Assets.Scripts.Data
 
             iCloudManager.OnCloudDataReceivedAction -= OnCloudDataReceivedAction;
 
-            GameDataVO lastUnlockedLevel = new GameDataVO();
+            GameDataVO savedData = new GameDataVO();
 
             // An empty value still reports a fresh GameDataVO through the loaded action.
             if (!data.IsEmpty)
@@ -48,18 +48,18 @@ namespace Assets.Scripts.Data
                 // GameDataVO JSON.
                 if (data.stringValue.Length < 3)
                 {
-                    lastUnlockedLevel = new GameDataVO();
-                    lastUnlockedLevel.LastUnlockedLevel = int.Parse(data.stringValue);
+                    savedData = new GameDataVO();
+                    savedData.LastUnlockedLevel = int.Parse(data.stringValue);
                 }
                 else
                 {
-                    lastUnlockedLevel = JsonConvert.DeserializeObject<GameDataVO>(data.stringValue);
+                    savedData = JsonConvert.DeserializeObject<GameDataVO>(data.stringValue);
                 }
             }
 
             if (GameSaveLoadedAction != null)
             {
-                GameSaveLoadedAction(lastUnlockedLevel);
+                GameSaveLoadedAction(savedData);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Assets.Scripts.Data
         /// </summary>
         void HandleOnStoreDidChangeExternally(System.Collections.Generic.List<iCloudData> changedData)
         {
-            GameDataVO lastUnlockedLevel = new GameDataVO();
+            GameDataVO savedData = new GameDataVO();
             GameDataVO finalData = new GameDataVO();
             foreach (var data in changedData)
             {
@@ -78,23 +78,23 @@ namespace Assets.Scripts.Data
 
                 if (data.stringValue.Length < 3)
                 {
-                    lastUnlockedLevel = new GameDataVO();
-                    lastUnlockedLevel.LastUnlockedLevel = int.Parse(data.stringValue);
+                    savedData = new GameDataVO();
+                    savedData.LastUnlockedLevel = int.Parse(data.stringValue);
                 }
                 else
                 {
-                    lastUnlockedLevel = JsonConvert.DeserializeObject<GameDataVO>(data.stringValue);
+                    savedData = JsonConvert.DeserializeObject<GameDataVO>(data.stringValue);
                 }
 
 
-                if (lastUnlockedLevel.LastUnlockedLevel >= finalData.LastUnlockedLevel)
+                if (savedData.LastUnlockedLevel >= finalData.LastUnlockedLevel)
                 {
-                    finalData.LastUnlockedLevel = lastUnlockedLevel.LastUnlockedLevel;
+                    finalData.LastUnlockedLevel = savedData.LastUnlockedLevel;
                 }
 
-                if (lastUnlockedLevel.LastUnlockedChristmasLevel >= finalData.LastUnlockedChristmasLevel)
+                if (savedData.LastUnlockedChristmasLevel >= finalData.LastUnlockedChristmasLevel)
                 {
-                    finalData.LastUnlockedChristmasLevel = lastUnlockedLevel.LastUnlockedChristmasLevel;
+                    finalData.LastUnlockedChristmasLevel = savedData.LastUnlockedChristmasLevel;
                 }
             }
 
