@@ -91,19 +91,19 @@ public class IntroController : MonoBehaviour
 			_popupManager.ShowLoadingScene("Christmas Pack", 0.0f);
 			_userData.IsChristmasPopupShown = true;
 			_popupManager.ShowChristmasPopup();
-			_popupManager.ChristmasPackListener += CheckListener;
+			_popupManager.ChristmasPackListener += ChristmasPackListener;
 
 		}
 
 		_userData.PremiumPurchasedListener += PremiumPurchasedListener;
 		_userData.DeprecatedVersionListener += DeprecatedVersionListener;
 
-		// These handlers are removed when the scene is left, in ChangeScene and CheckListener.
+		// These handlers are removed when the scene is left, in ChangeScene and ChristmasPackListener.
 		GesturesController.BackButtonListener += QuitApplication;
 	}
 
 
-	public void CheckListener(){
+	public void ChristmasPackListener(){
 		GesturesController.BackButtonListener -= QuitApplication;
 		_userData.PremiumPurchasedListener -= PremiumPurchasedListener;
 		_userData.DeprecatedVersionListener -= DeprecatedVersionListener;
